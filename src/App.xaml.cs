@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace planet_tweaks;
+
+public partial class App : Application
+{
+}

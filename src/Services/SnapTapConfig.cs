@@ -1,0 +1,7 @@
+namespace planet_tweaks.Services;
+
+public sealed class SnapTapConfig
+{
+    public bool IsEnabled { get; set; }
+    public bool EnableForwardBack { get; set; }
+}

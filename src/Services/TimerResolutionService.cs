@@ -1,0 +1,13 @@
+namespace planet_tweaks.Services;
+
+/// <summary>
+/// Reads and locks the Windows timer resolution.
+/// </summary>
+public sealed class TimerResolutionService
+{
+    public static TimerResolutionService Instance => throw new NotImplementedException();
+
+    public double CurrentResolutionMs => throw new NotImplementedException();
+
+    public void Lock05ms() => throw new NotImplementedException();
+}

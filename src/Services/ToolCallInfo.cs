@@ -1,0 +1,5 @@
+namespace planet_tweaks.Services;
+
+public sealed class ToolCallInfo
+{
+}
