@@ -573,7 +573,7 @@ public partial class MainWindow : Window
             await appSettings.SaveAsync();
             // The message is built from the settings after assignment, so it shows the trimmed
             // name, which may be empty.
-            ShowNotification($"Updated {appSettings.CustomAiAgentName} ({appSettings.NovaModelTier} - {appSettings.AiReasoningSpeed}) persona & rules!", isPositive: true);
+            ShowNotification($"Updated {appSettings.CustomAiAgentName} ({appSettings.NovaModelTier} - {appSettings.AiReasoningSpeed}) persona & rules!", success: true);
             // The assistant view is rebuilt after saving so that it picks up the new name, tier
             // and speed.
             await RenderAiAssistantAsync();

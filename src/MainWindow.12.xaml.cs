@@ -839,9 +839,9 @@ public partial class MainWindow : Window
                         try
                         {
                             // A temporary Tweak is built from the profile item with
-                            // HardwareRequirement.Universal, so this path does not check whether
+                            // HardwareRequirement.Any, so this path does not check whether
                             // the item is supported.
-                            await tweakManager.Apply(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, true, item.ApplyCmd, item.UndoCmd ?? "", "", false, HardwareRequirement.Universal));
+                            await tweakManager.Apply(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, true, item.ApplyCmd, item.UndoCmd ?? "", "", false, HardwareRequirement.Any));
                             count++;
                         }
                         catch { }
@@ -875,7 +875,7 @@ public partial class MainWindow : Window
                         if (string.IsNullOrWhiteSpace(item.UndoCmd)) continue;
                         try
                         {
-                            await tweakManager.Revert(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, false, item.ApplyCmd ?? "", item.UndoCmd, "", false, HardwareRequirement.Universal));
+                            await tweakManager.Revert(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, false, item.ApplyCmd ?? "", item.UndoCmd, "", false, HardwareRequirement.Any));
                             count++;
                         }
                         catch { }

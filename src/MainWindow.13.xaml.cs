@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Management;
-using planet_tweaks.Controllers;
 using planet_tweaks.Domain;
 using planet_tweaks.Infrastructure;
 using QRCoder;

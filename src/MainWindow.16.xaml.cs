@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using planet_tweaks.Services;
+using planet_tweaks.Domain;
 
 #nullable enable
 namespace planet_tweaks;

@@ -128,7 +128,7 @@ namespace planet_tweaks
             // empty initial text.
             _ = Task.Run(async () =>
             {
-                string? activeDns = await DnsOptimizerService.Instance.GetActiveDnsAsync();
+                string? activeDns = await DnsOptimizerService.GetActiveDnsAsync();
                 // The continuation runs on a thread-pool thread, so the TextBlock must be updated
                 // through the Dispatcher.
                 Dispatcher.Invoke(() =>
@@ -299,7 +299,7 @@ namespace planet_tweaks
                 ExecuteLog("🧹 Running ipconfig /flushdns and clearing DNS cache...");
                 try
                 {
-                    await DnsOptimizerService.Instance.FlushDnsCacheAsync();
+                    await DnsOptimizerService.FlushDnsCacheAsync();
                     Dispatcher.Invoke(() =>
                     {
                         flushBtn.IsEnabled = true;

@@ -275,12 +275,12 @@ public partial class MainWindow : Window
                         // Processes are killed only after every service call succeeds; a service
                         // failure skips the kill.
                         await GhostAppService.KillAppProcessesAsync(st.Definition);
-                        Notifier.ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
+                        ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
                     {
-                        Notifier.ShowNotification($"Freeze failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
+                        ShowNotification($"Freeze failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
                         // Rescanning after a failure shows whatever partial change was made.
                         await ScanGhostAppsUiAsync();
                     }
@@ -305,12 +305,12 @@ public partial class MainWindow : Window
                         // Force close leaves the service start settings as they are, so an
                         // auto-start service stays flagged after the rescan.
                         await GhostAppService.ForceKillAppAsync(st.Definition);
-                        Notifier.ShowNotification($"⚡ Force-closed all instances & child processes of {st.Definition.Name}.", true);
+                        ShowNotification($"⚡ Force-closed all instances & child processes of {st.Definition.Name}.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
                     {
-                        Notifier.ShowNotification($"Force close failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
+                        ShowNotification($"Force close failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
                         await ScanGhostAppsUiAsync();
                     }
                 };
@@ -346,12 +346,12 @@ public partial class MainWindow : Window
                             // service; 2 (automatic) is never written.
                             await ServicePatcherService.SetServiceStartTypeAsync(svc, svc.Equals("uhssvc", StringComparison.OrdinalIgnoreCase) ? 4 : 3);
                         }
-                        Notifier.ShowNotification($"🔙 Startup configuration for {st.Definition.Name} restored to automatic.", true);
+                        ShowNotification($"🔙 Startup configuration for {st.Definition.Name} restored to automatic.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
                     {
-                        Notifier.ShowNotification($"Restore failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
+                        ShowNotification($"Restore failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
                         await ScanGhostAppsUiAsync();
                     }
                 };
@@ -381,12 +381,12 @@ public partial class MainWindow : Window
                             await ServicePatcherService.SetServiceStartTypeAsync(svc, 3);
                             await ServicePatcherService.StopServiceAsync(svc);
                         }
-                        Notifier.ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
+                        ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
                     {
-                        Notifier.ShowNotification($"Freeze failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
+                        ShowNotification($"Freeze failed: {ex.Message}", false, TimeSpan.FromSeconds(6));
                         await ScanGhostAppsUiAsync();
                     }
                 };

@@ -7,12 +7,10 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
 using planet_tweaks.Infrastructure;
 using planet_tweaks.Models;
 using planet_tweaks.Services;
-using planet_tweaks.Ui;
 
 namespace planet_tweaks;
 

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using planet_tweaks.Domain;
 using planet_tweaks.Services;
-using planet_tweaks.Views;
 namespace planet_tweaks
 {
     public partial class MainWindow : Window
@@ -56,7 +55,7 @@ namespace planet_tweaks
             // The Wi-Fi key is never put in the dialog; only the network name is shown.
             string wifiLabel = (string.IsNullOrEmpty(p.WiFiSsid) ? "Not Changed" : p.WiFiSsid);
 
-            string diagMessage = $"Starting to apply settings from .planetprofile file:\n\n{p.DisplayName}\n\nDescription:\n{p.Description}\n\nYout current settings will change:";
+            string diagMessage = $"Starting to apply settings from .planetprofile file:\n\n{p.Name}\n\nDescription:\n{p.Description}\n\nYour current settings will change:";
 
             if (speedModeLabel != "Not Changed")
                 diagMessage += $"\n• Acceleration Plan: {speedModeLabel}";

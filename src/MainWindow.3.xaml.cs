@@ -142,11 +142,7 @@ namespace planet_tweaks
             bool remapOn = KeyboardManagerService.Instance.IsEnabled;
             PlaceInGrid(engGrid, CreateFeatureCard("⌨️", "Key & Media Remapper Hook", "Runs live key & media transport binds. Detaches hook when OFF.", remapOn ? "HOOK ACTIVE" : "0.00ms OFF", remapOn, async () => {
                 bool newState = !KeyboardManagerService.Instance.IsEnabled;
-                KeyboardManagerService.Instance.IsEnabled = newState;
-                KeyboardManagerService.Instance.SaveTemplate();
-                // The template is saved before the engine starts or stops. The saved state then
-                // matches the toggle even if starting the engine throws.
-                if (newState) KeyboardManagerService.Instance.StartEngine(); else KeyboardManagerService.Instance.StopEngine();
+                KeyboardManagerService.Instance.SetMasterEnabled(newState);
                 ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
             }, 1, null), 0, 1);
 

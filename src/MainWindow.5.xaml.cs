@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using planet_tweaks.Domain;
-using planet_tweaks.Domain.MpoTweaks;
 using planet_tweaks.Services;
 
 namespace planet_tweaks;
@@ -489,8 +488,9 @@ public partial class MainWindow : Window
                 // field falls back from the tweak to the definition to a default. For example, a
                 // key found in neither source is shown as its own key, under "Custom", with a
                 // generic description.
-                var tweak = tweakManager.Tweaks.FirstOrDefault(t => t.Key == tweakKey);
-                var def = tweakManager.Definitions.FirstOrDefault(d => d.Key == tweakKey);
+                var matcher = new TweakKeyMatcher { tweakKey = tweakKey, owner = this };
+                var tweak = tweakManager.Tweaks.FirstOrDefault(matcher.MatchesTweak);
+                var def = tweakManager.Definitions.FirstOrDefault(matcher.MatchesDefinition);
                 var title = tweak?.Title ?? def?.Name ?? tweakKey;
                 var category = tweak?.Category ?? def?.Category ?? "Custom";
                 var description = tweak?.Description ?? def?.Description ?? "Custom hidden tweak.";

@@ -12,7 +12,7 @@ using planet_tweaks.Services;
 
 namespace planet_tweaks;
 
-public partial class MainWindow : Window, IComponentConnector
+public partial class MainWindow : Window
 {
     private void RenderStudioHiddenVault()
     {
@@ -414,9 +414,9 @@ public partial class MainWindow : Window, IComponentConnector
             {
                 if (obj is Tweak tweak2)
                 {
-                    // An entry counts as safe only if its risk is SafeReversible or lower and it
+                    // An entry counts as safe only if its risk is Low or lower and it
                     // is supported on this system.
-                    if (tweak2.Risk <= RiskLevel.SafeReversible && tweak2.IsSupported)
+                    if (tweak2.Risk <= RiskLevel.Low && tweak2.IsSupported)
                     {
                         safeCount++;
                     }
@@ -429,7 +429,7 @@ public partial class MainWindow : Window, IComponentConnector
                 }
                 else if (obj is TweakDefinition definition)
                 {
-                    if (definition.Risk <= RiskLevel.SafeReversible && definition.IsSupported)
+                    if (definition.Risk <= RiskLevel.Low && definition.IsSupported)
                     {
                         safeCount++;
                     }

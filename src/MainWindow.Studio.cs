@@ -8,10 +8,6 @@ public partial class MainWindow
     {
         // Open up Planet AI Assistant
         activeAiSubTab = "Studio";
-        // This string selects the category to render, so it must match the navigation entry's text
-        // exactly.
-        selectedCategory = "🤖 Planet AI Assistant";
-        BuildNavigation();
-        await RenderCategoryAsync(selectedCategory);
+        await NavigateToCategoryAsync("🤖 Planet AI Assistant");
     }
 }

@@ -211,7 +211,7 @@ namespace planet_tweaks
                         Dispatcher.Invoke(() => benchmarkBtn.Content = $"⏳ {status}"));
 
                     // Runs on the UI thread after the await, so the list can be rebuilt directly.
-                    renderDnsList(results);
+                    renderDnsList(results.Servers);
                     benchmarkBtn.Content = "🚀 SPEED TEST ALL DNS SERVERS";
                     ShowNotification("Parallel latency analysis finished successfully!", true);
                 }

@@ -40,7 +40,7 @@ public partial class MainWindow : Window
         // Reads the installed package list through the cache. Passing force: false means a stale
         // list can be shown until the cache is marked dirty, which the Rescan button does before
         // it navigates back here.
-        var installedPackages = await GetInstalledPackagesCachedAsync(force: false);
+        var installedPackages = await GetInstalledPackagesCachedAsync(forceRefresh: false);
 
         // An app counts as detected when any installed package name contains its PackageName as a
         // substring, ignoring case. A short PackageName can therefore match unrelated packages

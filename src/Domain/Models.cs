@@ -104,4 +104,10 @@ public sealed class PlanetProfile
     public string SourceCpuName { get; set; } = string.Empty;
     public bool SourceIsLaptop { get; set; } = false;
     public double SourceRamGb { get; set; } = 16.0;
+    public string SpeedMode { get; set; } = "none";
+    public string BufferMode { get; set; } = "none";
+    public string SsdMode { get; set; } = "none";
+    public string RestartMode { get; set; } = "none";
+    public string WiFiSsid { get; set; } = string.Empty;
+    public string WiFiKey { get; set; } = string.Empty;
 }

@@ -11,7 +11,7 @@ public sealed record CommandResult(int ExitCode, string StandardOutput, string S
 /// <summary>
 /// The observed state of one tweak, with the detail shown to the user and the value read.
 /// </summary>
-public sealed record TweakState(TweakStatus Status, string Detail, object? Value);
+public sealed record TweakState(TweakStatus Status, string Detail, object? Value = null);
 
 /// <summary>
 /// The outcome of an operation; on failure Error carries the message shown to the user.

@@ -8,4 +8,8 @@ public sealed record DnsServerEntry(string Id, string Name, string Provider, str
     public long PingMs { get; init; }
     public bool IsActive { get; init; }
     public bool IsFastest { get; init; }
+
+    // Used only by the inline handlers of MainWindow.17.xaml.cs that issue 10's joins replace.
+    public string Ip { get; init; } = string.Empty;
+    public double Rtt { get; init; }
 }

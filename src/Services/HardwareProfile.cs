@@ -7,13 +7,17 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class HardwareProfile
 {
-    public double TotalRamGb { get; init; }
-    public bool IsLaptop { get; init; }
-    public bool IsDesktop { get; init; }
-    public bool IsNvidiaGpu { get; init; }
-    public bool IsWindows11 { get; init; }
+    public double TotalRamGb { get; set; }
+    public bool IsLaptop { get; set; }
+    public bool IsDesktop => throw new NotImplementedException();
+    public bool IsNvidiaGpu { get; set; }
+    public bool IsWindows11 { get; set; }
 
     public static HardwareProfile Detect() => throw new NotImplementedException();
 
-    public bool IsTweakSafeAndSupported(string id, string title, HardwareRequirement requirement) => throw new NotImplementedException();
+    public bool Supports(HardwareRequirement requirement) => throw new NotImplementedException();
+
+    public bool IsTweakSafeAndSupported(string title, string description, HardwareRequirement requirement) => throw new NotImplementedException();
+
+    public int CalculatePerformanceScore() => throw new NotImplementedException();
 }

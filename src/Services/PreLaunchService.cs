@@ -41,3 +41,32 @@ public sealed record PreLaunchExecutionResult(
     int OpenedCount,
     bool TimerLocked,
     string Summary);
+
+/// <summary>
+/// Keeps the pre-launch routine (apps to close, items to open, timer lock) and runs it.
+/// </summary>
+public sealed class PreLaunchService
+{
+    public static PreLaunchService Instance => throw new NotImplementedException();
+
+    public PreLaunchService(string configPath)
+    {
+        throw new NotImplementedException();
+    }
+
+    public PreLaunchConfig Config { get; private set; } = new();
+
+    public int HiddenVaultCount => throw new NotImplementedException();
+
+    public void Save() => throw new NotImplementedException();
+
+    public void HideCloseApp(string procKey, string displayName) => throw new NotImplementedException();
+
+    public void HideOpenItem(PreLaunchOpenItem item) => throw new NotImplementedException();
+
+    public void RestoreHiddenOpenItem(PreLaunchOpenItem item) => throw new NotImplementedException();
+
+    public static string NormalizeAppIdentity(string name) => throw new NotImplementedException();
+
+    public Task<PreLaunchExecutionResult> ExecuteRoutineAsync() => throw new NotImplementedException();
+}

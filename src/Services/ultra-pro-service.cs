@@ -12,7 +12,12 @@ public sealed record UltraProProfile(
     string Summary,
     string HardwareSummary,
     OptimizationProfileType ProfileType,
-    IReadOnlyList<UltraProItem> Items);
+    IReadOnlyList<UltraProItem> Items)
+{
+    public string Subtitle => throw new NotImplementedException();
+
+    public static Task<UltraProProfile?> GetOptimizedProfileAsync(HardwareProfile hardware, OptimizationProfileType profileType) => throw new NotImplementedException();
+}
 
 /// <summary>
 /// RequiresRestart defaults to false, so callers omitting it report no restart needed.
