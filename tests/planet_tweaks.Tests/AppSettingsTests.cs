@@ -3,6 +3,7 @@ using Xunit;
 
 namespace planet_tweaks.Tests;
 
+[Collection("AppData")]
 public class AppSettingsTests
 {
     public AppSettingsTests()

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Xunit;
 
 namespace planet_tweaks.Tests;
 
@@ -19,4 +20,12 @@ internal static class TestEnvironment
     }
 
     public static string AppFolder => Path.Combine(DataHome, "PlanetTweaks");
+}
+
+/// <summary>
+/// Test classes that read or write AppSettings.Instance or the data folder run one at a time.
+/// </summary>
+[CollectionDefinition("AppData", DisableParallelization = true)]
+public class AppDataCollection
+{
 }
