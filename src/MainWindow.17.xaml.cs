@@ -26,8 +26,9 @@ namespace planet_tweaks
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Rebuilds the DNS page from scratch on each call. The handlers below capture the controls
-        /// built here, so each visit to the page gets a fresh set of buttons and handlers.
+        /// Rebuilds the DNS page from scratch on each call. The handlers below read the controls
+        /// built here from the page fields, so each visit to the page gets a fresh set of buttons
+        /// and handlers.
         /// </summary>
         private async Task RenderDnsOptimizerAsync()
         {
@@ -72,7 +73,7 @@ namespace planet_tweaks
             });
 
             var btnGrid = new WrapPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
-            var benchmarkBtn = new Button 
+            benchmarkBtn = new Button 
             { 
                 Content = "⚡ Run Live Ping Benchmark", 
                 Background = (Brush)FindResource("AccentBrush"), 
@@ -83,7 +84,7 @@ namespace planet_tweaks
                 Margin = new Thickness(0, 0, 8, 8), 
                 Cursor = Cursors.Hand 
             };
-            var restoreDhcpBtn = new Button 
+            restoreDhcpBtn = new Button 
             { 
                 Content = "↩\uFE0F Reset to DHCP (Auto)", 
                 Background = (Brush)FindResource("SidebarBrush"), 
@@ -96,7 +97,7 @@ namespace planet_tweaks
                 Margin = new Thickness(0, 0, 8, 8), 
                 Cursor = Cursors.Hand 
             };
-            var flushBtn = new Button 
+            flushBtn = new Button 
             { 
                 Content = "🧹 Flush DNS Cache", 
                 Background = (Brush)FindResource("SidebarBrush"), 
@@ -109,7 +110,7 @@ namespace planet_tweaks
                 Margin = new Thickness(0, 0, 8, 8), 
                 Cursor = Cursors.Hand 
             };
-            var activeDnsText = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Foreground = (Brush)FindResource("MutedBrush"), FontSize = 11, Margin = new Thickness(6, 0, 0, 8) };
+            activeDnsText = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Foreground = (Brush)FindResource("MutedBrush"), FontSize = 11, Margin = new Thickness(6, 0, 0, 8) };
 
             btnGrid.Children.Add(benchmarkBtn);
             btnGrid.Children.Add(restoreDhcpBtn);
@@ -120,8 +121,8 @@ namespace planet_tweaks
             actionCard.Child = actionPanel;
             ContentPanel.Children.Add(actionCard);
 
-            var listContainer = new StackPanel();
-            ContentPanel.Children.Add(listContainer);
+            dnsListContainer = new StackPanel();
+            ContentPanel.Children.Add(dnsListContainer);
 
             // Fire-and-forget: the page finishes building without waiting for the adapter query. A
             // failure in GetActiveDnsAsync is never observed here, so activeDnsText would keep its
@@ -152,170 +153,17 @@ namespace planet_tweaks
                 // A previous benchmark kept in lastDnsBenchmarkResult is shown again when the page
                 // is rebuilt, so returning to this page does not lose measured latencies. A result
                 // with zero servers falls back to the plain catalog.
-                PasteDnsServersToUI(lastDnsBenchmarkResult.Servers);
+                BuildDnsProviderRows(lastDnsBenchmarkResult.Servers);
             }
             else
             {
-                PasteDnsServersToUI(DnsOptimizerService.Instance.GetCatalog());
+                BuildDnsProviderRows(DnsOptimizerService.Instance.GetCatalog());
             }
 
             // Event bindings
-            benchmarkBtn.Click += async (s, e) =>
-            {
-                // The button is disabled while a benchmark runs, so a second click cannot start an
-                // overlapping run. Both the success and the failure path turn it back on.
-                benchmarkBtn.IsEnabled = false;
-                benchmarkBtn.Content = StringResources.BtnPingServers;
-                
-                // Set all server cards to testing state
-                foreach (var srv in DnsOptimizerService.Instance.GetCatalog())
-                {
-                    // Cards are keyed by server IP. Every catalog entry is reset before pinging,
-                    // so no card keeps a latency from an earlier run.
-                    UpdateDnsServerCardStatus(srv.Ip, "TESTING...", (Brush)FindResource("MutedBrush"), "--");
-                }
-
-                // Progress<T> created on the UI thread already posts callbacks back to that
-                // thread. The extra Dispatcher.Invoke is harmless there, but it keeps the callback
-                // correct if this object is ever created off the UI thread.
-                var progress = new Progress<Services.DnsSetProgress>(prog =>
-                {
-                    Dispatcher.Invoke(() =>
-                    {
-                        // A report with no current server and no partial results is only a status
-                        // message. It is logged and skips the card updates.
-                        if (prog.CurrentServer == null && prog.PartialResults.Count == 0)
-                        {
-                            ExecuteLog($"{StringResources.IconBroadcast} {prog.Status}");
-                            return;
-                        }
-
-                        // PartialResults may contain servers already shown in earlier reports.
-                        // Rewriting their cards each time is idempotent.
-                        foreach (var srv in prog.PartialResults)
-                        {
-                            // A negative Rtt means the server did not answer and is shown as a
-                            // timeout.
-                            if (srv.Rtt >= 0)
-                            {
-                                // The latency is clamped to at least 1 ms so a sub-millisecond
-                                // reply never reads as 0ms. For example, an Rtt of 0.4 becomes 1
-                                // and an Rtt of 23.7 becomes 23 after truncation.
-                                int latency = (int)Math.Max(1, srv.Rtt);
-                                // Replies of 10 ms or less get the LOCAL tag, for example 8ms
-                                // gives "8ms (LOCAL)". Anything slower is tagged LIVE, for example
-                                // 23ms gives "23ms OK".
-                                string tag = latency <= 10 ? "LOCAL" : "LIVE";
-                                string statusLbl = latency <= 10 ? $"{latency}ms (LOCAL)" : $"{latency}ms OK";
-                                UpdateDnsServerCardStatus(srv.Ip, statusLbl, (Brush)FindResource("AccentBrush"), $"{StringResources.BadgeLive} {tag}");
-                            }
-                            else
-                            {
-                                UpdateDnsServerCardStatus(srv.Ip, StringResources.BadgeTimeout, Brushes.Red, StringResources.BadgeOffline);
-                            }
-                        }
-
-                        if (prog.CurrentServer != null)
-                        {
-                            ExecuteLog($"{StringResources.IconRadar} {prog.Status}");
-                        }
-                    });
-                });
-
-                try
-                {
-                    var result = await DnsOptimizerService.Instance.BenchmarkAsync(progress);
-                    // The result is stored before the UI refresh, so a later rebuild of this page
-                    // repaints it.
-                    lastDnsBenchmarkResult = result;
-                    
-                    Dispatcher.Invoke(() =>
-                    {
-                        benchmarkBtn.IsEnabled = true;
-                        benchmarkBtn.Content = StringResources.BtnRunBenchmark;
-                        
-                        PasteDnsServersToUI(result.Servers);
-
-                        // When IsFiltered is set, the adapter blocks ICMP and the servers hold
-                        // simulated rather than measured values. The log says so instead of naming
-                        // a best server.
-                        if (result.IsFiltered)
-                        {
-                            ExecuteLog($"{StringResources.IconShield} Adapter {result.ActiveAdapterName} is filtering ICMP. ExitLag-style simulated benchmarks loaded.");
-                        }
-                        else
-                        {
-                            // Best may be null. The null-conditional operators then print empty
-                            // values instead of throwing.
-                            ExecuteLog($"{StringResources.IconCheckmark} Network ping analysis complete! Best server: {result.Best?.Rtt}ms {result.Best?.Name}");
-                        }
-                    });
-                }
-                catch (Exception ex)
-                {
-                    Dispatcher.Invoke(() =>
-                    {
-                        benchmarkBtn.IsEnabled = true;
-                        benchmarkBtn.Content = StringResources.BtnRunBenchmark;
-                        // On failure the cards are reset to the unmeasured catalog, so no card is
-                        // left stuck at "TESTING...". lastDnsBenchmarkResult is not changed.
-                        PasteDnsServersToUI(DnsOptimizerService.Instance.GetCatalog());
-                        ExecuteLog($"{StringResources.DnsErrorPingBenchmark(ex.Message)}");
-                    });
-                }
-            };
-
-            restoreDhcpBtn.Click += async (s, e) =>
-            {
-                restoreDhcpBtn.IsEnabled = false;
-                ExecuteLog("↩️ Resetting active network adapter DNS to Automatic DHCP & Windows defaults...");
-                try
-                {
-                    // The call returns the name of the adapter it reset, and that name is used in
-                    // the log line.
-                    string adapter = await DnsOptimizerService.Instance.RestoreDhcpAsync();
-                    Dispatcher.Invoke(() =>
-                    {
-                        restoreDhcpBtn.IsEnabled = true;
-                        // The label is set directly rather than by querying the adapter again, on
-                        // the assumption that the reset succeeded.
-                        activeDnsText.Text = StringResources.DnsAdapterDHCP;
-                        ExecuteLog($"✅ Network Adapter {adapter} successfully restored to factory DHCP defaults.");
-                    });
-                }
-                catch (Exception ex)
-                {
-                    Dispatcher.Invoke(() =>
-                    {
-                        restoreDhcpBtn.IsEnabled = true;
-                        ExecuteLog($"{StringResources.DnsErrorProfileReset(ex.Message)}");
-                    });
-                }
-            };
-
-            flushBtn.Click += async (s, e) =>
-            {
-                flushBtn.IsEnabled = false;
-                ExecuteLog("🧹 Running ipconfig /flushdns and clearing DNS cache...");
-                try
-                {
-                    await DnsOptimizerService.FlushDnsCacheAsync();
-                    Dispatcher.Invoke(() =>
-                    {
-                        flushBtn.IsEnabled = true;
-                        ExecuteLog("✅ Windows DNS cache flushed successfully!");
-                    });
-                }
-                catch (Exception ex)
-                {
-                    Dispatcher.Invoke(() =>
-                    {
-                        flushBtn.IsEnabled = true;
-                        // The flush error reuses the ping-benchmark error message.
-                        ExecuteLog($"{StringResources.DnsErrorPingBenchmark(ex.Message)}");
-                    });
-                }
-            };
+            benchmarkBtn.Click += BenchmarkBtn_Click;
+            restoreDhcpBtn.Click += RestoreDhcpBtn_Click;
+            flushBtn.Click += FlushBtn_Click;
         }
 
         /// <summary>

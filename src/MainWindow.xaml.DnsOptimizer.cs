@@ -12,6 +12,11 @@ namespace planet_tweaks
 {
     public partial class MainWindow : Window
     {
+        // This older page copy is not called; its panel is the content panel of the current page.
+        private Panel PlanetCardsPanel => ContentPanel;
+
+        private const string fontDnsActive = "Segoe UI";
+
         /// <summary>
         /// Builds the DNS page in code and adds it to PlanetCardsPanel in a fixed order: active DNS
         /// text, heading, server list, then the three action buttons. The click handlers capture
@@ -183,7 +188,7 @@ namespace planet_tweaks
                     // rendered again.
                     applyBtn.Click += async (s, ev) =>
                     {
-                        await Task.Run(() => DnsOptimizerService.Instance.ApplyDns(server.PrimaryIp, server.SecondaryIp));
+                        await Task.Run(() => DnsOptimizerService.ApplyDnsAsync(server.PrimaryIp, server.SecondaryIp, server.Name));
                         Dispatcher.Invoke(() => ShowNotification($"Successfully routed DNS to {server.Name} ({server.PrimaryIp}) on adapter!", true));
                     };
 
@@ -223,9 +228,8 @@ namespace planet_tweaks
 
             restoreDhcpBtn.Click += async (s, e) =>
             {
-                // "dhcp" with an empty secondary address is the value passed to the service to ask
-                // for automatic DNS.
-                await Task.Run(() => DnsOptimizerService.Instance.ApplyDns("dhcp", ""));
+                // Resets the adapters to automatic (DHCP) DNS.
+                await Task.Run(() => DnsOptimizerService.RestoreDhcpDnsAsync());
                 // Called after the change so the header shows the new setting; it is not awaited,
                 // so the notification below can appear first.
                 updateActiveDns();
@@ -234,7 +238,7 @@ namespace planet_tweaks
 
             flushBtn.Click += async (s, e) =>
             {
-                await Task.Run(() => DnsOptimizerService.Instance.FlushDnsCache());
+                await Task.Run(() => DnsOptimizerService.FlushDnsCacheAsync());
                 ShowNotification("System DNS resolver cache flushed successfully!", true);
             };
         }

@@ -10,6 +10,25 @@ namespace planet_tweaks
 {
     public partial class MainWindow : Window
     {
+        // Controls of the DNS Optimizer page, set by RenderDnsOptimizerAsync on each visit.
+        private Button benchmarkBtn = null!;
+        private Button restoreDhcpBtn = null!;
+        private Button flushBtn = null!;
+        private TextBlock activeDnsText = null!;
+        private StackPanel dnsListContainer = null!;
+
+        /// <summary>
+        /// Replaces the rows of the DNS server list with one row per server, in the given order.
+        /// </summary>
+        private void BuildDnsProviderRows(List<DnsServerEntry> servers)
+        {
+            dnsListContainer.Children.Clear();
+            foreach (var s in servers)
+            {
+                dnsListContainer.Children.Add(CreateProviderRow(s));
+            }
+        }
+
         /// <summary>
         /// Runs the live ping benchmark. The button stays disabled until the finally block, so a
         /// second click cannot start a parallel run.

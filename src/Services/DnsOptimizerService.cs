@@ -14,13 +14,7 @@ namespace planet_tweaks.Services
         DnsServerEntry FastestServer,
         string ActiveDnsString,
         DateTime Timestamp
-    )
-    {
-        // Used only by the inline handlers of MainWindow.17.xaml.cs that issue 10's joins replace.
-        public bool IsFiltered { get; init; }
-        public string ActiveAdapterName { get; init; }
-        public DnsServerEntry Best { get; init; }
-    }
+    );
 
     /// <summary>
     /// Esports & Latency DNS Optimizer Service.
@@ -330,16 +324,6 @@ namespace planet_tweaks.Services
 
             return "Automatic (DHCP Default)";
         }
-
-        // The four members below are used only by the old page copies (MainWindow.17.xaml.cs
-        // inline handlers and MainWindow.xaml.DnsOptimizer.cs) that issue 10's joins re-point.
-        public Task<DnsBenchmarkResult> BenchmarkAsync(IProgress<DnsSetProgress> progress) => throw new NotImplementedException();
-
-        public Task<string> RestoreDhcpAsync() => throw new NotImplementedException();
-
-        public void ApplyDns(string primaryIp, string secondaryIp) => throw new NotImplementedException();
-
-        public void FlushDnsCache() => throw new NotImplementedException();
 
         public DnsOptimizerService() { }
         private static readonly Lazy<DnsOptimizerService> lazy =

@@ -5,11 +5,8 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed record DnsServerEntry(string Id, string Name, string Provider, string Description, string PrimaryIp, string SecondaryIp, string Category)
 {
+    // 0 means not measured yet, -1 that the server did not answer.
     public long PingMs { get; init; }
     public bool IsActive { get; init; }
     public bool IsFastest { get; init; }
-
-    // Used only by the inline handlers of MainWindow.17.xaml.cs that issue 10's joins replace.
-    public string Ip { get; init; } = string.Empty;
-    public double Rtt { get; init; }
 }
