@@ -12,5 +12,8 @@ public sealed class DebloatAppModel
     public string Description { get; set; } = string.Empty;
     public bool IsRecommended { get; set; }
 
-    public string PackagePattern => throw new NotImplementedException();
+    /// <summary>
+    /// The wildcard form of PackageName, as Get-AppxPackage takes it.
+    /// </summary>
+    public string PackagePattern => "*" + PackageName + "*";
 }

@@ -174,9 +174,8 @@ public partial class MainWindow : Window
             Margin = new Thickness(0, 0, 8, 8),
             Cursor = System.Windows.Input.Cursors.Hand
         };
-        // This button and purgeSelectedBtn both call the same orchestrator with no arguments. The
-        // purge therefore receives nothing from this page, including which checklist boxes are
-        // ticked.
+        // With no arguments the orchestrator purges the recommended set; purgeSelectedBtn passes
+        // the ticked checklist groups instead.
         quickPurgeBtn.Click += async (s, e) => await StartBloatPurgeOrchestratorAsync();
         actionRow.Children.Add(quickPurgeBtn);
 
@@ -599,9 +598,8 @@ public partial class MainWindow : Window
         // from pointing at a group that is absent.
         selectAllBtn.Click += (s, e) => { foreach (var (_, cb, _) in checklistItemControls) cb.IsChecked = true; };
         deselectAllBtn.Click += (s, e) => { foreach (var (_, cb, _) in checklistItemControls) cb.IsChecked = false; };
-        // The handler does not read checklistItemControls at all, so the ticked boxes are not
-        // passed on to the purge.
-        purgeSelectedBtn.Click += async (s, e) => await StartBloatPurgeOrchestratorAsync();
+        // Only the package patterns of the ticked rows are passed on to the purge.
+        purgeSelectedBtn.Click += async (s, e) => await StartBloatPurgeOrchestratorAsync(checklistItemControls.Where(c => c.Item2.IsChecked == true).SelectMany(c => c.Item1.PackagePatterns));
 
 
         // The whole "installed" section, including its heading, is skipped when nothing was
