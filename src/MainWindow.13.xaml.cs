@@ -220,7 +220,7 @@ public partial class MainWindow : Window
         var ghostRightStack = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(ghostRightStack, 1);
 
-        var ghostStatusSummaryText = new TextBlock
+        ghostStatusSummaryText = new TextBlock
         {
             Text = "Ready to scan",
             FontSize = 11,
@@ -232,7 +232,7 @@ public partial class MainWindow : Window
         ghostRightStack.Children.Add(ghostStatusSummaryText);
 
         var ghostActionsStack = new StackPanel { Orientation = Orientation.Horizontal };
-        var scanGhostBtn = new Button
+        scanGhostBtn = new Button
         {
             Content = "🔍 Scan for Ghost Apps",
             Background = new SolidColorBrush(Color.FromRgb(24, 24, 30)),
@@ -247,12 +247,12 @@ public partial class MainWindow : Window
         };
         scanGhostBtn.Click += async (s, e) =>
         {
-            await RunGhostWatchdogScanAsync();
+            await ScanGhostAppsUiAsync();
         };
 
         // Stays disabled until a scan has something to freeze; enabling it is left to the scan and
         // freeze routines.
-        var freezeAllGhostBtn = new Button
+        freezeAllGhostBtn = new Button
         {
             Content = "⚡ Freeze All Detected",
             Background = new SolidColorBrush(Color.FromRgb(225, 29, 72)),
@@ -263,10 +263,7 @@ public partial class MainWindow : Window
             Cursor = System.Windows.Input.Cursors.Hand,
             IsEnabled = false
         };
-        freezeAllGhostBtn.Click += async (s, e) =>
-        {
-            await RunFreezeAllGhostAppsAsync();
-        };
+        freezeAllGhostBtn.Click += new TweaksPageScope { owner = this, freezeAllGhostBtn = freezeAllGhostBtn }.FreezeAllGhostBtn_Click;
 
         ghostActionsStack.Children.Add(scanGhostBtn);
         ghostActionsStack.Children.Add(freezeAllGhostBtn);
@@ -276,14 +273,14 @@ public partial class MainWindow : Window
         ghostHeader.Children.Add(ghostRightStack);
         ghostStack.Children.Add(ghostHeader);
 
-        var ghostCardsStack = new StackPanel { Margin = new Thickness(0, 4, 0, 0) };
+        ghostCardsStack = new StackPanel { Margin = new Thickness(0, 4, 0, 0) };
         ghostStack.Children.Add(ghostCardsStack);
 
         ghostBorder.Child = ghostStack;
         mainContainer.Children.Add(ghostBorder);
         // The initial scan is started but not awaited, so it runs while the tweak cards are still
         // being built. Any exception it throws is not observed here.
-        _ = RunGhostWatchdogScanAsync();
+        _ = ScanGhostAppsUiAsync();
 
         // ══════════════════════════════════════════════════════════
         // 2. ACTIVE APPS TWEAKS MATRIX
@@ -329,6 +326,9 @@ public partial class MainWindow : Window
         // entries for 18 tweaks, so the counter reads out of 19. Apply-all and restore-all also
         // act on the repeated tweak twice.
         var allToggles = new List<(Tweak Tweak, CheckBox Toggle, TextBlock Status, Border StatusBadge, Color Color)>();
+
+        // Shows checked / total switches in the page counter; the hero text is set by each action.
+        void UpdateCounters() => PageCount.Text = $"{allToggles.Count(x => x.Toggle.IsChecked == true)} / {allToggles.Count}";
 
         // Groups and their tweaks are rendered in array order, which is also the order apply-all
         // and restore-all walk through.
@@ -511,7 +511,7 @@ public partial class MainWindow : Window
                     statusBadge.Child = statusText;
                     // The badge is set from the status read at render time, before the switch
                     // exists.
-                    UpdateBadge(isEnabled);
+                    UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, isEnabled);
 
                     var toggleSwitch = new CheckBox
                     {
@@ -534,7 +534,7 @@ public partial class MainWindow : Window
                         // off. The switch is not moved back if the result fails.
                         OperationResult result = originalState ? await tweakManager.Apply(targetTweak) : await tweakManager.Revert(targetTweak);
                         // The badge follows the requested state, not result.Success.
-                        UpdateBadge(originalState);
+                        UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, originalState);
                         UpdateCounters();
                         if (activeStatsText != null)
                         {
@@ -589,7 +589,7 @@ public partial class MainWindow : Window
                 // Setting IsChecked from code does not raise Click, so this cannot re-enter the
                 // per-toggle handler.
                 entry.Toggle.IsChecked = true;
-                UpdateBadge(true);
+                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, true);
                 entry.Toggle.IsEnabled = true;
             }
             UpdateCounters();
@@ -614,7 +614,7 @@ public partial class MainWindow : Window
                 // Setting IsChecked here does not raise Click either, so the per-toggle Revert is
                 // not run a second time.
                 entry.Toggle.IsChecked = false;
-                UpdateBadge(false);
+                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, false);
                 entry.Toggle.IsEnabled = true;
             }
             UpdateCounters();

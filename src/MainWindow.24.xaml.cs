@@ -341,10 +341,9 @@ public partial class MainWindow : Window
                     {
                         foreach (var svc in st.DetectedServices)
                         {
-                            // Despite the button and message wording, this writes start type 4 for
-                            // "uhssvc" (compared case-insensitively) and 3 for every other
-                            // service; 2 (automatic) is never written.
-                            await ServicePatcherService.SetServiceStartTypeAsync(svc, svc.Equals("uhssvc", StringComparison.OrdinalIgnoreCase) ? 4 : 3);
+                            // Start type 2 is automatic; "uhssvc" (compared case-insensitively)
+                            // gets 4 (disabled) instead.
+                            await ServicePatcherService.SetServiceStartTypeAsync(svc, svc.Equals("uhssvc", StringComparison.OrdinalIgnoreCase) ? 4 : 2);
                         }
                         ShowNotification($"🔙 Startup configuration for {st.Definition.Name} restored to automatic.", true);
                         await ScanGhostAppsUiAsync();
