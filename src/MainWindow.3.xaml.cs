@@ -225,7 +225,7 @@ namespace planet_tweaks
                 FontSize = 10.5,
                 Cursor = Cursors.Hand
             };
-            manageSoftwareButton.Click += ManageSoftwareButton_OnClick;
+            manageSoftwareButton.Click += ToggleAiAssistantRoute_Click;
 
             // Toggling the assistant changes only the sidebar visibility through
             // ApplyAiAssistantVisibilityState. The voice toggle below is stored separately.

@@ -73,6 +73,7 @@ namespace planet_tweaks
             newChatBtn.Click += async (_, _) =>
             {
                 geminiAgent.ResetConversation();
+                pendingToolApproval = null;
                 activeAiSubTab = "Terminal";
                 ShowNotification("Started a fresh conversation session.");
                 await RenderAiAssistantAsync();

@@ -89,11 +89,11 @@ namespace planet_tweaks
             btn.Click += async (s, e) =>
             {
                 activeAiSubTab = "Terminal";
-                AiConversation.Add(new AiMessage { Role = "user", Text = fullPrompt });
+                geminiAgent.ConversationHistory.Add(new AgentMessage("user", fullPrompt, DateTime.Now));
                 await RenderAiAssistantAsync();
 
-                var sysPrompt = AiAssistantService.BuildSystemPromptWithRules(appSettings.CustomAiAgentInstructions, appSettings.CustomAiAgentRules);
-                string reply = await AiAssistantService.ChatCompletionAsync(appSettings, sysPrompt, AiConversation);
+                var sysPrompt = AiAssistantService.BuildSystemPromptWithRules(appSettings.CustomAiInstructions, AiPersonaRules());
+                string reply = await AiAssistantService.ChatCompletionAsync(appSettings, sysPrompt, geminiAgent.ConversationHistory);
 
                 var action = AiAssistantService.ParseAiAction(reply);
                 bool runLocal = action == null || action.Type != "upload_image";
@@ -102,8 +102,8 @@ namespace planet_tweaks
                 {
                     await AiAssistantService.ExecuteAiActionAsync(
                         action,
-                        msg => Dispatcher.Invoke(() => AiConversation.Add(msg)),
-                        () => Dispatcher.Invoke(AiConversation.Clear),
+                        msg => Dispatcher.Invoke(() => geminiAgent.ConversationHistory.Add(msg)),
+                        () => Dispatcher.Invoke(geminiAgent.ConversationHistory.Clear),
                         (key, value) => Dispatcher.Invoke(() =>
                         {
                             appSettings.GetType().GetProperty(key)?.SetValue(appSettings, value);

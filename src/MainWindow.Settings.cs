@@ -212,7 +212,7 @@ private async Task ToggleMacroEngine_Click()
         {
             // Turning the assistant off also drops its conversation, so turning it back on starts
             // with an empty history.
-            aiAssistant.ClearHistory();
+            geminiAgent.ClearHistory(appSettings.CustomAiAgentName);
         }
 
         await appSettings.SaveAsync();

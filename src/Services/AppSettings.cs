@@ -219,13 +219,6 @@ public sealed class AppSettings
     public string SavedChatHistoryJson { get; set; } = string.Empty;
     public string CustomAiAvatarEmoji { get; set; } = "🪐";
 
-    // Used only by MainWindow.AiAssistant.cs:95, which issue 11's join re-points to
-    // CustomAiInstructions and CustomAiTone/CustomAiPersonaText; kept out of the saved file.
-    [System.Text.Json.Serialization.JsonIgnore]
-    public string CustomAiAgentInstructions => throw new NotImplementedException();
-    [System.Text.Json.Serialization.JsonIgnore]
-    public string CustomAiAgentRules => throw new NotImplementedException();
-
     // Start-up and servers
     public bool LaunchAsAdmin { get; set; } = true;
     public string AccountBackendUrl { get; set; } = "https://cloud-backend.example";

@@ -5,16 +5,31 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class GeminiAgent
 {
-    public GeminiAgent(string agentName) => throw new NotImplementedException();
+    // Kept so ResetConversation can greet with the name of the last ClearHistory.
+    private string agentName = string.Empty;
+
+    public GeminiAgent(string agentName) => ClearHistory(agentName);
 
     public List<AgentMessage> ConversationHistory { get; } = new();
 
-    public void ClearHistory(string agentName) => throw new NotImplementedException();
+    /// <summary>
+    /// Empties the chat down to one greeting, so a chat with anything said has Count > 1.
+    /// </summary>
+    public void ClearHistory(string agentName)
+    {
+        this.agentName = agentName;
+        ConversationHistory.Clear();
+        ConversationHistory.Add(new AgentMessage("assistant", $"Hi, I'm {agentName}, your PC gaming coach. Ask me about FPS, latency, network or Windows settings.", DateTime.Now));
+    }
 
-    // Used only by MainWindow.Settings.cs:215, which issue 11's join re-points to ClearHistory(string).
-    public void ClearHistory() => throw new NotImplementedException();
+    public void ResetConversation() => ClearHistory(agentName);
 
-    public void ResetConversation() => throw new NotImplementedException();
-
-    public void LoadSavedSession(AiChatSession session) => throw new NotImplementedException();
+    /// <summary>
+    /// Replaces the chat with a copy of a saved session's messages.
+    /// </summary>
+    public void LoadSavedSession(AiChatSession session)
+    {
+        ConversationHistory.Clear();
+        ConversationHistory.AddRange(session.Messages);
+    }
 }
