@@ -18,8 +18,8 @@ namespace planet_tweaks
         /// <summary>
         /// Builds the FilterKeys settings card. It reads the current state once, when the card is
         /// created. The border accent, the status badge and the highlighted preset button all
-        /// reflect that snapshot. They are not refreshed by the click handlers shown here, so a new
-        /// card has to be built to show a changed state.
+        /// reflect that snapshot. The card's parts are kept in fields, so the preset and apply
+        /// handlers restyle it in place through UpdateFilterKeysOrbState.
         /// </summary>
         private Border CreateFilterKeysCard()
         {
@@ -28,7 +28,7 @@ namespace planet_tweaks
             // one value.
             bool isActive = FilterKeysService.IsFilterKeysActive();
 
-            var card = new Border
+            card = new Border
             {
                 Background = (Brush)FindResource("PanelBrush"),
                 BorderBrush = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush"),
@@ -89,10 +89,9 @@ namespace planet_tweaks
             headerGrid.Children.Add(titlePanel);
 
             // Status Badge
-            TextBlock statusLabel;
             // The badge keeps a reference to its TextBlock through statusLabel. This is the only
             // handle to the label text after construction.
-            var statusBadge = new Border
+            statusBadge = new Border
             {
                 Background = isActive ? new SolidColorBrush(Color.FromArgb(40, 16, 185, 129)) : new SolidColorBrush(Color.FromArgb(40, 156, 163, 175)),
                 BorderBrush = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush"),
@@ -124,7 +123,7 @@ namespace planet_tweaks
             // Only the Competitive preset is highlighted when the feature is active. An active
             // Ultra Turbo or custom setup therefore still lights up Competitive, because isActive
             // does not tell presets apart.
-            var compBtn = new Button
+            compBtn = new Button
             {
                 Content = "⚡ Competitive (150ms / 25ms)",
                 Background = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush"),
@@ -152,7 +151,7 @@ namespace planet_tweaks
 
             // The OFF button is highlighted in the opposite state from Competitive. Exactly one of
             // the two is accented at any time.
-            var disableBtn = new Button
+            disableBtn = new Button
             {
                 Content = "🛡️ Turn FilterKeys OFF (Stock 1:1)",
                 Background = !isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush"),
@@ -210,7 +209,7 @@ namespace planet_tweaks
             var delayLabel = new TextBlock { Text = "Repeat Delay:", FontSize = 12, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("TextPrimaryBrush"), VerticalAlignment = VerticalAlignment.Center };
             
             // The 10 ms tick step means the 150 ms fallback above lands exactly on a tick.
-            var delaySlider = new Slider
+            delaySlider = new Slider
             {
                 Minimum = 20,
                 Maximum = 400, // Shorten overkill limit to 400ms
@@ -222,7 +221,7 @@ namespace planet_tweaks
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            var delayReadout = new TextBlock
+            delayReadout = new TextBlock
             {
                 Text = $"{initDelay} ms",
                 FontSize = 12,
@@ -236,8 +235,8 @@ namespace planet_tweaks
             // the trailing .0 from the double.
             delaySlider.ValueChanged += (s, e) =>
             {
-                // The null check can never fail. The readout is assigned before the handler is
-                // attached, and the lambda captures it.
+                // The null check can never fail. The readout field is assigned before the handler
+                // is attached.
                 if (delayReadout != null)
                     delayReadout.Text = $"{e.NewValue:F0} ms";
             };
@@ -260,7 +259,7 @@ namespace planet_tweaks
 
             // A 1 ms tick step allows every whole value from 2 to 80, including the 25 ms
             // fallback.
-            var rateSlider = new Slider
+            rateSlider = new Slider
             {
                 Minimum = 2,
                 Maximum = 80, // Shortened to 80ms overkill limit
@@ -272,7 +271,7 @@ namespace planet_tweaks
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            var rateReadout = new TextBlock
+            rateReadout = new TextBlock
             {
                 Text = $"{initRate} ms",
                 FontSize = 12,
@@ -312,11 +311,11 @@ namespace planet_tweaks
             };
             applyCustomBtn.Click += (s, e) =>
             {
-                // Both sliders are captured locals that are never null once assigned. The cast to
+                // Both slider fields are never null once assigned. The cast to
                 // int truncates, but snapping keeps the values whole. For example, the delay lands
                 // on 20, 30 … 400 and the rate on 2 … 80.
                 if (delaySlider != null && rateSlider != null)
-                    ApplyCustomSettings((int)delaySlider.Value, (int)rateSlider.Value);
+                    FilterKeysApplyBtn_Click(s, e);
             };
             customStack.Children.Add(applyCustomBtn);
 
@@ -324,9 +323,9 @@ namespace planet_tweaks
             stack.Children.Add(customBox);
 
             // Register Click events
-            compBtn.Click += (s, e) => ApplyCompetitiveSettings();
-            turboBtn.Click += (s, e) => ApplyTurboSettings();
-            disableBtn.Click += (s, e) => DisableFilterKeys();
+            compBtn.Click += FilterKeysCompBtn_Click;
+            turboBtn.Click += FilterKeysUltraBtn_Click;
+            disableBtn.Click += FilterKeysDisableBtn_Click;
 
             var infoLabel = new TextBlock
             {

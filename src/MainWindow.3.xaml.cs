@@ -118,22 +118,9 @@ namespace planet_tweaks
 
             bool snapOn = SnapTapService.Instance.Config.IsEnabled;
             PlaceInGrid(engGrid, CreateFeatureCard("⚡", "Snap Tap / SOCD Movement", "Instant A/D counter-strafe priority. Unhooks cleanly when turned OFF.", snapOn ? "HOOK ACTIVE" : "0.00ms OFF", snapOn, async () => {
-                // The new state comes from the live config, not the captured snapOn. This keeps
-                // quick repeated clicks consistent even if the page has not redrawn yet.
-                bool newState = !SnapTapService.Instance.Config.IsEnabled;
-                SnapTapService.Instance.Config.IsEnabled = newState;
-                SnapTapService.Instance.SaveConfig();
-                // The engine is always stopped first. Turning it off stops it, and turning it on
-                // restarts it instead of launching a second copy.
-                SnapTapService.Instance.StopEngine();
-                // The engine starts only if a Python executable is found. Otherwise IsEnabled is
-                // still saved as true, so the card reads HOOK ACTIVE with no engine running.
-                if (newState && SnapTapService.Instance.IsPythonAvailable(SnapTapService.Instance.ResolvePythonExePath())) {
-                    // The JSON config is written before launch so the engine starts with the
-                    // current settings.
-                    SnapTapService.Instance.WriteConfigJson();
-                    SnapTapService.Instance.LaunchEngine();
-                }
+                // The live config, not the captured snapOn, is handed on, so quick repeated clicks
+                // stay consistent even if the page has not redrawn yet.
+                await SnapTap_Click(SnapTapService.Instance.Config.IsEnabled);
                 // The page is cleared and redrawn so every card and the banner reflect the state
                 // that was just changed.
                 ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
@@ -141,8 +128,7 @@ namespace planet_tweaks
 
             bool remapOn = KeyboardManagerService.Instance.IsEnabled;
             PlaceInGrid(engGrid, CreateFeatureCard("⌨️", "Key & Media Remapper Hook", "Runs live key & media transport binds. Detaches hook when OFF.", remapOn ? "HOOK ACTIVE" : "0.00ms OFF", remapOn, async () => {
-                bool newState = !KeyboardManagerService.Instance.IsEnabled;
-                KeyboardManagerService.Instance.SetMasterEnabled(newState);
+                await KeyRemapper_Click(KeyboardManagerService.Instance.IsEnabled);
                 ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
             }, 1, null), 0, 1);
 

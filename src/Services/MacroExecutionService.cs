@@ -1,3 +1,5 @@
+using planet_tweaks.Infrastructure;
+
 namespace planet_tweaks.Services;
 
 /// <summary>
@@ -5,9 +7,18 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class MacroExecutionService
 {
-    public static MacroExecutionService Instance => throw new NotImplementedException();
+    private static readonly Lazy<MacroExecutionService> _lazy = new(() => new MacroExecutionService());
+    public static MacroExecutionService Instance => _lazy.Value;
 
-    public void EnsureHookStatePublic() => throw new NotImplementedException();
+    /// <summary>
+    /// Starts the input hooks when anything needs them (remaps, Snap Tap, crosshair hotkey,
+    /// tester, recording, panic key, macros), else lets them stop.
+    /// </summary>
+    public void EnsureHookStatePublic()
+    {
+        if (FastInputService.IsHookNeeded(out _)) FastInputService.StartHooks();
+        else FastInputService.StopHooksIfIdle();
+    }
 
     public bool IsEnabled
     {

@@ -99,14 +99,5 @@ namespace planet_tweaks.Services
             }
             catch { }
         }
-
-        // Called only by the old Snap Tap card in MainWindow.3.xaml.cs:123-136, which the
-        // "Keyboard input" join re-points to SnapTap_Click; these stubs go with that join.
-        public void SaveConfig() => throw new NotImplementedException();
-        public void StopEngine() => throw new NotImplementedException();
-        public bool IsPythonAvailable(string pythonExePath) => throw new NotImplementedException();
-        public string ResolvePythonExePath() => throw new NotImplementedException();
-        public void WriteConfigJson() => throw new NotImplementedException();
-        public void LaunchEngine() => throw new NotImplementedException();
     }
 }
