@@ -35,6 +35,9 @@ public partial class MainWindow : Window
     // Config is read. The status row built below therefore reflects the service as it is after
     // enabling.
     studio.crosshairService.Enable();
+    // The F10 hotkey arrives through the keyboard hook, so the hooks are re-balanced now that the
+    // service is on.
+    MacroExecutionService.Instance.EnsureHookStatePublic();
     this.appSettings.EnableCrosshairOverlay = true;
     // Holds a reference to the service's live Config. The setters and handlers change this object
     // directly instead of working on a copy.
