@@ -312,7 +312,7 @@ public partial class MainWindow : Window
                 Cursor = Cursors.Hand,
                 IsEnabled = supported
             };
-            revertBtn.Click += (sender, args) => RevertSingle(tweak);
+            revertBtn.Click += (sender, args) => RevertTweak_Click(tweak);
             rightPanel.Children.Add(revertBtn);
         }
         else
@@ -329,7 +329,8 @@ public partial class MainWindow : Window
                 Cursor = Cursors.Hand,
                 IsEnabled = supported
             };
-            applyBtn.Click += (sender, args) => ApplySingle(tweak);
+            applyBtn.DataContext = tweak;
+            applyBtn.Click += ApplyTweak;
             rightPanel.Children.Add(applyBtn);
         }
 
@@ -350,7 +351,7 @@ public partial class MainWindow : Window
             };
             // Hiding is offered only for unsupported tweaks; supported cards never get this
             // button.
-            deleteBtn.Click += (sender, args) => SoftDeleteUnsupportedTweak(tweak);
+            deleteBtn.Click += (sender, args) => OnDeleteTweak(tweak);
             rightPanel.Children.Add(deleteBtn);
         }
 

@@ -211,7 +211,7 @@ namespace planet_tweaks
                 VerticalAlignment = VerticalAlignment.Center
             };
             // This is a placeholder shown until the first scan completes.
-            var countBadgeText = new TextBlock
+            countBadgeText = new TextBlock
             {
                 Text = "⚡ Auditing Registry...",
                 FontSize = 10,
@@ -254,7 +254,7 @@ namespace planet_tweaks
                 Margin = new Thickness(0, 0, 8, 0), 
                 Cursor = Cursors.Hand 
             };
-            var rollbackAllBtn = new Button
+            rollbackAllBtn = new Button
             {
                 Content = "↩\uFE0F Rollback All to Windows Stock",
                 Background = (Brush)FindResource("SidebarBrush"),
@@ -273,17 +273,17 @@ namespace planet_tweaks
             actionCard.Child = actionPanel;
             ContentPanel.Children.Add(actionCard);
 
-            var listContainer = new StackPanel();
+            listContainer = new StackPanel();
             ContentPanel.Children.Add(listContainer);
 
             // The scan and rollback handlers are not disabled while running. Repeated clicks can
             // start overlapping scans or rollbacks.
-            scanBtn.Click += async (s, e) => await ScanAndRenderAuditCardsAsync();
-            rollbackAllBtn.Click += async (s, e) => await RollbackAllOptimizationsAsync();
+            scanBtn.Click += async (s, e) => await RenderTweakInspectorViewAsync();
+            rollbackAllBtn.Click += RollbackAllBtn_Click;
 
             // This is awaited so the caller's task completes only after the first audit has been
             // rendered.
-            await ScanAndRenderAuditCardsAsync();
+            await RenderTweakInspectorViewAsync();
         }
     }
 }

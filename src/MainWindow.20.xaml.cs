@@ -307,7 +307,7 @@ namespace planet_tweaks
                 return;
             }
 
-            var result = await tweakManager.Undo(tweak);
+            var result = await tweakManager.Revert(tweak);
             ShowNotification(result.Success ? result.Message : (result.Error ?? "Operation failed"), result.Success);
             await RenderCategoryAsync(selectedCategory);
         }

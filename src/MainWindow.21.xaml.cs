@@ -61,11 +61,11 @@ public partial class MainWindow
         rollbackHoneBtn.Content = "Restoring...";
         var restoredCount = 0;
 
-        // Undo runs for every tweak in the group regardless of risk, so it also reverts tweaks
+        // Revert runs for every tweak in the group regardless of risk, so it also reverts tweaks
         // that the bulk apply skips.
         foreach (var tweak in honeTweaks)
         {
-            var result = await tweakManager.Undo(tweak);
+            var result = await tweakManager.Revert(tweak);
             if (result.Success) restoredCount++;
         }
 

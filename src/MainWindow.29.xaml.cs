@@ -249,7 +249,7 @@ namespace planet_tweaks
         {
             // A failed undo still rerenders the category, so the card shows whatever state the
             // registry is in now. If the result carries no error text, a generic message is shown.
-            var result = await tweakManager.Undo(tweak);
+            var result = await tweakManager.Revert(tweak);
             ShowNotification(result.Success ? result.Message : result.Error ?? "Operation failed", result.Success);
             await RenderCategoryAsync(selectedCategory);
         }

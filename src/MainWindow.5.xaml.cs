@@ -581,20 +581,9 @@ public partial class MainWindow : Window
                     Cursor = Cursors.Hand,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                // Unlike the restore-all handler, this one is synchronous. The save and the
-                // re-render are started without awaiting, so the navigation rebuild and the
-                // notification run before the save has finished.
-                restoreBtn.Click += (_, _) =>
-                {
-                    // Remove on a key that is already gone returns false and changes nothing, so a
-                    // second click before the redraw does no harm to the set.
-                    appSettings.DeletedTweaks.Remove(tweakKey);
-                    _ = appSettings.SaveAsync();
-                    BuildNavigation();
-                    ShowNotification($"↩️ Tweak '{title}' restored to '{category}'.", success: true);
-                    // The re-render drops this row because the key is no longer in DeletedTweaks.
-                    _ = RenderDeletedTabsAsync();
-                };
+                // The restorer removes every entry stored under the key or the title and awaits
+                // the save before rebuilding the sidebar and redrawing this list.
+                restoreBtn.Click += new DeletedTweakRestorer { title = title, category = category, matcher = matcher }.Restore_Click;
                 Grid.SetColumn(restoreBtn, 1);
                 rowGrid.Children.Add(restoreBtn);
 

@@ -225,9 +225,11 @@ public partial class MainWindow : Window
                         Cursor = Cursors.Hand
                     };
                     // Clearing the text and re-rendering drops out of search mode and returns to
-                    // the category that was selected before the search.
+                    // the category that was selected before the search; SelectNavigation puts back
+                    // its title and header, which search mode replaced.
                     clearSearchBtn.Click += async delegate
                     {
+                        SelectNavigation(selectedCategory);
                         SearchBox.Text = "";
                         await RenderCategoryAsync(selectedCategory);
                     };
@@ -272,7 +274,7 @@ public partial class MainWindow : Window
             // banner.
             if (category == "Hone Tweaks" || category.Contains("Hone Tweaks"))
             {
-                await RenderWindowsToolsAsync();
+                await RenderHoneTweaksAsync();
                 return;
             }
             if (category == "Planet Profiles")

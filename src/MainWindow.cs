@@ -185,11 +185,11 @@ public partial class MainWindow : Window
             calibBtn.Content = "⏳ Calibrating...";
             // Registry writes run on a pool thread so the UI stays responsive; everything after
             // the await resumes on the UI thread, where touching the button is allowed.
-            await Task.Run(() =>
+            string? calibrationError = await Task.Run(() =>
             {
-                // Any exception, such as denied access to HKLM without elevation, is swallowed.
-                // The success notification below is shown either way, so it does not prove the
-                // values were written.
+                // Each hive is written in its own try, so a denied HKLM write (no elevation) does
+                // not skip the HKCU values; the first error is reported instead of the success.
+                string? error = null;
                 try
                 {
                     // CreateSubKey opens the key if it exists and creates it otherwise; under HKLM
@@ -198,6 +198,10 @@ public partial class MainWindow : Window
                     // Written as a DWORD, the same value the watchdog card's header text reports
                     // as the queue target.
                     mouKey?.SetValue("MouseDataQueueSize", 0, RegistryValueKind.DWord);
+                }
+                catch (Exception ex) { error = ex.Message; }
+                try
+                {
                     // The mouse values below are stored as REG_SZ strings, not DWORDs, so they are
                     // written with RegistryValueKind.String.
                     using var mcKey = Registry.CurrentUser.CreateSubKey("Control Panel\\Mouse", true);
@@ -211,12 +215,16 @@ public partial class MainWindow : Window
                         mcKey.SetValue("MouseThreshold2", "0", RegistryValueKind.String);
                     }
                 }
-                catch { }
+                catch (Exception ex) { error ??= ex.Message; }
+                return error;
             });
             calibBtn.IsEnabled = true;
             calibBtn.Content = "🎯 1-Click 1:1 Mouse Calibration";
-            // Shown even when the write inside the try failed, because the exception never reaches
-            // this point.
+            if (calibrationError is not null)
+            {
+                ShowNotification($"Mouse calibration incomplete: {calibrationError}", false);
+                return;
+            }
             ShowNotification("✓ Mouse calibrated: MouseDataQueueSize = 0 (Zero-Delay) & Windows Sensitivity 10 (6/11 Raw 1:1)!", true);
         };
         btnPanel.Children.Add(calibBtn);

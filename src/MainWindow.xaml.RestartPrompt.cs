@@ -48,11 +48,11 @@ namespace planet_tweaks
         private async void ToggleTweak(System.Windows.Controls.CheckBox toggleSwitch, Border statusBadge, TextBlock statusText, Tweak tweak, System.Windows.Media.Color accent, Action refreshCounters)
         {
             toggleSwitch.IsEnabled = false;
-            // An indeterminate (null) check state counts as off, so it runs Undo.
+            // An indeterminate (null) check state counts as off, so it runs Revert.
             bool enable = toggleSwitch.IsChecked.GetValueOrDefault();
             OperationResult result = enable
                 ? await tweakManager.Apply(tweak)
-                : await tweakManager.Undo(tweak);
+                : await tweakManager.Revert(tweak);
             toggleSwitch.IsEnabled = true;
 
             if (result.Success)

@@ -27,7 +27,7 @@ public partial class MainWindow
             // on and undid successfully.
             if (check.IsChecked == true)
             {
-                var result = await tweakManager.Undo(tweak);
+                var result = await tweakManager.Revert(tweak);
                 // A failed undo leaves its toggle checked and its pill unchanged and is not
                 // counted.
                 if (result.Success)

@@ -30,7 +30,7 @@ namespace planet_tweaks
             ShowNotification($"✓ Successfully reverted {count} applied tweak(s) to stock Windows defaults!", true);
 
             // Rescans after rolling back so the health report shows the state after the revert.
-            await ScanAndRenderHealthReportAsync();
+            await RenderTweakInspectorViewAsync();
 
             rollbackAllBtn.IsEnabled = true;
             rollbackAllBtn.Content = "↩\uFE0F Rollback All to Windows Stock";

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace planet_tweaks.Domain;
@@ -9,10 +10,22 @@ public sealed class Tweak
 {
     public Tweak(string title, string description, string category, string risk, bool isSupported, string applyCmd, string undoCmd, string registryPath, bool requiresRestart, HardwareRequirement requirement)
     {
-        throw new NotImplementedException();
+        Title = title;
+        Description = description;
+        Category = category;
+        // "Advanced" and any unknown text are not RiskLevel names, so they fall back to High.
+        Risk = Enum.TryParse<RiskLevel>(risk, true, out var parsed) && Enum.IsDefined(parsed) ? parsed : RiskLevel.High;
+        IsSupported = isSupported;
+        ApplyCmd = applyCmd;
+        UndoCmd = undoCmd;
+        RegistryPath = registryPath;
+        RequiresRestart = requiresRestart;
+        Requirement = requirement;
+        Id = Regex.Replace(title.ToLowerInvariant(), "[^a-z0-9]+", "-");
     }
 
-    public string Id { get; init; } = string.Empty;
+    /// <summary>Defaults to the lower-case title with each non-alphanumeric run replaced by "-".</summary>
+    public string Id { get; init; }
     public string Title { get; }
     public string Description { get; }
     public string Category { get; }
@@ -46,7 +59,7 @@ public sealed class TweakDefinition
     public bool IsSupported { get; init; }
     public HardwareRequirement Requirement { get; init; } = HardwareRequirement.Any;
     public bool RequiresRestart { get; init; }
-    public string Title => throw new NotImplementedException();
+    public string Title => Name;
 
     // Live check: the registry value this definition sets.
     public string RegistryPath { get; init; } = string.Empty;

@@ -5,5 +5,14 @@ namespace planet_tweaks.Services;
 /// </summary>
 public static class NewFeatureBadgeService
 {
-    public static bool IsTweakNew(string title) => throw new NotImplementedException();
+    private static readonly HashSet<string> NewTitles = new(StringComparer.OrdinalIgnoreCase)
+    {
+        "Disable Windows Copilot",
+        "Disable Windows Recall Snapshot Tracking",
+        "Disable Background Raw Mouse Throttle (50Hz Cap)",
+        "Global Timer Resolution Requests (Windows 11)",
+        "Disable TCP Pacing (ExitLag Packet Flow)"
+    };
+
+    public static bool IsTweakNew(string title) => NewTitles.Contains(title);
 }

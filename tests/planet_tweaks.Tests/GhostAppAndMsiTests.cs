@@ -6,7 +6,7 @@ using Xunit;
 
 namespace planet_tweaks.Tests;
 
-internal sealed class FakeRegistry : IRegistryStore
+internal sealed class PathKeyedRegistry : IRegistryStore
 {
     public Dictionary<(string Path, string Name), object?> Values { get; } = new();
     public bool Throw { get; init; }
@@ -41,7 +41,7 @@ internal sealed class RecordingExecutor : ICommandExecutor
 public sealed class GhostAppServiceTests
 {
     private const string Services = @"SYSTEM\CurrentControlSet\Services\";
-    private readonly FakeRegistry registry = new();
+    private readonly PathKeyedRegistry registry = new();
     private readonly RecordingExecutor executor = new();
 
     public GhostAppServiceTests()
@@ -104,7 +104,7 @@ public sealed class MsiInterruptServiceTests
     [Fact]
     public void SetMsiModeWritesTheInterruptValues()
     {
-        var registry = new FakeRegistry();
+        var registry = new PathKeyedRegistry();
         var service = new MsiInterruptService(registry);
 
         Assert.True(service.SetMsiMode(Gpu, true, 3).Success);
@@ -120,7 +120,7 @@ public sealed class MsiInterruptServiceTests
     [Fact]
     public void SetMsiModeReturnsFalseWhenTheStoreThrows()
     {
-        var (success, message) = new MsiInterruptService(new FakeRegistry { Throw = true }).SetMsiMode(Gpu, true, 3);
+        var (success, message) = new MsiInterruptService(new PathKeyedRegistry { Throw = true }).SetMsiMode(Gpu, true, 3);
 
         Assert.False(success);
         Assert.Contains("denied", message);
