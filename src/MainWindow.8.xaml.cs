@@ -135,7 +135,7 @@ public partial class MainWindow : Window
             Margin = new Thickness(0, 0, 8, 8),
             Cursor = Cursors.Hand
         };
-        boostBtn.Click += async (_, _) => await ExecuteGodModeBoostAsync();
+        boostBtn.Click += async (_, _) => await PurgeMemory_Click(this, new RoutedEventArgs());
         actionsRow.Children.Add(boostBtn);
 
         // 1-Click Pre-Launch Routine Button
@@ -850,7 +850,7 @@ public partial class MainWindow : Window
                 Cursor = Cursors.Hand
             };
             // Profile buttons open a modal for the chosen profile instead of applying it at once.
-            btn.Click += async (_, _) => await OpenBoosterModalAsync(p.Profile);
+            btn.Click += (_, _) => ShowUptModal(p.Profile);
             Grid.SetColumn(btn, 1);
             cardGrid.Children.Add(btn);
 

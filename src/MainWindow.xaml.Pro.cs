@@ -19,7 +19,7 @@ namespace planet_tweaks
 
         private async void UptApply_Click(object sender, RoutedEventArgs e)
         {
-            // Nothing to apply until OpenUptModal has set a profile; the button can fire before
+            // Nothing to apply until ShowUptModal has set a profile; the button can fire before
             // that, so a null profile is a silent no-op.
             if (currentUptProfile == null) return;
 
@@ -237,7 +237,7 @@ namespace planet_tweaks
             };
             // AllInOne is opened through the same modal as every other pack, so it gets the same
             // tick-to-select, apply and revert flow.
-            masterButton.Click += (s, e) => OpenUptModal(OptimizationProfileType.AllInOne);
+            masterButton.Click += (s, e) => ShowUptModal(OptimizationProfileType.AllInOne);
             rightPanel.Children.Add(masterButton);
 
             flagshipGrid.Children.Add(rightPanel);
@@ -355,7 +355,7 @@ namespace planet_tweaks
                 // Copied to a local before the lambda so each button's handler holds its own pack
                 // type.
                 var targetType = pro.type;
-                packBtn.Click += (s, e) => OpenUptModal(targetType);
+                packBtn.Click += (s, e) => ShowUptModal(targetType);
                 proStack.Children.Add(packBtn);
 
                 proCard.Child = proStack;
@@ -452,7 +452,7 @@ namespace planet_tweaks
                 // Per-iteration local for the same reason as targetType above. It is declared
                 // inside the loop body, so it does not clash with the earlier loop's variable.
                 var targetType = dev.Item5;
-                devBtn.Click += (s, e) => OpenUptModal(targetType);
+                devBtn.Click += (s, e) => ShowUptModal(targetType);
                 // Button goes in the Auto column so the star column gives the description the
                 // remaining width to wrap in.
                 System.Windows.Controls.Grid.SetColumn(devBtn, 1);

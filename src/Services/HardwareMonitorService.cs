@@ -1,3 +1,7 @@
+using System.Diagnostics;
+using System.Management;
+using System.Runtime.InteropServices;
+
 namespace planet_tweaks.Services;
 
 /// <summary>
@@ -5,9 +9,30 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class HardwareMonitorService
 {
+    private readonly bool isNvidia;
+
+    /// <summary>
+    /// Reads the fixed GPU facts (VRAM, driver) once, then takes a first reading.
+    /// </summary>
     public HardwareMonitorService()
     {
-        throw new NotImplementedException();
+        try
+        {
+            using var searcher = new ManagementObjectSearcher("SELECT Name, AdapterRAM, DriverVersion FROM Win32_VideoController");
+            var controllers = searcher.Get().Cast<ManagementObject>().ToList();
+            // The NVIDIA adapter, when there is one, is the one whose temperature nvidia-smi reads.
+            var gpu = controllers.FirstOrDefault(c => (c["Name"]?.ToString() ?? "").Contains("NVIDIA", StringComparison.OrdinalIgnoreCase))
+                ?? controllers.FirstOrDefault();
+            if (gpu != null)
+            {
+                isNvidia = (gpu["Name"]?.ToString() ?? "").Contains("NVIDIA", StringComparison.OrdinalIgnoreCase);
+                GpuVramString = $"{Convert.ToDouble(gpu["AdapterRAM"] ?? 0) / 1024 / 1024 / 1024:0.#} GB";
+                GpuDriverVersion = gpu["DriverVersion"]?.ToString() ?? string.Empty;
+            }
+        }
+        catch { }
+
+        Refresh();
     }
 
     public double RamTotalGb { get; private set; }
@@ -19,5 +44,74 @@ public sealed class HardwareMonitorService
     public string GpuVramString { get; private set; } = string.Empty;
     public string GpuDriverVersion { get; private set; } = string.Empty;
 
-    public void Refresh() => throw new NotImplementedException();
+    /// <summary>
+    /// Each source is read in its own try, so a failed read keeps that value's last reading.
+    /// </summary>
+    public void Refresh()
+    {
+        try
+        {
+            var status = new MemoryOptimizerService.MEMORYSTATUSEX { dwLength = (uint)Marshal.SizeOf<MemoryOptimizerService.MEMORYSTATUSEX>() };
+            if (MemoryOptimizerService.GlobalMemoryStatusEx(ref status))
+            {
+                RamTotalGb = status.ullTotalPhys / 1024d / 1024 / 1024;
+                RamUsedGb = (status.ullTotalPhys - status.ullAvailPhys) / 1024d / 1024 / 1024;
+            }
+        }
+        catch { }
+
+        try
+        {
+            using var searcher = new ManagementObjectSearcher("SELECT PercentProcessorTime FROM Win32_PerfFormattedData_PerfOS_Processor WHERE Name='_Total'");
+            foreach (ManagementObject obj in searcher.Get())
+            {
+                CpuUsagePercent = Convert.ToDouble(obj["PercentProcessorTime"]);
+            }
+        }
+        catch { }
+
+        try
+        {
+            using var searcher = new ManagementObjectSearcher("SELECT CurrentClockSpeed FROM Win32_Processor");
+            foreach (ManagementObject obj in searcher.Get())
+            {
+                CpuClockSpeedGhz = Convert.ToDouble(obj["CurrentClockSpeed"]) / 1000.0;
+                break;
+            }
+        }
+        catch { }
+
+        try
+        {
+            // The thermal zone reports tenths of a kelvin and needs admin rights.
+            using var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature");
+            foreach (ManagementObject obj in searcher.Get())
+            {
+                CpuTempCelsius = Convert.ToDouble(obj["CurrentTemperature"]) / 10.0 - 273.15;
+                break;
+            }
+        }
+        catch { }
+
+        try
+        {
+            GpuTempCelsius = isNvidia ? ReadNvidiaTemperature() ?? GpuTempCelsius : 0;
+        }
+        catch { }
+    }
+
+    private static double? ReadNvidiaTemperature()
+    {
+        using var process = Process.Start(new ProcessStartInfo("nvidia-smi", "--query-gpu=temperature.gpu --format=csv,noheader,nounits")
+        {
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        });
+        if (process == null) return null;
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit(2000);
+        string firstLine = output.Split('\n', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault()?.Trim() ?? "";
+        return double.TryParse(firstLine, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double temp) ? temp : null;
+    }
 }

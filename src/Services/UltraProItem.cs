@@ -1,3 +1,5 @@
+using planet_tweaks.Domain;
+
 namespace planet_tweaks.Services;
 
 /// <summary>
@@ -5,10 +7,10 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed record UltraProItem(string Name, string Category, string Description, Domain.RiskLevel Risk, object? TweakObject, bool IsSupported)
 {
-    public string Title => throw new NotImplementedException();
-    public string RiskLevel => throw new NotImplementedException();
-    public bool Selected => throw new NotImplementedException();
-    public string? ApplyCmd => throw new NotImplementedException();
-    public string? UndoCmd => throw new NotImplementedException();
-    public string? RegistryPath => throw new NotImplementedException();
+    public string Title => Name;
+    public string RiskLevel => Risk.ToString();
+    public bool Selected => IsSupported;
+    public string? ApplyCmd => (TweakObject as Tweak)?.ApplyCmd;
+    public string? UndoCmd => (TweakObject as Tweak)?.UndoCmd;
+    public string? RegistryPath => (TweakObject as Tweak)?.RegistryPath ?? (TweakObject as TweakDefinition)?.RegistryPath;
 }

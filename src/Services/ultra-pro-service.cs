@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using planet_tweaks.TweakProviders;
 
 namespace planet_tweaks.Services;
 
@@ -14,9 +15,17 @@ public sealed record UltraProProfile(
     OptimizationProfileType ProfileType,
     IReadOnlyList<UltraProItem> Items)
 {
-    public string Subtitle => throw new NotImplementedException();
+    public string Subtitle => Summary;
 
-    public static Task<UltraProProfile?> GetOptimizedProfileAsync(HardwareProfile hardware, OptimizationProfileType profileType) => throw new NotImplementedException();
+    /// <summary>
+    /// The same pack built over the built-in catalogue, with no system snapshot; null when no
+    /// item of it is supported on this hardware.
+    /// </summary>
+    public static Task<UltraProProfile?> GetOptimizedProfileAsync(HardwareProfile hardware, OptimizationProfileType profileType) => Task.Run(() =>
+    {
+        var profile = UltraProTweaksService.BuildProfile(BuiltInTweakCatalog.CreateTweaks(hardware), BuiltInTweakCatalog.CreateDefinitions(hardware), hardware, profileType, null);
+        return profile.Items.Any(i => i.IsSupported) ? profile : null;
+    });
 }
 
 /// <summary>
