@@ -342,10 +342,10 @@ namespace planet_tweaks
                 // This implicit Border style is scoped to the save button's resources. It rounds
                 // Borders that pick up the implicit style inside this button only.
                 saveTagBtn.Resources.Add(typeof(Border), new Style(typeof(Border)) { Setters = { new Setter(Border.CornerRadiusProperty, new CornerRadius(7)) } });
-                saveTagBtn.Click += async (_, _) => await SaveGamerTagEdit();
+                saveTagBtn.Click += (_, _) => SaveGamerTag(tagBox, session);
                 // Enter in the box saves exactly like the button; both go through
-                // SaveGamerTagEdit.
-                tagBox.KeyDown += async (s, e) => { if (e.Key == System.Windows.Input.Key.Enter) await SaveGamerTagEdit(); };
+                // SaveGamerTag.
+                tagBox.KeyDown += (s, e) => GamerTagBox_KeyDown(e, tagBox, session);
                 Grid.SetColumn(saveTagBtn, 2);
                 tagGrid.Children.Add(saveTagBtn);
 
@@ -431,7 +431,7 @@ namespace planet_tweaks
                     Margin = new Thickness(0, 0, 8, 0),
                     Cursor = System.Windows.Input.Cursors.Hand
                 };
-                syncSupabaseBtn.Click += async (_, _) => await TestSupabaseConnectionAsync();
+                syncSupabaseBtn.Click += (_, _) => SyncCloudProfile(syncSupabaseBtn, session);
                 picUploadStack.Children.Add(syncSupabaseBtn);
 
                 if (session.IsLoggedIn)
@@ -1333,7 +1333,7 @@ namespace planet_tweaks
 
                     try
                     {
-                        await autoUpdateService.DownloadAndInstallAsync("https://release-hub.example/download/latest.exe", new Progress<AutoUpdateDownloadProgress>(p =>
+                        await autoUpdateService.DownloadAndInstallAsync($"{appSettings.UpdateServerUrl.TrimEnd('/')}/download/latest.exe", new Progress<AutoUpdateDownloadProgress>(p =>
                         {
                             // Invoke runs the label and bar updates on the window's dispatcher,
                             // whichever thread reports progress.
@@ -1361,6 +1361,11 @@ namespace planet_tweaks
                         uProgressCard.Dispatcher.Invoke(() =>
                         {
                             uProgressCard.Visibility = Visibility.Collapsed;
+                            // The choices come back so the check or the install can be retried.
+                            checkUpdatesBtn.IsEnabled = true;
+                            installUpdateBtn.IsEnabled = true;
+                            installUpdateBtn.Visibility = Visibility.Visible;
+                            installNovaBtn.Visibility = Visibility.Visible;
                             ShowNotification($"Classic update failed: {ex.Message}", false);
                         });
                     }
@@ -1382,7 +1387,7 @@ namespace planet_tweaks
                     {
                         // Same flow as the classic install above, with a different package URL and
                         // progress text.
-                        await autoUpdateService.DownloadAndInstallAsync("https://release-hub.example/download/nova.exe", new Progress<AutoUpdateDownloadProgress>(p =>
+                        await autoUpdateService.DownloadAndInstallAsync($"{appSettings.UpdateServerUrl.TrimEnd('/')}/download/nova.exe", new Progress<AutoUpdateDownloadProgress>(p =>
                         {
                             uProgressCard.Dispatcher.Invoke(() =>
                             {
@@ -1404,6 +1409,11 @@ namespace planet_tweaks
                         uProgressCard.Dispatcher.Invoke(() =>
                         {
                             uProgressCard.Visibility = Visibility.Collapsed;
+                            // The choices come back so the check or the install can be retried.
+                            checkUpdatesBtn.IsEnabled = true;
+                            installUpdateBtn.IsEnabled = true;
+                            installUpdateBtn.Visibility = Visibility.Visible;
+                            installNovaBtn.Visibility = Visibility.Visible;
                             ShowNotification($"Nova update failed: {ex.Message}", false);
                         });
                     }

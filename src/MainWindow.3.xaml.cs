@@ -91,7 +91,7 @@ namespace planet_tweaks
             };
             // Forwards to the same handler the lockdown action uses elsewhere. The banner button
             // has no logic of its own.
-            zeroRamButton.Click += (s, e) => ApplyPerformanceLockdown_Click(s, e);
+            zeroRamButton.Click += (s, e) => ZeroOverheadTrim_Click(s, e);
             
             Grid.SetColumn(zeroRamButton, 1);
             zeroGrid.Children.Add(zeroRamButton);
@@ -121,15 +121,15 @@ namespace planet_tweaks
                 // The live config, not the captured snapOn, is handed on, so quick repeated clicks
                 // stay consistent even if the page has not redrawn yet.
                 await SnapTap_Click(SnapTapService.Instance.Config.IsEnabled);
-                // The page is cleared and redrawn so every card and the banner reflect the state
-                // that was just changed.
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                // The page is redrawn with its header so every card and the banner reflect the
+                // state that was just changed.
+                RenderSettings();
             }, 0, null), 0, 0);
 
             bool remapOn = KeyboardManagerService.Instance.IsEnabled;
             PlaceInGrid(engGrid, CreateFeatureCard("⌨️", "Key & Media Remapper Hook", "Runs live key & media transport binds. Detaches hook when OFF.", remapOn ? "HOOK ACTIVE" : "0.00ms OFF", remapOn, async () => {
                 await KeyRemapper_Click(KeyboardManagerService.Instance.IsEnabled);
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 1, null), 0, 1);
 
             bool macroOn = appSettings.EnableMacroEngine;
@@ -138,17 +138,13 @@ namespace planet_tweaks
                 // the effect depends on wherever EnableMacroEngine is read.
                 appSettings.EnableMacroEngine = !appSettings.EnableMacroEngine;
                 await SaveAppSettingsAsync();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 0, null), 1, 0);
 
             bool crosshairOn = appSettings.EnableCrosshairOverlay;
             PlaceInGrid(engGrid, CreateFeatureCard("➕", "Custom Crosshair Overlay", "Click-through reticle overlay. Destroys window for 0% GPU when OFF.", crosshairOn ? "READY" : "0% GPU OFF", crosshairOn, async () => {
-                appSettings.EnableCrosshairOverlay = !appSettings.EnableCrosshairOverlay;
-                await SaveAppSettingsAsync();
-                // This runs after the save so Initialize receives settings that already have the
-                // overlay enabled. Turning it off only calls HideOverlay.
-                if (appSettings.EnableCrosshairOverlay) Services.CrosshairOverlayService.Instance.Initialize(appSettings); else Services.CrosshairOverlayService.Instance.HideOverlay();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                await ToggleCrosshairOverlay_Click();
+                RenderSettings();
             }, 1, null), 1, 1);
 
             bool hardwareOn = appSettings.EnableHardwareMonitoring;
@@ -158,7 +154,7 @@ namespace planet_tweaks
                 // ApplyMonitoringSettings runs after the flag changes, so polling follows the new
                 // value. The Game Booster toggle uses the same call.
                 ApplyMonitoringSettings();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 0, null), 2, 0);
 
             bool gameBoosterOn = appSettings.EnableGameBooster;
@@ -166,7 +162,7 @@ namespace planet_tweaks
                 appSettings.EnableGameBooster = !appSettings.EnableGameBooster;
                 await SaveAppSettingsAsync();
                 ApplyMonitoringSettings();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 1, null), 2, 1);
 
             ContentPanel.Children.Add(engGrid);
@@ -193,7 +189,7 @@ namespace planet_tweaks
                 // StartupService, and the LaunchAsAdmin setting is passed through unchanged.
                 bool newState = !Infrastructure.StartupService.IsEnabled();
                 Infrastructure.StartupService.SetEnabled(newState, appSettings.LaunchAsAdmin);
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 0, null), 0, 0);
 
             // A new button is made on every render and handed to the AI card as extra content. The
@@ -220,7 +216,7 @@ namespace planet_tweaks
                 appSettings.EnableAiAssistant = !appSettings.EnableAiAssistant;
                 await SaveAppSettingsAsync();
                 ApplyAiAssistantVisibilityState();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 1, manageSoftwareButton), 0, 1);
 
             bool voiceOn = appSettings.EnableVoiceAssistant;
@@ -229,28 +225,29 @@ namespace planet_tweaks
             PlaceInGrid(appGrid, CreateFeatureCard("🎙️", "Nova AI Voice Replies", "Speaks AI responses out loud when ON, or keeps chat 100% silent when OFF.", voiceOn ? "VOICE ON" : "SILENT", voiceOn, async () => {
                 appSettings.EnableVoiceAssistant = !appSettings.EnableVoiceAssistant;
                 await SaveAppSettingsAsync();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 0, null), 1, 0);
 
             bool screenshotOn = appSettings.AutoSaveScreenshots;
             PlaceInGrid(appGrid, CreateFeatureCard("📸", "PrtScn Screenshot Auto-Save", "Automatically saves PrintScreen captures to Pictures/Screenshots.", screenshotOn ? "ACTIVE" : "OFF", screenshotOn, async () => {
-                appSettings.AutoSaveScreenshots = !appSettings.AutoSaveScreenshots;
-                await SaveAppSettingsAsync();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                // The toggle also attaches or detaches the clipboard listener, so the change takes
+                // effect without a restart.
+                await ToggleAutoScreenshot_Click();
+                RenderSettings();
             }, 1, null), 1, 1);
 
             bool notifyOn = appSettings.EnableWindowsNotifications;
             PlaceInGrid(appGrid, CreateFeatureCard("🔔", "Outside Desktop Notifications", "Displays Windows toast alerts when Planet Tweaks is in the background.", notifyOn ? "ACTIVE" : "QUIET", notifyOn, async () => {
                 appSettings.EnableWindowsNotifications = !appSettings.EnableWindowsNotifications;
                 await SaveAppSettingsAsync();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 0, null), 2, 0);
 
             bool welcomeOn = appSettings.ShowWelcomeOnStartup;
             PlaceInGrid(appGrid, CreateFeatureCard("👋", "Startup Welcome Screen", "Shows the quick overview card when Planet Tweaks opens.", welcomeOn ? "SHOWN" : "SKIPPED", welcomeOn, async () => {
                 appSettings.ShowWelcomeOnStartup = !appSettings.ShowWelcomeOnStartup;
                 await SaveAppSettingsAsync();
-                ContentPanel.Children.Clear(); RenderRemodeledPerformanceEngines();
+                RenderSettings();
             }, 1, null), 2, 1);
 
             ContentPanel.Children.Add(appGrid);

@@ -136,12 +136,12 @@ namespace planet_tweaks
 
         private async void InstallUpdate_Click(object sender, RoutedEventArgs e)
         {
-            await InstallUpdateAsync(false);
+            await PerformInPlaceUpdateAsync(false);
         }
 
         private async void InstallNova_Click(object sender, RoutedEventArgs e)
         {
-            await InstallUpdateAsync(true);
+            await PerformInPlaceUpdateAsync(true);
         }
     }
 }

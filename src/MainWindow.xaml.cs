@@ -162,7 +162,7 @@ public partial class MainWindow : Window
 
     private bool _showAllRestorePoints = false;
     private bool isOwnerVaultUnlocked = false;
-    private string cachedVaultAllText = string.Empty;
+    private string? cachedVaultAllText;
     private MacroDefinition? recordingTargetMacro;
     private string? recordingTargetField;
     private bool isRecording;

@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using Microsoft.Win32;
+
 namespace planet_tweaks.Infrastructure;
 
 /// <summary>
@@ -5,7 +8,68 @@ namespace planet_tweaks.Infrastructure;
 /// </summary>
 public static class StartupService
 {
-    public static bool IsEnabled() => throw new NotImplementedException();
+    private const string RunKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Run";
+    private const string EntryName = "PlanetTweaks";
 
-    public static void SetEnabled(bool enabled, bool runAsAdmin) => throw new NotImplementedException();
+    /// <summary>True when either registration exists: the Run value or the scheduled task.</summary>
+    public static bool IsEnabled()
+    {
+        try
+        {
+            using var key = Registry.CurrentUser.OpenSubKey(RunKeyPath);
+            if (key?.GetValue(EntryName) != null) return true;
+        }
+        catch
+        {
+        }
+        return RunSchtasks($"/Query /TN {EntryName}") == 0;
+    }
+
+    /// <summary>
+    /// Removes both registrations, then, when enabled, adds one: an elevated logon task for admin
+    /// launches (a Run value cannot start elevated without a prompt), otherwise the Run value.
+    /// </summary>
+    public static void SetEnabled(bool enabled, bool runAsAdmin)
+    {
+        using (var key = Registry.CurrentUser.OpenSubKey(RunKeyPath, writable: true))
+        {
+            key?.DeleteValue(EntryName, throwOnMissingValue: false);
+        }
+        RunSchtasks($"/Delete /TN {EntryName} /F");
+        if (!enabled) return;
+
+        string exe = Environment.ProcessPath ?? Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty;
+        if (runAsAdmin)
+        {
+            RunSchtasks($"/Create /TN {EntryName} /TR \"\\\"{exe}\\\"\" /SC ONLOGON /RL HIGHEST /F");
+        }
+        else
+        {
+            using var key = Registry.CurrentUser.CreateSubKey(RunKeyPath);
+            key.SetValue(EntryName, $"\"{exe}\"", RegistryValueKind.String);
+        }
+    }
+
+    private static int RunSchtasks(string arguments)
+    {
+        try
+        {
+            using var process = Process.Start(new ProcessStartInfo("schtasks.exe", arguments)
+            {
+                CreateNoWindow = true,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            if (process == null) return -1;
+            process.StandardOutput.ReadToEnd();
+            process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            return process.ExitCode;
+        }
+        catch
+        {
+            return -1;
+        }
+    }
 }

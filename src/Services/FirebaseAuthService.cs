@@ -14,6 +14,12 @@ namespace planet_tweaks.Services
     {
         public const string SupabaseUrl = "https://cloud-backend.example";
         public const string SupabaseAnonKey = "YOUR_SUPABASE_ANON_KEY";
+
+        /// <summary>
+        /// The account backend the requests go to: the AccountBackendUrl setting, or SupabaseUrl when
+        /// it is blank.
+        /// </summary>
+        public static string BackendUrl => string.IsNullOrWhiteSpace(AppSettings.Instance.AccountBackendUrl) ? SupabaseUrl : AppSettings.Instance.AccountBackendUrl;
         
         [Obsolete("Migrated to Supabase Auth.")]
         public const string FirebaseApiKey = "";
@@ -339,7 +345,7 @@ namespace planet_tweaks.Services
                     return AuthResult.Fail("Password must be at least 6 characters long.");
                 }
 
-                string endpoint = $"{SupabaseUrl.TrimEnd('/')}/auth/v1/signup";
+                string endpoint = $"{BackendUrl.TrimEnd('/')}/auth/v1/signup";
                 var payload = new
                 {
                     email = email,
@@ -426,7 +432,7 @@ namespace planet_tweaks.Services
                     return AuthResult.Fail("Please enter your password.");
                 }
 
-                string endpoint = $"{SupabaseUrl.TrimEnd('/')}/auth/v1/token?grant_type=password";
+                string endpoint = $"{BackendUrl.TrimEnd('/')}/auth/v1/token?grant_type=password";
                 var payload = new
                 {
                     email = email,
@@ -534,7 +540,7 @@ namespace planet_tweaks.Services
         {
             try
             {
-                string endpoint = $"{SupabaseUrl.TrimEnd('/')}/auth/v1/recover";
+                string endpoint = $"{BackendUrl.TrimEnd('/')}/auth/v1/recover";
                 var payload = new { email = email.Trim() };
 
                 using var req = new HttpRequestMessage(HttpMethod.Post, endpoint);
@@ -924,7 +930,7 @@ namespace planet_tweaks.Services
         {
             try
             {
-                string endpoint = $"{SupabaseUrl.TrimEnd('/')}/auth/v1/user";
+                string endpoint = $"{BackendUrl.TrimEnd('/')}/auth/v1/user";
                 
                 var payload = new
                 {

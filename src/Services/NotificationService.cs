@@ -103,7 +103,7 @@ namespace planet_tweaks.Services
                         SendDesktopNotification(
                             "🧹 Planet Tweaks · Storage Optimizer",
                             $"🚀 Detected {junkMb:N0} MB of uncleaned shader caches & temp files. Click to purge junk and eliminate disk micro-stutters!",
-                            "Deep Cleaner");
+                            "Storage & Maintenance");
 
                         Settings.LastTempNotificationDate = DateTime.Now;
                         Settings.Save();
@@ -113,7 +113,7 @@ namespace planet_tweaks.Services
                         SendDesktopNotification(
                             "🧹 Planet Tweaks · Storage Optimizer",
                             $"⚠️ You haven't cleaned your temporary files in over a week ({junkMb:N0} MB junk). Click to optimize storage!",
-                            "Deep Cleaner");
+                            "Storage & Maintenance");
 
                         Settings.LastTempNotificationDate = DateTime.Now;
                         Settings.Save();
