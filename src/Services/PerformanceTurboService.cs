@@ -7,12 +7,25 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class PerformanceTurboService
 {
-    public static PerformanceTurboService Instance => throw new NotImplementedException();
+    private static readonly Lazy<PerformanceTurboService> lazy = new(() => new PerformanceTurboService(new CommandExecutor()));
+    public static PerformanceTurboService Instance => lazy.Value;
+
+    private readonly ICommandExecutor commandExecutor;
 
     public PerformanceTurboService(ICommandExecutor commandExecutor)
     {
-        throw new NotImplementedException();
+        this.commandExecutor = commandExecutor;
     }
 
-    public Task<bool> ApplyBrowserTurboAsync(string level) => throw new NotImplementedException();
+    /// <summary>
+    /// "max" sets TCP receive-window auto-tuning to normal, as the God Mode boost does; any other
+    /// level runs nothing and returns false.
+    /// </summary>
+    public async Task<bool> ApplyBrowserTurboAsync(string level)
+    {
+        if (level != "max") return false;
+
+        await commandExecutor.RunAsync("netsh", "int tcp set global autotuninglevel=normal");
+        return true;
+    }
 }

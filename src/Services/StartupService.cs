@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using planet_tweaks.Infrastructure;
 
 namespace planet_tweaks.Services;
@@ -7,12 +8,27 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class StartupService
 {
-    public static StartupService Instance => throw new NotImplementedException();
+    private const string WinlogonPath = @"Software\Microsoft\Windows NT\CurrentVersion\Winlogon";
+
+    private static readonly Lazy<StartupService> lazy = new(() => new StartupService(new RegistryStore()));
+    public static StartupService Instance => lazy.Value;
+
+    private readonly IRegistryStore registryStore;
 
     public StartupService(IRegistryStore registryStore)
     {
-        throw new NotImplementedException();
+        this.registryStore = registryStore;
     }
 
-    public bool ApplySettings(string mode) => throw new NotImplementedException();
+    /// <summary>
+    /// "auto" lets Windows reopen the user's restartable apps after sign-in; any other mode
+    /// writes nothing and returns false.
+    /// </summary>
+    public bool ApplySettings(string mode)
+    {
+        if (mode != "auto") return false;
+
+        registryStore.WriteCurrentUser(WinlogonPath, "RestartApps", 1, RegistryValueKind.DWord);
+        return true;
+    }
 }

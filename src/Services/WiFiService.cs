@@ -1,3 +1,5 @@
+using System.IO;
+using System.Security;
 using planet_tweaks.Infrastructure;
 
 namespace planet_tweaks.Services;
@@ -7,12 +9,69 @@ namespace planet_tweaks.Services;
 /// </summary>
 public sealed class WiFiService
 {
-    public static WiFiService Instance => throw new NotImplementedException();
+    private static readonly Lazy<WiFiService> lazy = new(() => new WiFiService(new CommandExecutor()));
+    public static WiFiService Instance => lazy.Value;
+
+    private readonly ICommandExecutor commandExecutor;
 
     public WiFiService(ICommandExecutor commandExecutor)
     {
-        throw new NotImplementedException();
+        this.commandExecutor = commandExecutor;
     }
 
-    public bool ConnectAndSaveProfile(string ssid, string key) => throw new NotImplementedException();
+    /// <summary>
+    /// Adds the network as a WLAN profile of the current user and connects to it. The profile
+    /// file holds the key in plain text, so it is deleted as soon as netsh has read it.
+    /// </summary>
+    public bool ConnectAndSaveProfile(string ssid, string key)
+    {
+        var profilePath = Path.Combine(Path.GetTempPath(), $"planet_wifi_{Guid.NewGuid():N}.xml");
+        try
+        {
+            File.WriteAllText(profilePath, BuildProfileXml(ssid, key));
+            commandExecutor.RunAsync("netsh", $"wlan add profile filename=\"{profilePath}\" user=current").GetAwaiter().GetResult();
+            commandExecutor.RunAsync("netsh", $"wlan connect name=\"{ssid}\"").GetAwaiter().GetResult();
+            return true;
+        }
+        finally
+        {
+            File.Delete(profilePath);
+        }
+    }
+
+    /// <summary>
+    /// WLAN profile XML for a WPA2-Personal (AES) network, with the SSID and key XML-escaped.
+    /// </summary>
+    public static string BuildProfileXml(string ssid, string key)
+    {
+        var name = SecurityElement.Escape(ssid);
+        var keyMaterial = SecurityElement.Escape(key);
+        return $"""
+            <?xml version="1.0"?>
+            <WLANProfile xmlns="http://www.microsoft.com/networking/WLAN/profile/v1">
+                <name>{name}</name>
+                <SSIDConfig>
+                    <SSID>
+                        <name>{name}</name>
+                    </SSID>
+                </SSIDConfig>
+                <connectionType>ESS</connectionType>
+                <connectionMode>auto</connectionMode>
+                <MSM>
+                    <security>
+                        <authEncryption>
+                            <authentication>WPA2PSK</authentication>
+                            <encryption>AES</encryption>
+                            <useOneX>false</useOneX>
+                        </authEncryption>
+                        <sharedKey>
+                            <keyType>passPhrase</keyType>
+                            <protected>false</protected>
+                            <keyMaterial>{keyMaterial}</keyMaterial>
+                        </sharedKey>
+                    </security>
+                </MSM>
+            </WLANProfile>
+            """;
+    }
 }
