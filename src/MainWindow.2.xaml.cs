@@ -136,7 +136,7 @@ public partial class MainWindow : Window
                 {
                     SaveCustomFfmpegPath(dlg.FileName);
                     var newCard = CreateClipCompressorHeroCard();
-                    ((StackPanel)this.FindName("svToolsStack")!).Children[0] = newCard;
+                    svToolsScroll().Children[0] = newCard;
                 }
             }
         };
@@ -365,6 +365,28 @@ public partial class MainWindow : Window
             Margin = new Thickness(0, 0, 10, 0),
             Cursor = System.Windows.Input.Cursors.Hand
         };
+
+        // The card's controls are handed to one panel object, whose handlers colour the preset
+        // pills and run the compression.
+        var panel = new ClipCompressorPanel
+        {
+            owner = this,
+            inputText = inputText,
+            outText = outText,
+            pill720 = pill720,
+            pill1080 = pill1080,
+            statusBlock = statusBlock,
+            compressBtn = compressBtn,
+            progressBar = progressBar
+        };
+
+        void SelectPreset(string preset)
+        {
+            _selectedClipResolution = preset == "1080" ? "1080p" : "720p";
+            panel.UpdateResolutionPills();
+        }
+
+        void RunOneClickCompress() => panel.Compress_Click(compressBtn, new RoutedEventArgs());
 
         pill720.Click += (s, e) => SelectPreset("720");
         pill1080.Click += (s, e) => SelectPreset("1080");
