@@ -92,6 +92,7 @@ public partial class MainWindow : Window
         }
 
         OpenStudioDrawer(initialMode);
+        UpdateBottomBarStatus();
     }
 
     public void ExitCustomizeMode()
