@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using planet_tweaks.Services;
 
 namespace planet_tweaks.Infrastructure;
@@ -7,16 +8,72 @@ namespace planet_tweaks.Infrastructure;
 /// </summary>
 public sealed class SpecSwitcherService
 {
-    public SpecSwitcherService(IRegistryStore registry)
+    // The same places SystemInformationService falls back to when no spoof is set.
+    private const string CpuKey = @"HARDWARE\DESCRIPTION\System\CentralProcessor\0";
+    private const string GpuKey = @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}\0000";
+    private const string SystemInfoKey = @"SYSTEM\CurrentControlSet\Control\SystemInformation";
+
+    private readonly IRegistryStore registry;
+
+    public SpecSwitcherService(IRegistryStore registry) => this.registry = registry;
+
+    /// <summary>
+    /// The values as Windows reports them now; a missing value reads as blank (or 0 MHz).
+    /// </summary>
+    public SpecValues ReadLive() => new(
+        ReadString(CpuKey, "ProcessorNameString"),
+        registry.Read(RegistryHive.LocalMachine, CpuKey, "~MHz") is int mhz ? mhz : 0,
+        ReadString(GpuKey, "DriverDesc"),
+        ReadString(SystemInfoKey, "SystemManufacturer"),
+        ReadString(SystemInfoKey, "SystemProductName"));
+
+    /// <summary>
+    /// Captures the originals once (before the first write), then writes every non-blank spoofed value.
+    /// </summary>
+    public void Apply(AppSettings s)
     {
-        throw new NotImplementedException();
+        var live = ReadLive();
+        if (string.IsNullOrWhiteSpace(s.OriginalCpuName)) s.OriginalCpuName = live.CpuName;
+        if (s.OriginalCpuMhz == 0) s.OriginalCpuMhz = live.CpuMhz;
+        if (string.IsNullOrWhiteSpace(s.OriginalGpuName)) s.OriginalGpuName = live.GpuName;
+        if (string.IsNullOrWhiteSpace(s.OriginalManufacturer)) s.OriginalManufacturer = live.Manufacturer;
+        if (string.IsNullOrWhiteSpace(s.OriginalModel)) s.OriginalModel = live.Model;
+
+        Write(s.SpoofedCpuName, s.SpoofedCpuMhz, s.SpoofedGpuName, s.SpoofedManufacturer, s.SpoofedModel);
+        s.SpecSpoofEnabled = true;
     }
 
-    public SpecValues ReadLive() => throw new NotImplementedException();
+    /// <summary>
+    /// Writes the captured originals back; blank ones are left as they are.
+    /// </summary>
+    public void Restore(AppSettings s)
+    {
+        Write(s.OriginalCpuName, s.OriginalCpuMhz, s.OriginalGpuName, s.OriginalManufacturer, s.OriginalModel);
+        s.SpecSpoofEnabled = false;
+    }
 
-    public void Apply(AppSettings s) => throw new NotImplementedException();
+    /// <summary>
+    /// Windows rebuilds the CPU key under HARDWARE at every boot, so an active spoof is written again at start.
+    /// </summary>
+    public void ReapplyOnStartup(AppSettings s)
+    {
+        if (s.SpecSpoofEnabled && s.AutoReapplySpecsOnStartup) Apply(s);
+    }
 
-    public void Restore(AppSettings s) => throw new NotImplementedException();
+    private void Write(string cpuName, int cpuMhz, string gpuName, string manufacturer, string model)
+    {
+        WriteString(CpuKey, "ProcessorNameString", cpuName);
+        if (cpuMhz > 0) registry.Write(RegistryHive.LocalMachine, CpuKey, "~MHz", cpuMhz, RegistryValueKind.DWord);
+        WriteString(GpuKey, "DriverDesc", gpuName);
+        WriteString(SystemInfoKey, "SystemManufacturer", manufacturer);
+        WriteString(SystemInfoKey, "SystemProductName", model);
+    }
 
-    public void ReapplyOnStartup(AppSettings s) => throw new NotImplementedException();
+    private void WriteString(string path, string name, string value)
+    {
+        if (!string.IsNullOrWhiteSpace(value)) registry.Write(RegistryHive.LocalMachine, path, name, value, RegistryValueKind.String);
+    }
+
+    private string ReadString(string path, string name)
+        => (registry.Read(RegistryHive.LocalMachine, path, name) as string)?.Trim() ?? string.Empty;
 }
