@@ -118,10 +118,10 @@ namespace planet_tweaks
             metricsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             metricsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var lastKeyCard = CreateMetricCard("LAST KEY PRESSED", out TextBlock keyReadout, "None", (System.Windows.Media.Brush)FindResource("AccentBrush"), 0);
-            var strokeCard = CreateMetricCard("TAP STROKE TIME", out TextBlock timeReadout, "0 ms", (System.Windows.Media.Brush)FindResource("TextPrimaryBrush"), 1);
-            var delayCard = CreateMetricCard("FIRST REPEAT DELAY", out TextBlock repeatDelayReadout, "--", (System.Windows.Media.Brush)FindResource("AccentBrush"), 2);
-            var freqCard = CreateMetricCard("REPEAT FREQUENCY", out TextBlock rateReadout, "--", (System.Windows.Media.Brush)FindResource("TextPrimaryBrush"), 3);
+            var lastKeyCard = CreateStatCard("LAST KEY PRESSED", out TextBlock keyReadout, "None", (System.Windows.Media.Brush)FindResource("AccentBrush"), 0);
+            var strokeCard = CreateStatCard("TAP STROKE TIME", out TextBlock timeReadout, "0 ms", (System.Windows.Media.Brush)FindResource("TextPrimaryBrush"), 1);
+            var delayCard = CreateStatCard("FIRST REPEAT DELAY", out TextBlock repeatDelayReadout, "--", (System.Windows.Media.Brush)FindResource("AccentBrush"), 2);
+            var freqCard = CreateStatCard("REPEAT FREQUENCY", out TextBlock rateReadout, "--", (System.Windows.Media.Brush)FindResource("TextPrimaryBrush"), 3);
 
             metricsGrid.Children.Add(lastKeyCard);
             metricsGrid.Children.Add(strokeCard);

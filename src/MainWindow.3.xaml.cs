@@ -134,10 +134,7 @@ namespace planet_tweaks
 
             bool macroOn = appSettings.EnableMacroEngine;
             PlaceInGrid(engGrid, CreateFeatureCard("🎯", "Native Macro Engine", "Powers Drag Edit, Elevator 90s & Edit Reset. Disposes hooks when OFF.", macroOn ? "READY" : "0.00ms OFF", macroOn, async () => {
-                // This only saves the flag. Nothing here starts or disposes the macro engine, so
-                // the effect depends on wherever EnableMacroEngine is read.
-                appSettings.EnableMacroEngine = !appSettings.EnableMacroEngine;
-                await SaveAppSettingsAsync();
+                await ToggleMacroEngine_Click();
                 RenderSettings();
             }, 0, null), 1, 0);
 
