@@ -111,8 +111,8 @@ public partial class MainWindow : Window
                 Multiselect = false
             };
 
-            // Without a native handle the dialog opens unowned, and the rebuilt card goes to the
-            // panel found by name instead.
+            // Without a native handle the dialog opens unowned; the rebuilt card goes to the same
+            // tools panel either way.
             if (win32WindowHandle != IntPtr.Zero)
             {
                 // With a native handle the dialog is owned by this window, so it opens modal in
