@@ -37,7 +37,7 @@ public partial class MainWindow : Window
         PageStatus.Text = "Debloat";
         PageCount.Text = string.Empty;
 
-        // Reads the installed package list through the cache. Passing force: false means a stale
+        // Reads the installed package list through the cache. Passing forceRefresh: false means a stale
         // list can be shown until the cache is marked dirty, which the Rescan button does before
         // it navigates back here.
         var installedPackages = await GetInstalledPackagesCachedAsync(forceRefresh: false);

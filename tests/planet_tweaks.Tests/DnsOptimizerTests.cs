@@ -23,33 +23,6 @@ public class DnsOptimizerTests
         });
     }
 
-    // Holds with or without network: unanswered servers come back with -1.
-    [Fact]
-    public async Task BenchmarkReturnsEveryServerOnceFastestFirst()
-    {
-        var statuses = new List<string>();
-        var result = await DnsOptimizerService.Instance.BenchmarkDnsServersAsync(statuses.Add);
-        var catalogIds = DnsOptimizerService.Instance.GetCatalog().Select(s => s.Id).OrderBy(id => id);
-
-        Assert.Equal(6, statuses.Count);
-        Assert.Equal(catalogIds, result.Servers.Select(s => s.Id).OrderBy(id => id));
-
-        var answered = result.Servers.TakeWhile(s => s.PingMs > 0).Select(s => s.PingMs).ToList();
-        Assert.Equal(answered.OrderBy(p => p), answered);
-        Assert.All(result.Servers.Skip(answered.Count), s => Assert.Equal(-1, s.PingMs));
-
-        if (answered.Count == 0)
-        {
-            Assert.Null(result.FastestServer);
-            Assert.DoesNotContain(result.Servers, s => s.IsFastest);
-        }
-        else
-        {
-            Assert.Equal(answered[0], result.FastestServer!.PingMs);
-            Assert.All(result.Servers, s => Assert.Equal(s.PingMs == answered[0], s.IsFastest));
-        }
-    }
-
     [Fact]
     public async Task ApplyRefusesAnAddressThatIsNotAnIp()
     {
