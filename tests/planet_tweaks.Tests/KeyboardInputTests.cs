@@ -206,6 +206,8 @@ public class KeyboardInputTests
         await KeyboardManagerService.Instance.ClearAllRemapsAsync();
         AppSettings.Instance.EnablePanicKey = false;
         CrosshairService.Instance.IsEnabled = false;
+        // A macro test run before this one may leave its demand set.
+        FastInputService.MacroHookDemand = FastInputService.MacroMouseDemand = false;
 
         Assert.False(FastInputService.IsHookNeeded(out bool mouse));
         Assert.False(mouse);
