@@ -43,6 +43,11 @@ public sealed class Tweak
     /// <summary>Null means the value is absent on stock Windows.</summary>
     public object? StockValue { get; init; }
     public RegistryValueKind ValueKind { get; init; } = RegistryValueKind.DWord;
+
+    // Optional live check of a command tweak: a read-only command, and the test of its output that
+    // tells whether the tweak is applied.
+    public string? CheckCmd { get; init; }
+    public Func<string, bool>? IsApplied { get; init; }
 }
 
 /// <summary>

@@ -26,7 +26,8 @@ public sealed class TweakInspectorService
 
     /// <summary>
     /// Reads each distinct live-check location once. A value is reported when it is present and
-    /// differs from stock; it is credited to Planet Tweaks only when it equals the applied value.
+    /// differs from stock; it is credited to Planet Tweaks only when it equals the applied value of
+    /// an entry at that location, and is named after that entry (else the first).
     /// </summary>
     public Task<TweakInspectionReport> ScanAppliedTweaksAsync(TweakManager tweakManager) => Task.Run(() =>
     {
@@ -36,12 +37,13 @@ public sealed class TweakInspectorService
             .Concat(tweakManager.Definitions
                 .Where(d => !string.IsNullOrWhiteSpace(d.RegistryValueName))
                 .Select(d => new LiveCheck(d.Name, d.Category, d.Description, d.RegistryPath, d.RegistryValueName!, d.AppliedValue, d.StockValue, d.ValueKind)))
-            .DistinctBy(c => (c.RegistryPath.ToUpperInvariant(), c.ValueName.ToUpperInvariant()))
+            .GroupBy(c => (c.RegistryPath.ToUpperInvariant(), c.ValueName.ToUpperInvariant()))
             .ToList();
 
         var detected = new List<DetectedTweak>();
-        foreach (var check in checks)
+        foreach (var location in checks)
         {
+            var check = location.First();
             var (hive, subKey) = TweakManager.SplitRegistryPath(check.RegistryPath);
             var stock = _operations.RegistryState(hive, subKey, check.ValueName, check.StockValue);
             // Error means the read failed; Enabled means the value equals stock; a null value is
@@ -49,13 +51,14 @@ public sealed class TweakInspectorService
             if (stock.Status != TweakStatus.Disabled || stock.Value is null)
                 continue;
 
-            var applied = _operations.RegistryState(hive, subKey, check.ValueName, check.AppliedValue).Status == TweakStatus.Enabled;
+            var applied = location.FirstOrDefault(c => _operations.RegistryState(hive, subKey, c.ValueName, c.AppliedValue).Status == TweakStatus.Enabled);
+            var entry = applied ?? check;
             detected.Add(new DetectedTweak
             {
-                Title = check.Title,
-                Category = check.Category,
-                Description = check.Description,
-                ProbableSource = applied ? "Planet Tweaks" : "Other tool / manual",
+                Title = entry.Title,
+                Category = entry.Category,
+                Description = entry.Description,
+                ProbableSource = applied is not null ? "Planet Tweaks" : "Other tool / manual",
                 RegistryPath = check.RegistryPath,
                 ValueName = check.ValueName,
                 DisplayCurrentValue = FormatValue(stock.Value),

@@ -39,10 +39,13 @@ public sealed class TweakManager
     }
 
     /// <summary>
-    /// Reads the live check of a tweak; a tweak without one cannot be observed and stays ready.
+    /// Reads the live check of a tweak (its check command, else its registry value); a tweak
+    /// without one cannot be observed and stays ready.
     /// </summary>
     public Task<TweakState> CheckStatus(Tweak tweak)
     {
+        if (!string.IsNullOrWhiteSpace(tweak.CheckCmd) && tweak.IsApplied is not null)
+            return _operations.CommandStateAsync("cmd.exe", "/d /c " + tweak.CheckCmd, tweak.IsApplied);
         if (string.IsNullOrWhiteSpace(tweak.RegistryValueName))
             return Task.FromResult(new TweakState(TweakStatus.Unknown, "Optimization Ready"));
         return ReadStateAsync(tweak.RegistryPath, tweak.RegistryValueName, tweak.AppliedValue);
@@ -114,7 +117,7 @@ public sealed class TweakManager
 
         try
         {
-            if (!string.IsNullOrWhiteSpace(tweak.RegistryValueName))
+            if (!string.IsNullOrWhiteSpace(tweak.RegistryValueName) || !string.IsNullOrWhiteSpace(tweak.CheckCmd))
                 return await _operations.RunAndVerifyAsync("cmd.exe", "/d /c " + command, () => CheckStatus(tweak), successMessage, expected);
 
             // Without a live check only the exit code can tell whether the command worked.

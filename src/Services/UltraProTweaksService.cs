@@ -176,8 +176,8 @@ public sealed class UltraProTweaksService
     }
 
     /// <summary>
-    /// Reverts each supported item: a Tweak through its undo command, a definition back to its
-    /// stock value.
+    /// Reverts each supported item: a Tweak through its undo command (one without, such as a
+    /// maintenance task, is left alone), a definition back to its stock value.
     /// </summary>
     public async Task<UltraProResult> RevertProfileAsync(UltraProProfile profile, TweakManager tweakManager, IProgress<(int idx, int total, string task)> progress, CancellationToken cancellationToken)
     {
@@ -194,6 +194,7 @@ public sealed class UltraProTweaksService
             OperationResult result;
             if (item.TweakObject is Tweak tweak)
             {
+                if (string.IsNullOrWhiteSpace(tweak.UndoCmd)) continue;
                 result = await tweakManager.Revert(tweak, cancellationToken);
             }
             else if (item.TweakObject is TweakDefinition definition)

@@ -126,6 +126,21 @@ public class DashboardProPacksTests
     }
 
     [Fact]
+    public async Task RevertLeavesTheMaintenanceItemOfAPackAlone()
+    {
+        var hw = Desktop();
+        var commands = new FakeCommands();
+        var manager = new TweakManager(new FakeRegistry(), commands, hw);
+        var snappy = new UltraProTweaksService().GenerateProfile(manager, Snapshot, hw, OptimizationProfileType.SnappyWindows);
+        Assert.Contains(snappy.Items, i => i.Name.Contains("TRIM"));
+
+        var result = await new UltraProTweaksService().RevertProfileAsync(snappy, manager, new RecordingProgress(), CancellationToken.None);
+
+        Assert.True(result.Success, result.Message);
+        Assert.DoesNotContain(commands.Calls, c => c.Args.Contains("defrag"));
+    }
+
+    [Fact]
     public void DiagnosticScoreCountsTheLiveAppliedTweaks()
     {
         var registry = new FakeRegistry();

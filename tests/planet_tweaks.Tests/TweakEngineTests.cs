@@ -40,18 +40,22 @@ internal sealed class FakeRegistry : IRegistryStore
     public void WriteCurrentUser(string path, string name, object? value, RegistryValueKind kind) => Write(RegistryHive.CurrentUser, path, name, value, kind);
 }
 
-/// <summary>Records each command and answers with a set result; OnRun lets a test play the command's effect.</summary>
+/// <summary>
+/// Records each command and answers with a set result; OnRun lets a test play the command's effect,
+/// Answer lets it answer each command by its arguments.
+/// </summary>
 internal sealed class FakeCommands : ICommandExecutor
 {
     public readonly List<(string File, string Arguments)> Runs = new();
     public CommandResult Result = new(0, string.Empty, string.Empty);
     public Action<string>? OnRun;
+    public Func<string, CommandResult>? Answer;
 
     public Task<CommandResult> RunAsync(string fileName, string arguments, CancellationToken cancellationToken = default)
     {
         Runs.Add((fileName, arguments));
         OnRun?.Invoke(arguments);
-        return Task.FromResult(Result);
+        return Task.FromResult(Answer?.Invoke(arguments) ?? Result);
     }
 }
 
@@ -181,6 +185,46 @@ public class TweakEngineTests
         Assert.True(result.Success, result.Error);
         Assert.Equal(("cmd.exe", "/d /c reg add x"), Assert.Single(_commands.Runs));
         Assert.Equal(TweakStatus.Enabled, (await _manager.CheckStatus(LiveTweak())).Status);
+    }
+
+    [Fact]
+    public async Task CommandTweaksReadEnabledAfterApplyAndDisabledAfterRevert()
+    {
+        // Every entry with an undo can be observed; only maintenance tasks (no undo) have no check.
+        Assert.All(_manager.Tweaks.Where(t => !string.IsNullOrEmpty(t.UndoCmd)), t => Assert.True(t.RegistryValueName is not null || t.CheckCmd is not null, t.Title));
+
+        // Windows as the commands see it: the TCP pacing profile and the core-parking AC index.
+        string pacing = "default";
+        int minCores = 10;
+        _commands.Answer = args =>
+        {
+            if (args.Contains("pacingprofile=")) pacing = args.Contains("=off") ? "off" : "default";
+            if (args.Contains("CPMINCORES ")) minCores = args.Contains("CPMINCORES 100") ? 100 : 10;
+            string output = args.Contains("show global") ? $"Receive-Side Scaling State : enabled\r\nPacing Profile : {pacing}\r\n"
+                : args.Contains("/qh") ? $"    Current AC Power Setting Index: 0x{minCores:x8}\r\n    Current DC Power Setting Index: 0x{minCores:x8}\r\n" : "";
+            return new CommandResult(0, output, "");
+        };
+
+        foreach (var title in new[] { "Disable TCP Pacing (ExitLag Packet Flow)", "Unpark All CPU Cores (CPU Core Parking Min 100%)" })
+        {
+            var tweak = _manager.Tweaks.Single(t => t.Title == title);
+            Assert.Equal(TweakStatus.Disabled, (await _manager.CheckStatus(tweak)).Status);
+            Assert.True((await _manager.Apply(tweak)).Success, title);
+            Assert.Equal(TweakStatus.Enabled, (await _manager.CheckStatus(tweak)).Status);
+            Assert.True((await _manager.Revert(tweak)).Success, title);
+            Assert.Equal(TweakStatus.Disabled, (await _manager.CheckStatus(tweak)).Status);
+        }
+    }
+
+    [Fact]
+    public void ServiceAndRunValueStepsCannotFailTheWriteBeforeThem()
+    {
+        // cmd gives a chain the exit code of its last step: a service step or the Run value delete
+        // runs only once the write succeeded, and then the chain ends with exit code 0.
+        var steps = _manager.Tweaks.SelectMany(t => new[] { t.ApplyCmd, t.UndoCmd })
+            .Where(c => c.Contains("sc stop") || c.Contains("sc start") || c.Contains(@"CurrentVersion\Run")).ToList();
+        Assert.Equal(6, steps.Count);
+        Assert.All(steps, c => Assert.Matches(@"^[^&]+ && \((sc (stop|start) \w+|reg delete .+ /v Spotify /f) & exit /b 0\)$", c));
     }
 
     [Fact]
@@ -365,13 +409,15 @@ public class TweakInspectorTests
         var throttle = ByValue("RawMouseThrottleDuration");      // absent on stock
         var copilot = _manager.Tweaks.Single(t => t.Title == "Disable Windows Copilot");
         _registry.Set(responsiveness.RegistryPath, "SystemResponsiveness", 20);
-        _registry.Set(priority.RegistryPath, "Win32PrioritySeparation", 0x26);
+        // 0x2A is the definition's value at the tweak's location: the entry is named after it.
+        _registry.Set(priority.RegistryPath, "Win32PrioritySeparation", 0x2A);
         _registry.Set(throttle.RegistryPath, "RawMouseThrottleDuration", 5);
 
         var report = await TweakInspectorService.Instance.ScanAppliedTweaksAsync(_manager);
 
         Assert.Equal(2, report.DetectedTweaks.Count);
-        Assert.Equal("Planet Tweaks", report.DetectedTweaks.Single(d => d.ValueName == "Win32PrioritySeparation").ProbableSource);
+        var separation = report.DetectedTweaks.Single(d => d.ValueName == "Win32PrioritySeparation");
+        Assert.Equal(("Win32 Priority Separation (Balanced FPS 0x2A)", "Planet Tweaks"), (separation.Title, separation.ProbableSource));
         Assert.Equal("Other tool / manual", report.DetectedTweaks.Single(d => d.ValueName == "RawMouseThrottleDuration").ProbableSource);
         Assert.DoesNotContain(report.DetectedTweaks, d => d.ValueName == copilot.RegistryValueName);
         int locations = _manager.Tweaks.Select(t => (t.RegistryPath, t.RegistryValueName)).Concat(_manager.Definitions.Select(d => (d.RegistryPath, d.RegistryValueName)))
