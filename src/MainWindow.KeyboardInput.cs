@@ -129,7 +129,12 @@ public partial class MainWindow
                 return;
             }
             await kms.AddRemapAsync(from, to, "", mode);
-            ShowNotification(mode == RemapMode.Kernel ? $"🧬 {from} ➜ {to} written to the Scancode Map; restart to apply." : $"⌨️ {from} ➜ {to} active.", true);
+            // The service reads the Scancode Map back after writing it (directly or through the
+            // elevated reg.exe), so an empty map means neither write took.
+            if (mode == RemapMode.Kernel && !kms.HasKernelRemaps)
+                ShowNotification($"{from} ➜ {to} was not written to the Scancode Map: administrator rights are needed.", false);
+            else
+                ShowNotification(mode == RemapMode.Kernel ? $"🧬 {from} ➜ {to} written to the Scancode Map; restart to apply." : $"⌨️ {from} ➜ {to} active.", true);
             await RenderKeyboardManagerAsync();
         };
         formRow.Children.Add(new TextBlock { Text = "From:", VerticalAlignment = VerticalAlignment.Center, Foreground = (Brush)FindResource("TextSecondaryBrush"), Margin = new Thickness(0, 0, 6, 6) });

@@ -32,7 +32,7 @@ public partial class MainWindow
         {
             var tag = FirebaseAuthService.Instance.CurrentSession.GamerTag;
             // The service keeps one file per name, so the minute stamp keeps saves apart.
-            var name = $"{(string.IsNullOrWhiteSpace(tag) ? "PlanetGamer" : tag)} Setup {DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)}";
+            var name = $"{(string.IsNullOrWhiteSpace(tag) ? "PlanetGamer" : tag)} Setup {DateTime.Now.ToString("yyyy-MM-dd HH-mm", CultureInfo.InvariantCulture)}";
             var profile = ProfileManagerService.Instance.CreateProfileFromCurrentSystem(name, "", tweakManager, macroManager, themeManager, appSettings);
             await ProfileManagerService.Instance.SaveToLocalProfilesAsync(profile);
             ShowNotification($"💾 Saved '{profile.Name}' ({profile.AppliedTweakTitles.Count} tweaks, {profile.Macros.Count} macros)", true);

@@ -22,12 +22,13 @@ public static class StartupService
         catch
         {
         }
-        return RunSchtasks($"/Query /TN {EntryName}") == 0;
+        return RunSchtasks($"/Query /TN {EntryName}").ExitCode == 0;
     }
 
     /// <summary>
     /// Removes both registrations, then, when enabled, adds one: an elevated logon task for admin
     /// launches (a Run value cannot start elevated without a prompt), otherwise the Run value.
+    /// Throws with schtasks' reason when the task is not created (it needs elevation).
     /// </summary>
     public static void SetEnabled(bool enabled, bool runAsAdmin)
     {
@@ -41,7 +42,9 @@ public static class StartupService
         string exe = Environment.ProcessPath ?? Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty;
         if (runAsAdmin)
         {
-            RunSchtasks($"/Create /TN {EntryName} /TR \"\\\"{exe}\\\"\" /SC ONLOGON /RL HIGHEST /F");
+            var (exitCode, error) = RunSchtasks($"/Create /TN {EntryName} /TR \"\\\"{exe}\\\"\" /SC ONLOGON /RL HIGHEST /F");
+            if (exitCode != 0)
+                throw new InvalidOperationException($"The logon task was not created: {(string.IsNullOrWhiteSpace(error) ? $"schtasks exit code {exitCode}" : error.Trim())}");
         }
         else
         {
@@ -50,7 +53,7 @@ public static class StartupService
         }
     }
 
-    private static int RunSchtasks(string arguments)
+    private static (int ExitCode, string Error) RunSchtasks(string arguments)
     {
         try
         {
@@ -61,15 +64,15 @@ public static class StartupService
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            if (process == null) return -1;
+            if (process == null) return (-1, string.Empty);
             process.StandardOutput.ReadToEnd();
-            process.StandardError.ReadToEnd();
+            var error = process.StandardError.ReadToEnd();
             process.WaitForExit();
-            return process.ExitCode;
+            return (process.ExitCode, error);
         }
-        catch
+        catch (Exception ex)
         {
-            return -1;
+            return (-1, ex.Message);
         }
     }
 }

@@ -62,7 +62,8 @@ public static class GhostAppService
     }
 
     /// <summary>
-    /// Freezes every app the scan finds in the RunningGhost state and returns how many.
+    /// Freezes every app the scan finds in the RunningGhost state and returns how many froze; an
+    /// app that sc.exe refuses (no elevation) or whose process cannot be ended is passed over.
     /// </summary>
     public static async Task<int> FreezeAllDetectedAsync()
     {
@@ -70,8 +71,14 @@ public static class GhostAppService
         foreach (var status in await ScanGhostAppsAsync())
         {
             if (status.State != GhostAppState.RunningGhost) continue;
-            await FreezeAppAsync(status.Definition);
-            count++;
+            try
+            {
+                await FreezeAppAsync(status.Definition);
+                count++;
+            }
+            catch (Exception ex) when (ex is InvalidOperationException or System.ComponentModel.Win32Exception)
+            {
+            }
         }
         return count;
     }

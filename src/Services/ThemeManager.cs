@@ -89,7 +89,6 @@ public sealed class ThemeManager
         resources["TextBrush"] = Solid(p.TextPrimaryColor);
         resources["TextSecondaryBrush"] = Solid(p.TextSecondaryColor);
         resources["MutedBrush"] = Solid(p.MutedColor);
-        resources["ScrollThumbBrush"] = Solid(p.ThumbColor);
 
         if (settings.SelectedThemeId != currentTheme.Id)
         {

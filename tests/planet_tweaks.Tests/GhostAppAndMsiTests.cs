@@ -75,6 +75,15 @@ public sealed class GhostAppServiceTests
     }
 
     [Fact]
+    public async Task FreezeAllPassesOverAnAppThatScRefuses()
+    {
+        // Exit code 5: access denied, as without elevation.
+        ServicePatcherService.Executor = new RecordingExecutor { ExitCode = 5 };
+
+        Assert.Equal(0, await GhostAppService.FreezeAllDetectedAsync());
+    }
+
+    [Fact]
     public async Task RestoreSetsAutomaticStart()
     {
         await GhostAppService.RestoreAppAsync(GhostAppDefinition.All.Single(d => d.Name == "TeamViewer"));
