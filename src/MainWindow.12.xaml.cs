@@ -239,11 +239,7 @@ public partial class MainWindow : Window
         });
 
         // Maintenance tasks (clean anytime)
-        var isMaintenance = tweak.Category == "Storage & Maintenance" && (string.IsNullOrWhiteSpace(tweak.UndoCmd)
-            || tweak.Title.StartsWith("Clear ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.StartsWith("Purge ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.StartsWith("Flush ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.Contains("TRIM", StringComparison.OrdinalIgnoreCase));
+        var isMaintenance = IsMaintenanceTweak(tweak);
 
         // Status label
         var statusText = new TextBlock
@@ -360,6 +356,16 @@ public partial class MainWindow : Window
 
         ContentPanel.Children.Add(cardBorder);
     }
+
+    /// <summary>
+    /// A maintenance task (a clean that can run again anytime): the tweak cards offer Clean in place
+    /// of Apply or Revert.
+    /// </summary>
+    private static bool IsMaintenanceTweak(Tweak tweak) => tweak.Category == "Storage & Maintenance" && (string.IsNullOrWhiteSpace(tweak.UndoCmd)
+        || tweak.Title.StartsWith("Clear ", StringComparison.OrdinalIgnoreCase)
+        || tweak.Title.StartsWith("Purge ", StringComparison.OrdinalIgnoreCase)
+        || tweak.Title.StartsWith("Flush ", StringComparison.OrdinalIgnoreCase)
+        || tweak.Title.Contains("TRIM", StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// Asks the user whether to restart after a tweak that needs one. Choosing No does nothing, so

@@ -237,33 +237,42 @@ public partial class MainWindow : Window
                 string cleanPat = app.PackagePattern.Trim('*');
                 if (installedPackages.Any(n => n.IndexOf(cleanPat, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
-                    try
-                    {
-                        // Single quotes are doubled because the pattern sits inside a
-                        // single-quoted PowerShell string.
-                        string escapedPat = app.PackagePattern.Replace("'", "''");
-                        // The current-user, all-users and provisioned copies are each removed, so
-                        // the app does not come back for new accounts. Errors are suppressed and
-                        // the script always exits with 0, so the result is not reported back.
-                        var psInfo = new ProcessStartInfo
-                        {
-                            FileName = "powershell.exe",
-                            Arguments = $"-NoProfile -NonInteractive -Command \"try {{ Get-AppxPackage '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -ErrorAction SilentlyContinue; " +
-                                        $"Get-AppxPackage -AllUsers '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -AllUsers -ErrorAction SilentlyContinue; " +
-                                        $"Get-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue | Where-Object {{ $_.DisplayName -like '{escapedPat}' }} | Remove-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue; exit 0 }} catch {{ exit 0 }}\"",
-                            UseShellExecute = false,
-                            CreateNoWindow = true
-                        };
-                        using (var p = Process.Start(psInfo))
-                        {
-                            // Waits at most 8 seconds for each package. If removal is still
-                            // running, the loop moves on and the process keeps going.
-                            p?.WaitForExit(8000);
-                        }
-                    }
-                    catch { }
+                    // Waits at most 8 seconds for each package. If removal is still
+                    // running, the loop moves on and the process keeps going.
+                    RunAppxRemoval(app.PackagePattern, 8000);
                 }
             }
+        }
+
+        /// <summary>
+        /// Removes the packages matching the wildcard pattern, waiting at most timeoutMs for the
+        /// command (-1 waits for its end).
+        /// </summary>
+        internal static void RunAppxRemoval(string packagePattern, int timeoutMs)
+        {
+            try
+            {
+                // Single quotes are doubled because the pattern sits inside a
+                // single-quoted PowerShell string.
+                string escapedPat = packagePattern.Replace("'", "''");
+                // The current-user, all-users and provisioned copies are each removed, so
+                // the app does not come back for new accounts. Errors are suppressed and
+                // the script always exits with 0, so the result is not reported back.
+                var psInfo = new ProcessStartInfo
+                {
+                    FileName = "powershell.exe",
+                    Arguments = $"-NoProfile -NonInteractive -Command \"try {{ Get-AppxPackage '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -ErrorAction SilentlyContinue; " +
+                                $"Get-AppxPackage -AllUsers '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -AllUsers -ErrorAction SilentlyContinue; " +
+                                $"Get-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue | Where-Object {{ $_.DisplayName -like '{escapedPat}' }} | Remove-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue; exit 0 }} catch {{ exit 0 }}\"",
+                    UseShellExecute = false,
+                    CreateNoWindow = true
+                };
+                using (var p = Process.Start(psInfo))
+                {
+                    p?.WaitForExit(timeoutMs);
+                }
+            }
+            catch { }
         }
 
         internal async void EdgeBtn_Click(object sender, RoutedEventArgs e)

@@ -96,7 +96,7 @@ namespace planet_tweaks
                     .ToList();
                 await Task.Run(() =>
                 {
-                    foreach (var pat in installed) RunAppxRemoval("*" + pat + "*", 8000);
+                    foreach (var pat in installed) DebloatTabState.RunAppxRemoval("*" + pat + "*", 8000);
                 });
             }
 
@@ -106,41 +106,12 @@ namespace planet_tweaks
         }
 
         /// <summary>
-        /// Removes the current-user, all-users and provisioned copies of the packages matching the
-        /// wildcard pattern, as DebloatTabState.PurgeRecommendedPackages does, waiting at most
-        /// timeoutMs (-1 waits for the end). Errors are suppressed, so nothing is reported back.
-        /// </summary>
-        private static void RunAppxRemoval(string wildcardPattern, int timeoutMs)
-        {
-            try
-            {
-                // Single quotes are doubled because the pattern sits inside a single-quoted
-                // PowerShell string.
-                string escapedPat = wildcardPattern.Replace("'", "''");
-                var psInfo = new ProcessStartInfo
-                {
-                    FileName = "powershell.exe",
-                    Arguments = $"-NoProfile -NonInteractive -Command \"try {{ Get-AppxPackage '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -ErrorAction SilentlyContinue; " +
-                                $"Get-AppxPackage -AllUsers '{escapedPat}' -ErrorAction SilentlyContinue | Remove-AppxPackage -AllUsers -ErrorAction SilentlyContinue; " +
-                                $"Get-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue | Where-Object {{ $_.DisplayName -like '{escapedPat}' }} | Remove-AppxProvisionedPackage -Online -ErrorAction SilentlyContinue; exit 0 }} catch {{ exit 0 }}\"",
-                    UseShellExecute = false,
-                    CreateNoWindow = true
-                };
-                using (var p = Process.Start(psInfo))
-                {
-                    p?.WaitForExit(timeoutMs);
-                }
-            }
-            catch { }
-        }
-
-        /// <summary>
         /// Removes one curated app (all three copies), waiting for the command to end, then redraws
         /// the page from a fresh scan so the app shows under "Cleaned & Removed".
         /// </summary>
         private async Task UninstallAppxPackageAsync(string packageName, string displayName)
         {
-            await Task.Run(() => RunAppxRemoval("*" + packageName + "*", -1));
+            await Task.Run(() => DebloatTabState.RunAppxRemoval("*" + packageName + "*", -1));
             _cachedInstalledPackages = null;
             ShowNotification($"🗑️ {displayName} removed", true);
             await RenderDebloatTabAsync();

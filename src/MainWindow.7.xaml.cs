@@ -397,17 +397,7 @@ public partial class MainWindow : Window
                 await RenderCustomizeTabsAsync();
                 return;
             }
-            // A tweak belongs to the category when either its raw category or its normalized
-            // category equals the normalized name.
-            IEnumerable<object> tweakMatches = tweakManager.Tweaks
-                .Where(tweak => !appSettings.DeletedTweaks.Any(d => d.Equals(tweak.Title, StringComparison.OrdinalIgnoreCase) || d.Equals(tweak.Id, StringComparison.OrdinalIgnoreCase)))
-                .Where(tweak => tweak.Category == category || NormalizeCategory(tweak.Category) == category)
-                .Select(tweak => (object)tweak);
-            IEnumerable<object> definitionMatches = tweakManager.Definitions
-                .Where(x => !appSettings.DeletedTweaks.Any(d => d.Equals(x.Name, StringComparison.OrdinalIgnoreCase) || d.Equals(x.Id, StringComparison.OrdinalIgnoreCase)))
-                .Where(x => x.Category == category || NormalizeCategory(x.Category) == category)
-                .Select(x => (object)x);
-            List<object> items = tweakMatches.Concat(definitionMatches).ToList();
+            List<object> items = GetCategoryEntries(category);
             int safeCount = 0;
             int appliedCount = 0;
             // Status is checked one entry at a time, with an await for each, so this loop grows
@@ -531,5 +521,20 @@ public partial class MainWindow : Window
             border.Child = stack;
             ContentPanel.Children.Add(border);
         }
+    }
+
+    private List<object> GetCategoryEntries(string category)
+    {
+        // A tweak belongs to the category when either its raw category or its normalized
+        // category equals the normalized name.
+        IEnumerable<object> tweakMatches = tweakManager.Tweaks
+            .Where(tweak => !appSettings.DeletedTweaks.Any(d => d.Equals(tweak.Title, StringComparison.OrdinalIgnoreCase) || d.Equals(tweak.Id, StringComparison.OrdinalIgnoreCase)))
+            .Where(tweak => tweak.Category == category || NormalizeCategory(tweak.Category) == category)
+            .Select(tweak => (object)tweak);
+        IEnumerable<object> definitionMatches = tweakManager.Definitions
+            .Where(x => !appSettings.DeletedTweaks.Any(d => d.Equals(x.Name, StringComparison.OrdinalIgnoreCase) || d.Equals(x.Id, StringComparison.OrdinalIgnoreCase)))
+            .Where(x => x.Category == category || NormalizeCategory(x.Category) == category)
+            .Select(x => (object)x);
+        return tweakMatches.Concat(definitionMatches).ToList();
     }
 }

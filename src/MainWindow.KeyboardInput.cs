@@ -48,7 +48,7 @@ public partial class MainWindow
         SectionSummary.Text = "Hook remaps act at once · Kernel remaps write the Scancode Map and act after a restart · FilterKeys calibration";
 
         // Status and master switch
-        var statusCard = NewKeyboardCard(kms.IsEnabled);
+        var statusCard = CreateMacroPageCard("", "", out var statusBody, kms.IsEnabled);
         var statusGrid = new Grid();
         statusGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         statusGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -84,12 +84,11 @@ public partial class MainWindow
         };
         Grid.SetColumn(masterSwitch, 1);
         statusGrid.Children.Add(masterSwitch);
-        statusCard.Child = statusGrid;
+        statusBody.Children.Add(statusGrid);
         ContentPanel.Children.Add(statusCard);
 
         // Add form
-        var addCard = NewKeyboardCard(false);
-        var addStack = new StackPanel();
+        var addCard = CreateMacroPageCard("", "", out var addStack);
         addStack.Children.Add(new TextBlock { Text = "Add Remap", FontSize = 14, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush"), Margin = new Thickness(0, 0, 0, 10) });
         var formRow = new WrapPanel();
         var fromBox = new TextBox { Width = 140, Padding = new Thickness(6, 4, 6, 4), VerticalContentAlignment = VerticalAlignment.Center, ToolTip = "Key or mouse button to remap" };
@@ -176,7 +175,6 @@ public partial class MainWindow
         };
         presetRow.Children.Add(clearBtn);
         addStack.Children.Add(presetRow);
-        addCard.Child = addStack;
         ContentPanel.Children.Add(addCard);
 
         // Remap list
@@ -186,7 +184,7 @@ public partial class MainWindow
         }
         foreach (var entry in entries)
         {
-            var row = NewKeyboardCard(entry.IsEnabled);
+            var row = CreateMacroPageCard("", "", out var rowBody, entry.IsEnabled);
             var rowGrid = new Grid();
             rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -230,23 +228,13 @@ public partial class MainWindow
             actions.Children.Add(deleteBtn);
             Grid.SetColumn(actions, 1);
             rowGrid.Children.Add(actions);
-            row.Child = rowGrid;
+            rowBody.Children.Add(rowGrid);
             ContentPanel.Children.Add(row);
         }
 
         ContentPanel.Children.Add(CreateFilterKeysCard());
         await Task.CompletedTask;
     }
-
-    private Border NewKeyboardCard(bool accent) => new()
-    {
-        Background = (Brush)FindResource("PanelBrush"),
-        BorderBrush = accent ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush"),
-        BorderThickness = new Thickness(1.2),
-        CornerRadius = new CornerRadius(14),
-        Padding = new Thickness(18, 14, 18, 14),
-        Margin = new Thickness(0, 0, 0, 12)
-    };
 
     private Button NewKeyboardButton(string label) => new()
     {
@@ -389,8 +377,7 @@ public partial class MainWindow
         };
 
         // Live tester
-        var testCard = NewKeyboardCard(false);
-        var testStack = new StackPanel();
+        var testCard = CreateMacroPageCard("", "", out var testStack);
         var testHeader = new Grid { Margin = new Thickness(0, 0, 0, 8) };
         testHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         testHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -413,13 +400,11 @@ public partial class MainWindow
         resetBtn.HorizontalAlignment = HorizontalAlignment.Left;
         resetBtn.Click += ctx.ResetTest;
         testStack.Children.Add(resetBtn);
-        testCard.Child = testStack;
         ContentPanel.Children.Add(testCard);
 
         // Reversible fix
         bool applied = fixSvc.IsFixApplied;
-        var fixCard = NewKeyboardCard(applied);
-        var fixStack = new StackPanel();
+        var fixCard = CreateMacroPageCard("", "", out var fixStack, applied);
         fixStack.Children.Add(new TextBlock { Text = "Key-Drop & Ghosting Fix", FontSize = 16, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush") });
         fixStack.Children.Add(new TextBlock
         {
@@ -439,7 +424,6 @@ public partial class MainWindow
         fixRow.Children.Add(ctx.applyFixBtn);
         fixRow.Children.Add(ctx.undoFixBtn);
         fixStack.Children.Add(fixRow);
-        fixCard.Child = fixStack;
         ContentPanel.Children.Add(fixCard);
 
         // The handler is kept in a field so CleanupAntiGhostingTester can remove the same delegate.

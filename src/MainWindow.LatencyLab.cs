@@ -215,7 +215,7 @@ public partial class MainWindow
         };
         body.Children.Add(pad);
 
-        var resetPeakBtn = CreateMacroButton("Reset Peak");
+        var resetPeakBtn = NewKeyboardButton("Reset Peak");
         resetPeakBtn.HorizontalAlignment = HorizontalAlignment.Left;
         resetPeakBtn.Margin = new Thickness(0, 8, 0, 0);
         resetPeakBtn.Click += (_, _) =>

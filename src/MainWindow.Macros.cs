@@ -13,12 +13,16 @@ public partial class MainWindow
     private Border? macroTesterCard;
 
     /// <summary>
-    /// A page card: title, description and a body the caller fills.
+    /// A page card: title and description (each left out when empty) and a body the caller fills;
+    /// an accent card has the accent border.
     /// </summary>
-    private Border CreateMacroPageCard(string title, string description, out StackPanel body)
+    private Border CreateMacroPageCard(string title, string description, out StackPanel body, bool accent = false)
     {
         body = new StackPanel();
-        body.Children.Add(new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush") });
+        if (!string.IsNullOrEmpty(title))
+        {
+            body.Children.Add(new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush") });
+        }
         if (!string.IsNullOrEmpty(description))
         {
             body.Children.Add(new TextBlock { Text = description, FontSize = 11.5, TextWrapping = TextWrapping.Wrap, Foreground = (Brush)FindResource("TextSecondaryBrush"), Margin = new Thickness(0, 2, 0, 10) });
@@ -26,29 +30,12 @@ public partial class MainWindow
         return new Border
         {
             Background = (Brush)FindResource("PanelBrush"),
-            BorderBrush = (Brush)FindResource("CardBorderBrush"),
+            BorderBrush = accent ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush"),
             BorderThickness = new Thickness(1.5),
             CornerRadius = new CornerRadius(16),
             Padding = new Thickness(22, 18, 22, 18),
             Margin = new Thickness(0, 0, 0, 14),
             Child = body
-        };
-    }
-
-    private Button CreateMacroButton(string text)
-    {
-        return new Button
-        {
-            Content = text,
-            Background = (Brush)FindResource("SidebarBrush"),
-            BorderBrush = (Brush)FindResource("CardBorderBrush"),
-            BorderThickness = new Thickness(1),
-            Foreground = (Brush)FindResource("TextPrimaryBrush"),
-            Padding = new Thickness(12, 5, 12, 5),
-            Margin = new Thickness(0, 0, 6, 0),
-            FontSize = 11,
-            Cursor = Cursors.Hand,
-            VerticalAlignment = VerticalAlignment.Center
         };
     }
 
@@ -85,13 +72,13 @@ public partial class MainWindow
             ? "Enabled macros run when their activation key is pressed. Turning the engine off halts every macro and releases held keys."
             : "The engine is off: no macro runs until it is turned on.", out var engineBody);
         var engineRow = new StackPanel { Orientation = Orientation.Horizontal };
-        var engineBtn = CreateMacroButton(engineOn ? "⏻ Turn Engine Off" : "⏻ Turn Engine On");
+        var engineBtn = NewKeyboardButton(engineOn ? "⏻ Turn Engine Off" : "⏻ Turn Engine On");
         engineBtn.Click += async (_, _) =>
         {
             await ToggleMacroEngine_Click();
             await RenderMacrosAsync();
         };
-        var reloadBtn = CreateMacroButton("↻ Reload");
+        var reloadBtn = NewKeyboardButton("↻ Reload");
         reloadBtn.Click += ReloadMacros_Click;
         engineRow.Children.Add(engineBtn);
         engineRow.Children.Add(reloadBtn);
@@ -114,7 +101,7 @@ public partial class MainWindow
         form.Children.Add(CreateMacroField("REPEAT COUNT", repeatBox));
         form.Children.Add(toggleBox);
         addBody.Children.Add(form);
-        var addBtn = CreateMacroButton("➕ Add Macro");
+        var addBtn = NewKeyboardButton("➕ Add Macro");
         addBtn.HorizontalAlignment = HorizontalAlignment.Left;
         addBtn.Click += async (_, _) =>
         {
@@ -163,7 +150,7 @@ public partial class MainWindow
     private StackPanel CreateKeyPickRow(TextBox keyBox)
     {
         var row = new StackPanel { Orientation = Orientation.Horizontal };
-        var pickBtn = CreateMacroButton("🎯");
+        var pickBtn = NewKeyboardButton("🎯");
         pickBtn.Margin = new Thickness(4, 0, 0, 0);
         pickBtn.Click += async (_, _) =>
         {
@@ -222,11 +209,11 @@ public partial class MainWindow
         grid.Children.Add(info);
 
         var actions = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
-        var activationBtn = CreateMacroButton("🎯 Activation");
+        var activationBtn = NewKeyboardButton("🎯 Activation");
         activationBtn.Click += (_, _) => StartMacroKeyRecording(macro, nameof(MacroDefinition.ActivationKey), activationBtn);
-        var actionBtn = CreateMacroButton("🎯 Action");
+        var actionBtn = NewKeyboardButton("🎯 Action");
         actionBtn.Click += (_, _) => StartMacroKeyRecording(macro, nameof(MacroDefinition.ActionKey), actionBtn);
-        var deleteBtn = CreateMacroButton("Delete");
+        var deleteBtn = NewKeyboardButton("Delete");
         deleteBtn.Foreground = (Brush)FindResource("ErrorBrush");
         deleteBtn.Click += async (_, _) =>
         {
@@ -336,7 +323,7 @@ public partial class MainWindow
         box.PreviewMouseUp += (_, ev) => { ev.Handled = true; AddLine(ev.ChangedButton.ToString(), false); };
         body.Children.Add(box);
 
-        var clearBtn = CreateMacroButton("Clear");
+        var clearBtn = NewKeyboardButton("Clear");
         clearBtn.HorizontalAlignment = HorizontalAlignment.Left;
         clearBtn.Margin = new Thickness(0, 8, 0, 0);
         clearBtn.Click += (_, _) =>

@@ -31,12 +31,7 @@ public partial class MainWindow
     {
         var state = await tweakManager.CheckStatus(tweak);
         bool applied = state.Status == TweakStatus.Enabled;
-        // The same maintenance rule as the full card in AddTemplateTweakCardAsync.
-        bool isMaintenance = tweak.Category == "Storage & Maintenance" && (string.IsNullOrWhiteSpace(tweak.UndoCmd)
-            || tweak.Title.StartsWith("Clear ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.StartsWith("Purge ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.StartsWith("Flush ", StringComparison.OrdinalIgnoreCase)
-            || tweak.Title.Contains("TRIM", StringComparison.OrdinalIgnoreCase));
+        bool isMaintenance = IsMaintenanceTweak(tweak);
 
         Button action;
         if (!tweak.IsSupported)
@@ -254,19 +249,6 @@ public partial class MainWindow
             Child = grid
         };
     }
-
-    /// <summary>
-    /// The entries RenderCategoryAsync lists for a category: not deleted, and the raw or
-    /// normalized category equal to the name.
-    /// </summary>
-    private List<object> GetCategoryEntries(string category) => tweakManager.Tweaks
-        .Where(tweak => !appSettings.DeletedTweaks.Any(d => d.Equals(tweak.Title, StringComparison.OrdinalIgnoreCase) || d.Equals(tweak.Id, StringComparison.OrdinalIgnoreCase)))
-        .Where(tweak => tweak.Category == category || NormalizeCategory(tweak.Category) == category)
-        .Select(tweak => (object)tweak)
-        .Concat(tweakManager.Definitions
-            .Where(x => !appSettings.DeletedTweaks.Any(d => d.Equals(x.Name, StringComparison.OrdinalIgnoreCase) || d.Equals(x.Id, StringComparison.OrdinalIgnoreCase)))
-            .Where(x => x.Category == category || NormalizeCategory(x.Category) == category))
-        .ToList();
 
     private async Task FinishCategoryBatchAsync(string label, string verb, int succeeded, int failed, bool needsRestart)
     {

@@ -132,7 +132,7 @@ public sealed class ThemeManager
         (byte)(top.G * amount + bottom.G * (1 - amount)),
         (byte)(top.B * amount + bottom.B * (1 - amount)));
 
-    private static bool TryParseColor(string? text, out Color color)
+    internal static bool TryParseColor(string? text, out Color color)
     {
         color = default;
         if (string.IsNullOrWhiteSpace(text)) return false;
