@@ -283,10 +283,9 @@ public partial class MainWindow : Window
             {
                 cleanNow.IsEnabled = false;
                 cleanNow.Content = "⚡ Running...";
-                // Apply is awaited without a try/catch, so an exception skips the notification and
-                // both refreshes and leaves the button stuck on "Running...".
-                await tweakManager.Apply(tweak);
-                ShowNotification($"{tweak.Title} maintenance clean executed!");
+                // Apply reports a failed command in its result, which the notification shows.
+                var result = await tweakManager.Apply(tweak);
+                ShowNotification(result.Success ? $"{tweak.Title} maintenance clean executed!" : (result.Error ?? "Operation failed"), result.Success);
                 // The dashboard is refreshed before the tabs, so both reflect the state after
                 // Apply.
                 await RefreshDashboardAsync();
@@ -831,8 +830,8 @@ public partial class MainWindow : Window
                     Foreground = (Brush)System.Windows.Media.Brushes.Black
                 };
                 // The group is a deferred grouping over profile.Items, so it is re-enumerated on
-                // each click. Items with no apply command are skipped and left out of the success
-                // count, but group.Count() still includes them.
+                // each click. Items with no apply command or no support are skipped and left out of
+                // the success count, but group.Count() still includes them.
                 activateCategoryBtn.Click += async (sender, e) =>
                 {
                     // The button stays disabled after the run, so each category can be activated
@@ -842,14 +841,12 @@ public partial class MainWindow : Window
                     int count = 0;
                     foreach (var item in group)
                     {
-                        if (string.IsNullOrWhiteSpace(item.ApplyCmd)) continue;
+                        if (string.IsNullOrWhiteSpace(item.ApplyCmd) || !item.IsSupported) continue;
                         try
                         {
                             // A temporary Tweak is built from the profile item with
-                            // HardwareRequirement.Any, so this path does not check whether
-                            // the item is supported.
-                            await tweakManager.Apply(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, true, item.ApplyCmd, item.UndoCmd ?? "", "", false, HardwareRequirement.Any));
-                            count++;
+                            // HardwareRequirement.Any; support was checked on the item above.
+                            if ((await tweakManager.Apply(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, true, item.ApplyCmd, item.UndoCmd ?? "", "", false, HardwareRequirement.Any))).Success) count++;
                         }
                         catch { }
                     }
@@ -878,12 +875,11 @@ public partial class MainWindow : Window
                     foreach (var item in group)
                     {
                         // The revert side mirrors activation: it skips items with no undo command,
-                        // and counts only the calls that do not throw.
+                        // and counts only the calls that report success.
                         if (string.IsNullOrWhiteSpace(item.UndoCmd)) continue;
                         try
                         {
-                            await tweakManager.Revert(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, false, item.ApplyCmd ?? "", item.UndoCmd, "", false, HardwareRequirement.Any));
-                            count++;
+                            if ((await tweakManager.Revert(new Tweak(item.Title, item.Description, item.Category ?? "System", item.RiskLevel, false, item.ApplyCmd ?? "", item.UndoCmd, "", false, HardwareRequirement.Any))).Success) count++;
                         }
                         catch { }
                     }

@@ -96,8 +96,8 @@ public partial class MainWindow : Window
         // Without this the stack would overlap the text in column 0.
         Grid.SetColumn(rightStack, 1);
 
-        // Placeholder text only; it is replaced the first time a toggle, apply-all or restore-all
-        // updates the counts, not by the initial render.
+        // Placeholder text only; the initial render replaces it once every status has been read,
+        // and each toggle, apply-all or restore-all updates it.
         var activeStatsText = new TextBlock
         {
             Text = "Scanning states...",
@@ -322,9 +322,8 @@ public partial class MainWindow : Window
             })
         };
 
-        // One entry per rendered card, not per distinct tweak. With every title found that is 19
-        // entries for 18 tweaks, so the counter reads out of 19. Apply-all and restore-all also
-        // act on the repeated tweak twice.
+        // One entry per rendered card; a tweak listed in two groups gets its card in the first
+        // only, so the counter and apply-all / restore-all see each tweak once.
         var allToggles = new List<(Tweak Tweak, CheckBox Toggle, TextBlock Status, Border StatusBadge, Color Color)>();
 
         // Shows checked / total switches in the page counter; the hero text is set by each action.
@@ -418,7 +417,7 @@ public partial class MainWindow : Window
                 // Titles must match Tweak.Title exactly. A title with no match is skipped
                 // silently, so a group can end up showing only its header.
                 var targetTweak = tweakManager.Tweaks.FirstOrDefault(x => x.Title == tweakTitle);
-                if (targetTweak != null) 
+                if (targetTweak != null && !allToggles.Any(x => x.Tweak == targetTweak))
                 {
                     // Checks run one at a time on the UI flow. Page build time grows with the
                     // number of tweaks.
@@ -531,16 +530,16 @@ public partial class MainWindow : Window
                         toggleSwitch.IsEnabled = false;
 
                         // Apply runs when the switch was turned on and Revert when it was turned
-                        // off. The switch is not moved back if the result fails.
+                        // off. On failure the switch goes back, so the badge and counts show the
+                        // state before the click.
                         OperationResult result = originalState ? await tweakManager.Apply(targetTweak) : await tweakManager.Revert(targetTweak);
-                        // The badge follows the requested state, not result.Success.
-                        UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, originalState);
+                        if (!result.Success) toggleSwitch.IsChecked = !originalState;
+                        UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, toggleSwitch.IsChecked == true);
                         UpdateCounters();
                         if (activeStatsText != null)
                         {
                             // The active count comes from the checkbox states, not from a fresh
-                            // status check. Duplicate cards for one tweak each count separately,
-                            // for example "5 / 19".
+                            // status check.
                             int active = allToggles.Count(t => t.Toggle.IsChecked == true);
                             activeStatsText.Text = $"🚀 {active} / {allToggles.Count} APP TWEAKS ACTIVE";
                             activeStatsText.Foreground = new SolidColorBrush(active > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
@@ -570,26 +569,29 @@ public partial class MainWindow : Window
             mainContainer.Children.Add(groupBorder);
         }
 
-        // Counters are refreshed once, after all cards exist. The hero text still shows its
-        // placeholder until the first action.
+        // Counters and the hero text are refreshed once, after all cards exist.
         UpdateCounters();
+        int activeAtRender = allToggles.Count(t => t.Toggle.IsChecked == true);
+        activeStatsText.Text = $"🚀 {activeAtRender} / {allToggles.Count} APP TWEAKS ACTIVE";
+        activeStatsText.Foreground = new SolidColorBrush(activeAtRender > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
 
         // This handler is attached after the loop, so allToggles is already complete when it runs.
-        // Apply results are ignored, and every switch is forced on whether or not its apply
-        // succeeded.
+        // A switch is turned on only when its apply succeeded; the last failure replaces the
+        // success text.
         applyAllBtn.Click += async (s, e) =>
         {
             SetBusy(true, t("APPLYING_ALL_OPTIMIZATIONS"));
+            string? failure = null;
             // Tweaks are applied one after another in render order, not in parallel. Each switch
             // is locked only while its own tweak runs.
             foreach (var entry in allToggles)
             {
                 entry.Toggle.IsEnabled = false;
-                await tweakManager.Apply(entry.Tweak);
+                var result = await tweakManager.Apply(entry.Tweak);
                 // Setting IsChecked from code does not raise Click, so this cannot re-enter the
                 // per-toggle handler.
-                entry.Toggle.IsChecked = true;
-                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, true);
+                if (result.Success) entry.Toggle.IsChecked = true; else failure = result.Message;
+                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, entry.Toggle.IsChecked == true);
                 entry.Toggle.IsEnabled = true;
             }
             UpdateCounters();
@@ -599,22 +601,22 @@ public partial class MainWindow : Window
                 activeStatsText.Text = $"🚀 {active} / {allToggles.Count} APP TWEAKS ACTIVE";
                 activeStatsText.Foreground = new SolidColorBrush(active > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
             }
-            SetBusy(false, t("ALL_OPTIMIZATIONS_APPLIED"));
+            SetBusy(false, failure ?? t("ALL_OPTIMIZATIONS_APPLIED"));
         };
 
-        // This mirrors apply-all. Revert results are ignored, and every switch is forced off
-        // whatever the outcome.
+        // This mirrors apply-all: a switch is turned off only when its revert succeeded.
         revertAllBtn.Click += async (s, e) =>
         {
             SetBusy(true, t("REVERTING_TO_STOCK"));
+            string? failure = null;
             foreach (var entry in allToggles)
             {
                 entry.Toggle.IsEnabled = false;
-                await tweakManager.Revert(entry.Tweak);
+                var result = await tweakManager.Revert(entry.Tweak);
                 // Setting IsChecked here does not raise Click either, so the per-toggle Revert is
                 // not run a second time.
-                entry.Toggle.IsChecked = false;
-                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, false);
+                if (result.Success) entry.Toggle.IsChecked = false; else failure = result.Message;
+                UpdateTweakStatusBadge(entry.StatusBadge, entry.Status, entry.Color, entry.Toggle.IsChecked == true);
                 entry.Toggle.IsEnabled = true;
             }
             UpdateCounters();
@@ -624,7 +626,7 @@ public partial class MainWindow : Window
                 activeStatsText.Text = $"🚀 {active} / {allToggles.Count} APP TWEAKS ACTIVE";
                 activeStatsText.Foreground = new SolidColorBrush(active > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
             }
-            SetBusy(false, t("ALL_OPTIMIZATIONS_REVERTED"));
+            SetBusy(false, failure ?? t("ALL_OPTIMIZATIONS_REVERTED"));
         };
 
         // This attaches the fully built page in a single step.
