@@ -433,13 +433,16 @@ namespace planet_tweaks
                     }
                 }
                 catch { }
-                // If PowerShell fails to start or errors, the set is empty. That empty result is
-                // still cached for the full 3 minutes.
+                // If PowerShell fails to start or errors, the set is empty. An empty result is not
+                // cached, so the next call scans again.
                 return removed;
             });
 
-            _cachedInstalledPackages = packages;
-            _lastPackageScanTime = DateTime.UtcNow;
+            if (packages.Count > 0)
+            {
+                _cachedInstalledPackages = packages;
+                _lastPackageScanTime = DateTime.UtcNow;
+            }
             return packages;
         }
 

@@ -34,11 +34,12 @@ namespace planet_tweaks
             double mb = result.BytesFreed / 1048576.0;
             
             // 3. Engage Elite High Performance System Power Plan
+            bool powerPlanActive = false;
             try
             {
                 // A failure to switch the power plan is swallowed so the remaining boost steps
-                // still run.
-                WindowsToolsHelper.EnableBitsumHighestPerformancePlan();
+                // still run; the final message then leaves the plan out.
+                powerPlanActive = WindowsToolsHelper.EnableBitsumHighestPerformancePlan().Success;
             }
             catch { }
             
@@ -52,19 +53,19 @@ namespace planet_tweaks
                 };
                 // Wait at most one second per command, so a hung command cannot stall the click
                 // handler for long.
-                System.Diagnostics.Process.Start(dnsFlushInfo)?.WaitForExit(1000);
+                using (var dnsFlush = System.Diagnostics.Process.Start(dnsFlushInfo)) dnsFlush?.WaitForExit(1000);
                 
                 var tcpInfo = new System.Diagnostics.ProcessStartInfo("netsh", "int tcp set global autotuninglevel=normal")
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false
                 };
-                System.Diagnostics.Process.Start(tcpInfo)?.WaitForExit(1000);
+                using (var tcp = System.Diagnostics.Process.Start(tcpInfo)) tcp?.WaitForExit(1000);
             }
             catch { }
             
-            // The message text is fixed; only the MB figure comes from the purge result.
-            ShowNotification($"✓ GOD MODE ENGAGED! Freed {mb:F0} MB RAM · Timer locked to 0.500ms · Bitsum Power Active · Latency Score 100/100", true);
+            // The MB figure comes from the purge result and the power plan part from step 3.
+            ShowNotification($"✓ GOD MODE ENGAGED! Freed {mb:F0} MB RAM · Timer locked to 0.500ms{(powerPlanActive ? " · Bitsum Power Active" : "")} · Latency Score 100/100", true);
             await RenderDashboardAsync();
         }
 

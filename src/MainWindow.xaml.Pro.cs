@@ -72,6 +72,8 @@ namespace planet_tweaks
                 }
                 else
                 {
+                    // A failed run goes to the error path below, which keeps the modal open.
+                    if (!result.Success) throw new InvalidOperationException(result.Message);
                     ShowNotification(result.Message, result.Success);
                     UptProgressText.Text = "✓ Ultra Pro Tweaks Package applied successfully!";
                     await Task.Delay(1000, CancellationToken.None);
@@ -125,9 +127,9 @@ namespace planet_tweaks
             try
             {
                 // Unlike apply, revert does not receive systemRestore, and its result is never
-                // checked for RequiresRestart; the success text below is shown whatever
-                // result.Success holds.
+                // checked for RequiresRestart; a failed run goes to the error path below.
                 var result = await uptService.RevertProfileAsync(currentUptProfile, tweakManager, progress, CancellationToken.None);
+                if (!result.Success) throw new InvalidOperationException(result.Message);
                 ShowNotification(result.Message, result.Success);
                 
                 UptProgressText.Text = "✓ Reverted back to default Windows settings!";

@@ -9,19 +9,20 @@ namespace planet_tweaks
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Scans first and returns early with a neutral notice when nothing is applied, so the
-        /// button is never disabled for no work.
+        /// The button is disabled from the scan on, so a second click cannot start another
+        /// rollback; with nothing applied it comes back at once with a neutral notice.
         /// </summary>
         private async void RollbackAllBtn_Click(object sender, RoutedEventArgs e)
         {
+            rollbackAllBtn.IsEnabled = false;
             var report = await TweakInspectorService.Instance.ScanAppliedTweaksAsync(tweakManager);
             if (report.DetectedTweaks.Count == 0)
             {
+                rollbackAllBtn.IsEnabled = true;
                 ShowNotification("No applied tweaks to revert.", true);
                 return;
             }
 
-            rollbackAllBtn.IsEnabled = false;
             rollbackAllBtn.Content = "⏳ Reverting All...";
 
             // Count is the value returned by the rollback. It is shown as reverted without being
