@@ -150,6 +150,8 @@ public partial class MainWindow : Window
         // Device enumeration runs on a worker thread so the header and buttons above stay
         // responsive; the await resumes on the UI thread before any cards are added.
         var devices = await Task.Run(() => msiService.ScanDevices());
+        // A later render or another page may have replaced this header while the scan ran.
+        if (!ContentPanel.Children.Contains(headerBorder)) return;
 
         // When the scan returns no devices, only the header and this notice are shown.
         if (devices.Count == 0)

@@ -1295,7 +1295,7 @@ namespace planet_tweaks
                         }
                         else
                         {
-                            checkUpdatesBtn.Content = "✓ Up to Date";
+                            checkUpdatesBtn.Content = status.latestTagName == "error" ? "Update Check Failed" : "✓ Up to Date";
                             // A latestTagName of "error" marks a failed check. In that case
                             // releaseNotes carries the failure text shown below.
                             notesTitleText.Text = status.latestTagName == "error" ? "Cloud Connection Failed" : "✓ You Are Up to Date!";

@@ -193,9 +193,9 @@ namespace planet_tweaks
             // The delay and rate read back from FilterKeysService are clamped before they reach
             // the sliders. A delay above 500 falls back to the 150 ms Competitive value, and a
             // rate above 100 falls back to 25 ms. Values between the slider maximum and these
-            // thresholds (401–500 delay, 81–100 rate) are not replaced here. The Slider clamps
-            // those to its own Maximum, so the readout can show the raw number while the thumb
-            // sits at the end.
+            // thresholds (401–500 delay, 81–100 rate), or below the minimum, are not replaced
+            // here. The Slider clamps those to its own range, and the readouts show the slider's
+            // value, so what is shown is what Apply writes.
             if (initRate > 100) initRate = 25;
 
             // DELAY SLIDER ROW
@@ -223,7 +223,7 @@ namespace planet_tweaks
 
             delayReadout = new TextBlock
             {
-                Text = $"{initDelay} ms",
+                Text = $"{delaySlider.Value:F0} ms",
                 FontSize = 12,
                 FontWeight = FontWeights.Bold,
                 Foreground = (Brush)FindResource("AccentBrush"),
@@ -273,7 +273,7 @@ namespace planet_tweaks
 
             rateReadout = new TextBlock
             {
-                Text = $"{initRate} ms",
+                Text = $"{rateSlider.Value:F0} ms",
                 FontSize = 12,
                 FontWeight = FontWeights.Bold,
                 Foreground = (Brush)FindResource("AccentBrush"),

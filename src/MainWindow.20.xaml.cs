@@ -204,9 +204,9 @@ namespace planet_tweaks
                     // very small divisor would show a spiked, meaningless rate.
                     if (seconds > 0.05)
                     {
-                        // Rate counts repeats after the second press, hence hitCount - 1. With 21
-                        // hits and 1.0 s since secondDownTick, this gives 20 Hz.
-                        double rateHz = (hitCount - 1) / seconds;
+                        // Rate counts the repeats after the first one (hit 2), hence hitCount - 2.
+                        // With 22 hits and 1.0 s since secondDownTick, this gives 20 Hz.
+                        double rateHz = (hitCount - 2) / seconds;
                         rateReadout.Text = $"{rateHz:0.0} Hz";
                     }
                 }

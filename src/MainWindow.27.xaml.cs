@@ -140,10 +140,16 @@ public partial class MainWindow : Window
                 // The file gets the JSON form, not the short clipboard code. The import dialog
                 // accepts .json for this reason.
                 string code = SetupCodeService.ExportJson(owner.macroManager, owner.appSettings, cbCrosshair.IsChecked == true, cbRemaps.IsChecked == true, cbMacros.IsChecked == true, cbTheme.IsChecked == true);
-                // If the write fails, the exception is not caught here, and no notification is
-                // shown.
-                File.WriteAllText(dlg.FileName, code);
-                owner.ShowNotification($"💾 Saved setup file to {Path.GetFileName(dlg.FileName)}!", true);
+                // A failed write, such as to a read-only or locked file, is reported instead.
+                try
+                {
+                    File.WriteAllText(dlg.FileName, code);
+                    owner.ShowNotification($"💾 Saved setup file to {Path.GetFileName(dlg.FileName)}!", true);
+                }
+                catch (Exception ex)
+                {
+                    owner.ShowNotification($"Could not save the setup file: {ex.Message}", false);
+                }
             }
         }
 

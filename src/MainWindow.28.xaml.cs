@@ -112,13 +112,17 @@ namespace planet_tweaks
             // key shows the network in the dialog but does not connect.
             if (!string.IsNullOrWhiteSpace(p.WiFiSsid) && !string.IsNullOrWhiteSpace(p.WiFiKey))
             {
-                // Runs on the UI thread, and any exception is swallowed, so a failed connection
-                // still ends with the success notification.
+                // Runs on the UI thread; a failed connection is reported and ends the apply
+                // without the success notification.
                 try 
                 {
                     Application.Current.Dispatcher.Invoke(() => WiFiService.Instance.ConnectAndSaveProfile(p.WiFiSsid, p.WiFiKey));
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    ShowNotification($"Wi-Fi settings were not applied: {ex.Message}", false);
+                    return;
+                }
             }
 
             ShowNotification("🎉 Profile file applied successfully!", true);

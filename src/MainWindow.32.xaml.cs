@@ -232,6 +232,8 @@ public partial class MainWindow : Window
         // The section header is added before this await, so it stays visible even when no profiles
         // are returned.
         var savedProfiles = await ProfileManagerService.Instance.GetLocalProfilesAsync();
+        // A later reload or another screen may have replaced this header while the list loaded.
+        if (!ContentPanel.Children.Contains(profRes)) return;
 
         // When the list is empty, a single guidance card is shown and the method returns early, so
         // the loop below never runs on an empty list.

@@ -220,20 +220,21 @@ namespace planet_tweaks
                     benchmarkBtn.Content = "🚀 SPEED TEST ALL DNS SERVERS";
                     ShowNotification("Parallel latency analysis finished successfully!", true);
                 }
-                catch
+                catch (Exception ex)
                 {
                     benchmarkBtn.Content = "🚀 SPEED TEST ALL DNS SERVERS";
+                    ShowNotification($"Benchmark failed: {ex.Message}", false);
                 }
             };
 
             restoreDhcpBtn.Click += async (s, e) =>
             {
                 // Resets the adapters to automatic (DHCP) DNS.
-                await Task.Run(() => DnsOptimizerService.RestoreDhcpDnsAsync());
+                var (success, msg) = await Task.Run(() => DnsOptimizerService.RestoreDhcpDnsAsync());
                 // Called after the change so the header shows the new setting; it is not awaited,
                 // so the notification below can appear first.
                 updateActiveDns();
-                Dispatcher.Invoke(() => ShowNotification("DNS reverted to default DHCP allocation successfully!", true));
+                Dispatcher.Invoke(() => ShowNotification(success ? "DNS reverted to default DHCP allocation successfully!" : msg, success));
             };
 
             flushBtn.Click += async (s, e) =>

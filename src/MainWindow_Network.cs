@@ -84,14 +84,19 @@ namespace planet_tweaks
         }
 
         /// <summary>
-        /// The label and rows are reset to DHCP even when the restore reports failure, because
-        /// success only picks the notification style.
+        /// The label and rows are reset to DHCP only when the restore reports success; a failure
+        /// leaves them showing the DNS that is still set.
         /// </summary>
         private async void RestoreDhcpBtn_Click(object sender, RoutedEventArgs e)
         {
             restoreDhcpBtn.IsEnabled = false;
             var (success, msg) = await DnsOptimizerService.RestoreDhcpDnsAsync();
             ShowNotification(msg, success);
+            if (!success)
+            {
+                restoreDhcpBtn.IsEnabled = true;
+                return;
+            }
 
             activeDnsText.Text = "Active DNS: DHCP Automatic";
             if (lastDnsBenchmarkResult != null)
