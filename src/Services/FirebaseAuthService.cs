@@ -607,7 +607,10 @@ namespace planet_tweaks.Services
                             var request = context.Request;
                             var response = context.Response;
 
-                            response.AddHeader("Access-Control-Allow-Origin", "*");
+                            // Only the sign-in page itself (served here, or by the login portal) may post the session.
+                            string origin = request.Headers["Origin"] ?? string.Empty;
+                            bool trustedOrigin = origin.Length == 0 || origin == loopbackUrl.TrimEnd('/') || origin == new Uri(webAuthUrl).GetLeftPart(UriPartial.Authority);
+                            if (origin.Length > 0 && trustedOrigin) response.AddHeader("Access-Control-Allow-Origin", origin);
                             response.AddHeader("Access-Control-Allow-Methods", "POST, GET, OPTIONS");
                             response.AddHeader("Access-Control-Allow-Headers", "Content-Type, Authorization");
                             response.AddHeader("Access-Control-Allow-Private-Network", "true");
@@ -641,6 +644,21 @@ namespace planet_tweaks.Services
                                 string email = root.TryGetProperty("email", out var j3) ? j3.GetString() ?? "" : "";
                                 string displayName = root.TryGetProperty("displayName", out var j4) ? j4.GetString() ?? "" : "";
                                 string localId = root.TryGetProperty("localId", out var j5) ? j5.GetString() ?? "" : "";
+
+                                // The token must be one the backend issued; the account it names is the identity.
+                                using var verifyReq = new HttpRequestMessage(HttpMethod.Get, $"{BackendUrl.TrimEnd('/')}/auth/v1/user");
+                                verifyReq.Headers.Add("apikey", SupabaseAnonKey);
+                                verifyReq.Headers.Add("Authorization", "Bearer " + idToken);
+                                using var verifyResp = trustedOrigin && idToken.Length > 0 ? await httpClient.SendAsync(verifyReq) : null;
+                                if (verifyResp?.IsSuccessStatusCode != true)
+                                {
+                                    response.StatusCode = 401;
+                                    response.OutputStream.Close();
+                                    continue;
+                                }
+                                using var userDoc = JsonDocument.Parse(await verifyResp.Content.ReadAsStringAsync());
+                                email = userDoc.RootElement.TryGetProperty("email", out var v1) ? v1.GetString() ?? "" : "";
+                                localId = userDoc.RootElement.TryGetProperty("id", out var v2) ? v2.GetString() ?? "" : "";
 
                                 string settingsTag = AppSettings.Instance.CustomGamerTag;
                                 string resolvedTag = !string.IsNullOrWhiteSpace(displayName) && !displayName.Equals("PlanetGamer", StringComparison.OrdinalIgnoreCase)

@@ -114,6 +114,40 @@ public class AccountCloudTests : IDisposable
     }
 
     [Fact]
+    public async Task GoogleCallbackTakesOnlyATokenTheBackendIssued()
+    {
+        var auth = FirebaseAuthService.Instance;
+        string email = NewEmail();
+        var signUp = await auth.SignUpAsync(email, "secret1", "Googler", "planet");
+        auth.SignOut();
+        // A script stands in for the browser opener, so the sign-in starts its local callback.
+        string bin = Path.Combine(TestEnvironment.DataHome, "bin");
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var signIn = auth.SignInWithGoogleBrowserAsync(cts.Token);
+            using var client = new HttpClient();
+            string Body(string token) => JsonSerializer.Serialize(new { idToken = token, email = "intruder@example.test", displayName = "Googler" });
+
+            using var forged = await client.PostAsync("http://127.0.0.1:51789/callback", new StringContent(Body("forged")));
+            Assert.Equal(HttpStatusCode.Unauthorized, forged.StatusCode);
+            using var real = await client.PostAsync("http://127.0.0.1:51789/callback", new StringContent(Body(signUp.Session.IdToken)));
+
+            Assert.True((await signIn).Success);
+            Assert.Equal(email, auth.CurrentSession.Email);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
+    [Fact]
     public async Task SyncStoresTheProfileRowThenUpdatesIt()
     {
         string email = NewEmail();
