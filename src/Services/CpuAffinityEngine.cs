@@ -105,7 +105,7 @@ public sealed class CpuAffinityEngine
                     }
 
                     // The CPU is hybrid when efficiency classes differ or when SMT and non-SMT cores are mixed.
-                    // P-Cores are the SMT cores of the highest efficiency class.
+                    // P-Cores are the cores of the highest efficiency class; with one class only, the SMT cores.
                     byte maxClass = coreEntries.Count > 0 ? coreEntries.Max(c => c.efficiencyClass) : (byte)0;
                     // With no entries both classes are zero, so hybrid detection falls to the
                     // SMT-mix test, which is also false when empty.
@@ -120,7 +120,7 @@ public sealed class CpuAffinityEngine
 
                         // On a non-hybrid CPU every core is treated as a P-Core, leaving eCores at
                         // zero and IsHybrid false.
-                        bool isPCore = isHybridDetected ? (efficiencyClass == maxClass && (flags & 1) != 0) : true;
+                        bool isPCore = isHybridDetected ? (efficiencyClass == maxClass && (maxClass > minClass || (flags & 1) != 0)) : true;
                         if (isPCore)
                         {
                             pCores++;
@@ -247,6 +247,7 @@ public sealed class CpuAffinityEngine
                         log.Add($"🎮 {p.ProcessName} -> P-Cores Locked (0x{targetMask:X}) + High Priority");
                     }
                     catch { }
+                    finally { p.Dispose(); }
                 }
             }
             catch { }
@@ -280,6 +281,7 @@ public sealed class CpuAffinityEngine
                             log.Add($"🛡\uFE0F {p.ProcessName} -> Confined to E-Cores (0x{topo.ECoreMask:X})");
                         }
                         catch { }
+                        finally { p.Dispose(); }
                     }
                 }
                 catch { }
