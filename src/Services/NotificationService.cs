@@ -178,8 +178,8 @@ namespace planet_tweaks.Services
             try
             {
                 var dirInfo = new DirectoryInfo(dirPath);
-                // Only top-level files are counted, so the total omits anything in subfolders.
-                foreach (var file in dirInfo.EnumerateFiles("*", SearchOption.TopDirectoryOnly))
+                // Files in subfolders count too; folders that cannot be read are passed over.
+                foreach (var file in dirInfo.EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 }))
                 {
                     // Per-file failure skips just that file and keeps summing the rest.
                     try { size += file.Length; } catch { }
