@@ -94,10 +94,16 @@ namespace planet_tweaks.Services
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                // A file that cannot be read or parsed now is kept for the user's presets; the
+                // defaults stand in without overwriting it.
+                SeedDefaultPresets();
+                return;
+            }
 
-            // Reached when the file is absent, empty, unreadable or invalid, which rewrites it
-            // with the default set.
+            // Reached when the file is absent or holds an empty list, which rewrites it with the
+            // default set.
             SeedDefaultPresets();
             SavePresets();
         }
@@ -323,14 +329,18 @@ namespace planet_tweaks.Services
 
         public void SaveConfigNow()
         {
-            try
+            // One write at a time: the debounced save runs on a pool thread beside the UI thread's saves.
+            lock (_saveLock)
             {
-                var dir = System.IO.Path.GetDirectoryName(ConfigPath);
-                if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
-                var json = JsonSerializer.Serialize(Config, new JsonSerializerOptions { WriteIndented = true });
-                System.IO.File.WriteAllText(ConfigPath, json);
+                try
+                {
+                    var dir = System.IO.Path.GetDirectoryName(ConfigPath);
+                    if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
+                    var json = JsonSerializer.Serialize(Config, new JsonSerializerOptions { WriteIndented = true });
+                    System.IO.File.WriteAllText(ConfigPath, json);
+                }
+                catch { }
             }
-            catch { }
         }
 
         public void Show()

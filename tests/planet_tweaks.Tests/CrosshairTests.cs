@@ -25,13 +25,16 @@ public class CrosshairTests
         Assert.Equal(6, Service.Presets.Count);
         Assert.True(File.Exists(PresetsFile));
 
-        foreach (string stored in new[] { "[]", "{ not json" })
-        {
-            File.WriteAllText(PresetsFile, stored);
-            Service.LoadPresets();
-            Assert.Equal(6, Service.Presets.Count);
-            Assert.Equal(6, JsonSerializer.Deserialize<List<planet_tweaks.Domain.CrosshairPreset>>(File.ReadAllText(PresetsFile))!.Count);
-        }
+        File.WriteAllText(PresetsFile, "[]");
+        Service.LoadPresets();
+        Assert.Equal(6, Service.Presets.Count);
+        Assert.Equal(6, JsonSerializer.Deserialize<List<planet_tweaks.Domain.CrosshairPreset>>(File.ReadAllText(PresetsFile))!.Count);
+
+        // A file it cannot parse, such as one left by an interrupted write, keeps the user's presets.
+        File.WriteAllText(PresetsFile, "{ not json");
+        Service.LoadPresets();
+        Assert.Equal(6, Service.Presets.Count);
+        Assert.Equal("{ not json", File.ReadAllText(PresetsFile));
     }
 
     [Fact]
