@@ -197,7 +197,7 @@ namespace planet_tweaks.Services
 
                 // PowerShell with execution policy bypass sets the DNS client addresses on all adapters that are up
                 string psScript = $"Get-NetAdapter | Where-Object {{ $_.Status -eq 'Up' }} | ForEach-Object {{ " +
-                                  $"  Set-DnsClientServerAddress -InterfaceAlias $_.Name -ServerAddresses ('{primaryAddress}','{secondaryAddress}') -ErrorAction SilentlyContinue " +
+                                  $"  Set-DnsClientServerAddress -InterfaceAlias $_.Name -ServerAddresses ('{primaryAddress}','{secondaryAddress}') -ErrorAction Stop " +
                                   $"\n}}; " +
                                   $"Clear-DnsClientCache; ipconfig /flushdns; exit 0";
 
@@ -211,17 +211,21 @@ namespace planet_tweaks.Services
                     RedirectStandardError = true
                 };
 
-                // Standard output and error are redirected but never read here, so the process
-                // must write little enough not to fill the pipe before exiting.
+                // The error text is read before waiting for exit; standard output holds only
+                // ipconfig's short answer, so neither pipe fills before the process exits.
                 using var proc = Process.Start(psi);
+                string error = proc == null ? "PowerShell did not start." : await proc.StandardError.ReadToEndAsync();
                 if (proc != null)
                 {
                     await proc.WaitForExitAsync();
                 }
 
-                // Success is reported whenever the process ran to exit, including when
-                // Process.Start returned null; per-adapter errors are silenced by SilentlyContinue
-                // and never read.
+                // A failed adapter change, as without administrator rights, stops the script with
+                // a non-zero exit code; its first error line is the reason shown.
+                if (proc == null || proc.ExitCode != 0)
+                {
+                    return (false, $"Failed to configure DNS: {error.Trim().Split('\n')[0].Trim()}");
+                }
                 return (true, $"✓ Successfully configured {serverName} ({primaryIp}, {secondaryIp}) on all active network adapters!");
             }
             catch (Exception ex)
@@ -238,7 +242,7 @@ namespace planet_tweaks.Services
             try
             {
                 string psScript = "Get-NetAdapter | Where-Object { $_.Status -eq 'Up' } | ForEach-Object { " +
-                                  "  Set-DnsClientServerAddress -InterfaceAlias $_.Name -ResetServerAddresses -ErrorAction SilentlyContinue " +
+                                  "  Set-DnsClientServerAddress -InterfaceAlias $_.Name -ResetServerAddresses -ErrorAction Stop " +
                                   "\n}; Clear-DnsClientCache; ipconfig /flushdns; exit 0";
 
                 var psi = new ProcessStartInfo
@@ -252,7 +256,12 @@ namespace planet_tweaks.Services
                 };
 
                 using var proc = Process.Start(psi);
+                string error = proc == null ? "PowerShell did not start." : await proc.StandardError.ReadToEndAsync();
                 if (proc != null) await proc.WaitForExitAsync();
+                if (proc == null || proc.ExitCode != 0)
+                {
+                    return (false, $"Failed to restore DHCP DNS: {error.Trim().Split('\n')[0].Trim()}");
+                }
 
                 return (true, "✓ Restored automatic default DHCP DNS configuration across all network adapters.");
             }

@@ -4,6 +4,8 @@ using Xunit;
 
 namespace planet_tweaks.Tests;
 
+// In the AppData collection because one case puts a stand-in powershell.exe on PATH.
+[Collection("AppData")]
 public class DnsOptimizerTests
 {
     [Fact]
@@ -42,5 +44,32 @@ public class DnsOptimizerTests
         Assert.False((await DnsOptimizerService.RestoreDhcpDnsAsync()).Success);
         Assert.False((await DnsOptimizerService.FlushDnsCacheAsync()).Success);
         Assert.Equal("Automatic (DHCP Default)", await DnsOptimizerService.GetActiveDnsAsync());
+    }
+
+    [Fact]
+    public async Task ApplyReportsAnAdapterChangeThatFailed()
+    {
+        if (OperatingSystem.IsWindows()) return;
+        // The stand-in refuses the change as PowerShell does without administrator rights: the
+        // error stops the script only when it is not silenced.
+        string bin = Path.Combine(Path.GetTempPath(), "planet_tweaks_ps_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "powershell.exe"),
+            "#!/bin/sh\ncase \"$*\" in *'-ErrorAction Stop'*) echo 'Set-DnsClientServerAddress : Access is denied.' >&2; exit 1;; esac\nexit 0\n");
+        File.SetUnixFileMode(Path.Combine(bin, "powershell.exe"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            var (success, message) = await DnsOptimizerService.ApplyDnsAsync("1.1.1.1", "1.0.0.1", "Cloudflare");
+
+            Assert.False(success);
+            Assert.Equal("Failed to configure DNS: Set-DnsClientServerAddress : Access is denied.", message);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Directory.Delete(bin, true);
+        }
     }
 }
