@@ -79,7 +79,9 @@ public class KeyboardInputTests
             "CapsLock", "F1", "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11", "F12",
             "Pause", "ScrollLock", "Ctrl (Right)", "Alt (Right)",
             "Home", "Up", "PageUp", "Left", "Right", "End", "Down", "PageDown", "Insert", "Delete",
-            "Win (Left)", "Win (Right)", "Apps"
+            "Win (Left)", "Win (Right)", "Apps",
+            // A code with no name, as the registry import spells it.
+            "0x0056"
         };
         Assert.All(readBackNames, name => Assert.True(KeyboardManagerService.CanKernelRemap(name), name));
         Assert.False(KeyboardManagerService.CanKernelRemap("MediaPlayPause"));
