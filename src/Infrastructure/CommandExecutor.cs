@@ -36,7 +36,11 @@ public sealed class CommandExecutor : ICommandExecutor
             catch (Exception exception) when (exception is System.ComponentModel.Win32Exception or OperationCanceledException)
             {
                 // Start failures and cancellation both come back as exit code -1 with the message
-                // in the error text instead of throwing.
+                // in the error text instead of throwing; a cancelled child is ended with its tree.
+                if (exception is OperationCanceledException)
+                {
+                    try { process.Kill(entireProcessTree: true); } catch (InvalidOperationException) { }
+                }
                 return new CommandResult(-1, string.Empty, exception.Message);
             }
         }, cancellationToken);

@@ -4,13 +4,21 @@ namespace planet_tweaks.Infrastructure;
 
 public sealed class RegistryStore : IRegistryStore
 {
-    public object? ReadCurrentUser(string path, string name) => Registry.CurrentUser.OpenSubKey(path)?.GetValue(name);
+    public object? ReadCurrentUser(string path, string name)
+    {
+        using var key = Registry.CurrentUser.OpenSubKey(path);
+        return key?.GetValue(name);
+    }
 
     public void WriteCurrentUser(string path, string name, object value, RegistryValueKind kind)
         => Write(RegistryHive.CurrentUser, path, name, value, kind);
 
     public object? Read(RegistryHive hive, string path, string name)
-        => RegistryKey.OpenBaseKey(hive, RegistryView.Default).OpenSubKey(path)?.GetValue(name);
+    {
+        using var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default);
+        using var key = baseKey.OpenSubKey(path);
+        return key?.GetValue(name);
+    }
 
     public void Write(RegistryHive hive, string path, string name, object value, RegistryValueKind kind)
     {
