@@ -116,7 +116,11 @@ namespace planet_tweaks
                 // without the success notification.
                 try 
                 {
-                    Application.Current.Dispatcher.Invoke(() => WiFiService.Instance.ConnectAndSaveProfile(p.WiFiSsid, p.WiFiKey));
+                    if (!Application.Current.Dispatcher.Invoke(() => WiFiService.Instance.ConnectAndSaveProfile(p.WiFiSsid, p.WiFiKey)))
+                    {
+                        ShowNotification($"Wi-Fi settings were not applied: could not connect to {p.WiFiSsid}.", false);
+                        return;
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -127,7 +127,15 @@ public partial class MainWindow
             return;
         }
 
-        await ProfileManagerService.Instance.SaveToLocalProfilesAsync(profile);
+        // The picked file still runs when it cannot be kept in the local list.
+        try
+        {
+            await ProfileManagerService.Instance.SaveToLocalProfilesAsync(profile);
+        }
+        catch (Exception ex)
+        {
+            ShowNotification($"Could not keep the profile in the local list: {ex.Message}", false);
+        }
         await RunProfilePipelineAsync(profile);
     }
 

@@ -188,8 +188,8 @@ namespace planet_tweaks
                     // rendered again.
                     applyBtn.Click += async (s, ev) =>
                     {
-                        await Task.Run(() => DnsOptimizerService.ApplyDnsAsync(server.PrimaryIp, server.SecondaryIp, server.Name));
-                        Dispatcher.Invoke(() => ShowNotification($"Successfully routed DNS to {server.Name} ({server.PrimaryIp}) on adapter!", true));
+                        var (success, msg) = await Task.Run(() => DnsOptimizerService.ApplyDnsAsync(server.PrimaryIp, server.SecondaryIp, server.Name));
+                        Dispatcher.Invoke(() => ShowNotification(success ? $"Successfully routed DNS to {server.Name} ({server.PrimaryIp}) on adapter!" : msg, success));
                     };
 
                     stackRight.Children.Add(pingBadge);

@@ -131,19 +131,15 @@ namespace planet_tweaks.Services
         /// </summary>
         public async Task SaveToLocalProfilesAsync(PlanetProfile profile)
         {
-            try
-            {
-                if (!Directory.Exists(profilesFolder))
-                    Directory.CreateDirectory(profilesFolder);
+            if (!Directory.Exists(profilesFolder))
+                Directory.CreateDirectory(profilesFolder);
 
-                // Two profile names that sanitize to the same string share one file, and the later
-                // save overwrites the earlier one. Any error while saving is swallowed, so the
-                // caller gets no signal that the save failed.
-                var safeName = string.Join("_", profile.Name.Split(Path.GetInvalidFileNameChars()));
-                var path = Path.Combine(profilesFolder, safeName + ".planetprofile");
-                await SaveProfileToFileAsync(profile, path);
-            }
-            catch { }
+            // Two profile names that sanitize to the same string share one file, and the later
+            // save overwrites the earlier one. An error while saving, such as a full disk, reaches
+            // the caller.
+            var safeName = string.Join("_", profile.Name.Split(Path.GetInvalidFileNameChars()));
+            var path = Path.Combine(profilesFolder, safeName + ".planetprofile");
+            await SaveProfileToFileAsync(profile, path);
         }
 
         /// <summary>

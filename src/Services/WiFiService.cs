@@ -21,7 +21,8 @@ public sealed class WiFiService
 
     /// <summary>
     /// Adds the network as a WLAN profile of the current user and connects to it. The profile
-    /// file holds the key in plain text, so it is deleted as soon as netsh has read it.
+    /// file holds the key in plain text, so it is deleted as soon as netsh has read it. False when
+    /// netsh could not connect, as when the network is absent.
     /// </summary>
     public bool ConnectAndSaveProfile(string ssid, string key)
     {
@@ -30,8 +31,7 @@ public sealed class WiFiService
         {
             File.WriteAllText(profilePath, BuildProfileXml(ssid, key));
             commandExecutor.RunAsync("netsh", $"wlan add profile filename=\"{profilePath}\" user=current").GetAwaiter().GetResult();
-            commandExecutor.RunAsync("netsh", $"wlan connect name=\"{ssid}\"").GetAwaiter().GetResult();
-            return true;
+            return commandExecutor.RunAsync("netsh", $"wlan connect name=\"{ssid}\"").GetAwaiter().GetResult().Success;
         }
         finally
         {
