@@ -166,7 +166,7 @@ namespace planet_tweaks.Services
                 }
             }
 
-            var session = new UserSession
+            CurrentSession = new UserSession
             {
                 IsLoggedIn = false,
                 IsGuest = true,
@@ -175,7 +175,6 @@ namespace planet_tweaks.Services
                 AvatarId = string.IsNullOrWhiteSpace(avatarId) ? (CurrentSession?.AvatarId ?? "planet") : avatarId,
                 CustomAvatarPath = CurrentSession?.CustomAvatarPath ?? string.Empty
             };
-            CurrentSession = session;
             SaveSession();
 
             if (!string.IsNullOrWhiteSpace(resolvedTag) && !resolvedTag.Equals("PlanetGamer", StringComparison.OrdinalIgnoreCase))
@@ -639,11 +638,11 @@ namespace planet_tweaks.Services
                                 using var doc = JsonDocument.Parse(bodyJson);
                                 var root = doc.RootElement;
 
-                                string idToken = root.TryGetProperty("idToken", out var j1) ? j1.GetString() ?? "" : "";
-                                string refreshToken = root.TryGetProperty("refreshToken", out var j2) ? j2.GetString() ?? "" : "";
-                                string email = root.TryGetProperty("email", out var j3) ? j3.GetString() ?? "" : "";
-                                string displayName = root.TryGetProperty("displayName", out var j4) ? j4.GetString() ?? "" : "";
-                                string localId = root.TryGetProperty("localId", out var j5) ? j5.GetString() ?? "" : "";
+                                string idToken = root.TryGetProperty("idToken", out var idTokenElem) ? idTokenElem.GetString() ?? "" : "";
+                                string refreshToken = root.TryGetProperty("refreshToken", out var refreshTokenElem) ? refreshTokenElem.GetString() ?? "" : "";
+                                string email = root.TryGetProperty("email", out var emailElem) ? emailElem.GetString() ?? "" : "";
+                                string displayName = root.TryGetProperty("displayName", out var displayNameElem) ? displayNameElem.GetString() ?? "" : "";
+                                string localId = root.TryGetProperty("localId", out var localIdElem) ? localIdElem.GetString() ?? "" : "";
 
                                 // The token must be one the backend issued; the account it names is the identity.
                                 using var verifyReq = new HttpRequestMessage(HttpMethod.Get, $"{BackendUrl.TrimEnd('/')}/auth/v1/user");
@@ -657,8 +656,8 @@ namespace planet_tweaks.Services
                                     continue;
                                 }
                                 using var userDoc = JsonDocument.Parse(await verifyResp.Content.ReadAsStringAsync());
-                                email = userDoc.RootElement.TryGetProperty("email", out var v1) ? v1.GetString() ?? "" : "";
-                                localId = userDoc.RootElement.TryGetProperty("id", out var v2) ? v2.GetString() ?? "" : "";
+                                email = userDoc.RootElement.TryGetProperty("email", out var userEmailElem) ? userEmailElem.GetString() ?? "" : "";
+                                localId = userDoc.RootElement.TryGetProperty("id", out var userIdElem) ? userIdElem.GetString() ?? "" : "";
 
                                 string settingsTag = AppSettings.Instance.CustomGamerTag;
                                 string resolvedTag = !string.IsNullOrWhiteSpace(displayName) && !displayName.Equals("PlanetGamer", StringComparison.OrdinalIgnoreCase)
@@ -718,8 +717,7 @@ namespace planet_tweaks.Services
 
                 try
                 {
-                    var result = await tcs.Task;
-                    return result;
+                    return await tcs.Task;
                 }
                 finally
                 {
@@ -986,9 +984,9 @@ namespace planet_tweaks.Services
                 var root = doc.RootElement;
                 
                 string? msg = root.TryGetProperty("msg", out var msgElem) ? msgElem.GetString() : null;
-                if (string.IsNullOrWhiteSpace(msg) && root.TryGetProperty("message", out var msgElem2))
+                if (string.IsNullOrWhiteSpace(msg) && root.TryGetProperty("message", out var messageElem))
                 {
-                    msg = msgElem2.GetString();
+                    msg = messageElem.GetString();
                 }
                 if (string.IsNullOrWhiteSpace(msg) && root.TryGetProperty("error_description", out var descElem))
                 {
@@ -996,9 +994,9 @@ namespace planet_tweaks.Services
                 }
 
                 string? code = root.TryGetProperty("error_code", out var errElem) ? errElem.GetString() : null;
-                if (string.IsNullOrWhiteSpace(code) && root.TryGetProperty("code", out var errElem2))
+                if (string.IsNullOrWhiteSpace(code) && root.TryGetProperty("code", out var codeElem))
                 {
-                    code = errElem2.ToString();
+                    code = codeElem.ToString();
                 }
 
                 // Map to human friendly errors
