@@ -60,7 +60,7 @@ public sealed class CpuAffinityEngine
         int pCores = 0;
         int eCores = 0;
         long pMask = 0;
-        long ePMask = 0;
+        long physicalPMask = 0;
         long eMask = 0;
         long fullMask = 0;
 
@@ -130,7 +130,7 @@ public sealed class CpuAffinityEngine
                             long firstThread = mask & -mask;
                             // mask & -mask keeps the lowest set bit, e.g. 0b1100 gives 0b0100, one
                             // logical thread per P-Core.
-                            ePMask |= firstThread;
+                            physicalPMask |= firstThread;
                         }
                         else
                         {
@@ -143,7 +143,7 @@ public sealed class CpuAffinityEngine
                     // core found.
                     if (pMask == 0) pMask = fullMask;
                     // Keeps the one-thread-per-core mask non-zero whenever a P-Core mask exists.
-                    if (ePMask == 0) ePMask = pMask;
+                    if (physicalPMask == 0) physicalPMask = pMask;
 
                     return cachedTopology = new CpuTopologyInfo
                     {
@@ -154,7 +154,7 @@ public sealed class CpuAffinityEngine
                         ECoreCount = eCores,
                         IsHybrid = isHybridDetected && eCores > 0,
                         PCoreMask = pMask,
-                        PhysicalPCoresOnlyMask = ePMask,
+                        PhysicalPCoresOnlyMask = physicalPMask,
                         ECoreMask = eMask > 0 ? eMask : fullMask,
                         FullMask = fullMask > 0 ? fullMask : (1L << Math.Min(64, Environment.ProcessorCount)) - 1
                     };
