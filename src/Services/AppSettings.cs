@@ -101,10 +101,10 @@ public sealed class AppSettings
     {
         try
         {
-            var sessionJson = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PlanetTweaks", "user_session.json");
-            if (File.Exists(sessionJson))
+            var sessionPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PlanetTweaks", "user_session.json");
+            if (File.Exists(sessionPath))
             {
-                using var doc = JsonDocument.Parse(File.ReadAllText(sessionJson));
+                using var doc = JsonDocument.Parse(File.ReadAllText(sessionPath));
                 if (doc.RootElement.TryGetProperty("GamerTag", out var prop))
                 {
                     var val = prop.GetString();
@@ -149,8 +149,8 @@ public sealed class AppSettings
         {
             if (File.Exists(WorkspaceLayoutPath))
             {
-                var wbJson = File.ReadAllText(WorkspaceLayoutPath);
-                var backup = System.Text.Json.JsonSerializer.Deserialize<WorkspaceLayoutBackup>(wbJson);
+                var layoutJson = File.ReadAllText(WorkspaceLayoutPath);
+                var backup = System.Text.Json.JsonSerializer.Deserialize<WorkspaceLayoutBackup>(layoutJson);
                 if (backup != null)
                 {
                     if (!string.IsNullOrWhiteSpace(backup.SidebarPosition)) loaded.SidebarPosition = backup.SidebarPosition;
@@ -378,8 +378,8 @@ public sealed class AppSettings
             File.WriteAllText(SettingsPath, json);
             // The layout file is rewritten on every save, so NormalizeLoadedSettings always has a
             // current copy to merge from.
-            var wbJson = JsonSerializer.Serialize(BuildLayoutBackup(), new JsonSerializerOptions { WriteIndented = true });
-            File.WriteAllText(WorkspaceLayoutPath, wbJson);
+            var layoutJson = JsonSerializer.Serialize(BuildLayoutBackup(), new JsonSerializerOptions { WriteIndented = true });
+            File.WriteAllText(WorkspaceLayoutPath, layoutJson);
         }
         catch
         {
@@ -404,8 +404,8 @@ public sealed class AppSettings
             }
             var json = JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true });
             await File.WriteAllTextAsync(SettingsPath, json);
-            var wbJson = JsonSerializer.Serialize(BuildLayoutBackup(), new JsonSerializerOptions { WriteIndented = true });
-            await File.WriteAllTextAsync(WorkspaceLayoutPath, wbJson);
+            var layoutJson = JsonSerializer.Serialize(BuildLayoutBackup(), new JsonSerializerOptions { WriteIndented = true });
+            await File.WriteAllTextAsync(WorkspaceLayoutPath, layoutJson);
         }
         catch
         {
