@@ -63,9 +63,9 @@ public sealed class HardwareMonitorService
         try
         {
             using var searcher = new ManagementObjectSearcher("SELECT PercentProcessorTime FROM Win32_PerfFormattedData_PerfOS_Processor WHERE Name='_Total'");
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject processor in searcher.Get())
             {
-                CpuUsagePercent = Convert.ToDouble(obj["PercentProcessorTime"]);
+                CpuUsagePercent = Convert.ToDouble(processor["PercentProcessorTime"]);
             }
         }
         catch { }
@@ -73,9 +73,9 @@ public sealed class HardwareMonitorService
         try
         {
             using var searcher = new ManagementObjectSearcher("SELECT CurrentClockSpeed FROM Win32_Processor");
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject processor in searcher.Get())
             {
-                CpuClockSpeedGhz = Convert.ToDouble(obj["CurrentClockSpeed"]) / 1000.0;
+                CpuClockSpeedGhz = Convert.ToDouble(processor["CurrentClockSpeed"]) / 1000.0;
                 break;
             }
         }
@@ -85,9 +85,9 @@ public sealed class HardwareMonitorService
         {
             // The thermal zone reports tenths of a kelvin and needs admin rights.
             using var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature");
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject zone in searcher.Get())
             {
-                CpuTempCelsius = Convert.ToDouble(obj["CurrentTemperature"]) / 10.0 - 273.15;
+                CpuTempCelsius = Convert.ToDouble(zone["CurrentTemperature"]) / 10.0 - 273.15;
                 break;
             }
         }

@@ -83,8 +83,8 @@ public static class LatencyScoreEngine
             object? priorityObj = prioKey?.GetValue("Win32PrioritySeparation");
             if (priorityObj != null)
             {
-                int val = Convert.ToInt32(priorityObj);
-                if (val is 22 or 38 or 40 or 42)
+                int separation = Convert.ToInt32(priorityObj);
+                if (separation is 22 or 38 or 40 or 42)
                 {
                     score += 7;
                     builder.AppendLine("• Short Quantum Foreground Scheduling: +7 pts");
@@ -113,10 +113,10 @@ public static class LatencyScoreEngine
             object? netObj = multimediaKey?.GetValue("NetworkThrottlingIndex");
             if (netObj != null)
             {
-                long val = Convert.ToInt64(netObj);
+                long throttlingIndex = Convert.ToInt64(netObj);
                 // A REG_DWORD of 0xFFFFFFFF may come back as the int -1, which widens to -1L. A
                 // QWORD or string value may read as 4294967295 instead, so both forms count.
-                if (val == -1 || val == uint.MaxValue || Convert.ToInt32(netObj) == -1)
+                if (throttlingIndex == -1 || throttlingIndex == uint.MaxValue || Convert.ToInt32(netObj) == -1)
                 {
                     score += 7;
                     builder.AppendLine("• Network Packet Throttling Disabled: +7 pts");
