@@ -299,8 +299,8 @@ namespace planet_tweaks.Services
                 if (File.Exists(path)) File.Delete(path);
 
                 // Try direct filename match with extension
-                var path2 = Path.Combine(profilesFolder, profileName + ".planetprofile");
-                if (File.Exists(path2)) File.Delete(path2);
+                var directPath = Path.Combine(profilesFolder, profileName + ".planetprofile");
+                if (File.Exists(directPath)) File.Delete(directPath);
 
                 // Fallback: load all profiles to check name equality
                 var files = Directory.GetFiles(profilesFolder, "*.planetprofile");
@@ -389,7 +389,7 @@ namespace planet_tweaks.Services
                 {
                     if (savedIdSet.Contains(tweak.Id) || savedTitleSet.Contains(tweak.Title))
                     {
-                        tweaksToApply.Add(((object)tweak, tweak.Title));
+                        tweaksToApply.Add((tweak, tweak.Title));
                     }
                 }
 
@@ -397,7 +397,7 @@ namespace planet_tweaks.Services
                 {
                     if (savedIdSet.Contains(def.Id) || savedTitleSet.Contains(def.Name))
                     {
-                        tweaksToApply.Add(((object)def, def.Name));
+                        tweaksToApply.Add((def, def.Name));
                     }
                 }
 
