@@ -161,10 +161,10 @@ public sealed class SystemInformationService
                 {
                     // Only each adapter's "0000" subkey is checked here.
                     using var sub = key.OpenSubKey($"{subKey}\\0000");
-                    if (sub?.GetValue("HardwareInformation.AdapterString") is string n && !string.IsNullOrWhiteSpace(n))
-                        return n.Trim();
-                    if (sub?.GetValue("DriverDesc") is string d && !string.IsNullOrWhiteSpace(d))
-                        return d.Trim();
+                    if (sub?.GetValue("HardwareInformation.AdapterString") is string adapterString && !string.IsNullOrWhiteSpace(adapterString))
+                        return adapterString.Trim();
+                    if (sub?.GetValue("DriverDesc") is string driverDesc && !string.IsNullOrWhiteSpace(driverDesc))
+                        return driverDesc.Trim();
                 }
             }
         }
