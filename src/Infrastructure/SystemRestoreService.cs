@@ -39,14 +39,14 @@ public sealed class SystemRestoreService
                        "\"$pts = @(Get-CimInstance -Namespace root/default -ClassName SystemRestore -ErrorAction SilentlyContinue); " +
                        "if (-not $pts -or $pts.Count -eq 0) { $pts = @(Get-ComputerRestorePoint -ErrorAction SilentlyContinue) }; " +
                        "@($pts | Select-Object SequenceNumber, Description, CreationTime) | ConvertTo-Json -Compress\"";
-            var res = await commands.RunAsync("powershell.exe", args, cancellationToken);
+            var commandResult = await commands.RunAsync("powershell.exe", args, cancellationToken);
             
-            if (!res.Success || string.IsNullOrWhiteSpace(res.StandardOutput))
+            if (!commandResult.Success || string.IsNullOrWhiteSpace(commandResult.StandardOutput))
                 return result;
 
             // ConvertTo-Json emits an array for several points and may emit a bare object for one,
             // so both shapes are handled below.
-            using var doc = JsonDocument.Parse(res.StandardOutput.Trim());
+            using var doc = JsonDocument.Parse(commandResult.StandardOutput.Trim());
             var root = doc.RootElement;
             
             if (root.ValueKind == JsonValueKind.Array)
