@@ -149,9 +149,9 @@ public sealed class WindowsTweakOperations
 
     public async Task<OperationResult> RunAndVerifyAsync(string fileName, string arguments, Func<Task<TweakState>> verify, string successMessage, TweakStatus expectedStatus = TweakStatus.Enabled)
     {
-        var command = await _commands.RunAsync(fileName, arguments, default);
-        if (!command.Success)
-            return OperationResult.Failed(string.IsNullOrWhiteSpace(command.StandardError) ? $"Exit code {command.ExitCode}" : command.StandardError.Trim());
+        var result = await _commands.RunAsync(fileName, arguments, default);
+        if (!result.Success)
+            return OperationResult.Failed(string.IsNullOrWhiteSpace(result.StandardError) ? $"Exit code {result.ExitCode}" : result.StandardError.Trim());
 
         var state = await verify();
         // expectedStatus lets commands that revert a tweak succeed when verification reports
