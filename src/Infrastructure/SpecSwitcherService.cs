@@ -30,34 +30,34 @@ public sealed class SpecSwitcherService
     /// <summary>
     /// Captures the originals once (before the first write), then writes every non-blank spoofed value.
     /// </summary>
-    public void Apply(AppSettings s)
+    public void Apply(AppSettings settings)
     {
         var live = ReadLive();
-        if (string.IsNullOrWhiteSpace(s.OriginalCpuName)) s.OriginalCpuName = live.CpuName;
-        if (s.OriginalCpuMhz == 0) s.OriginalCpuMhz = live.CpuMhz;
-        if (string.IsNullOrWhiteSpace(s.OriginalGpuName)) s.OriginalGpuName = live.GpuName;
-        if (string.IsNullOrWhiteSpace(s.OriginalManufacturer)) s.OriginalManufacturer = live.Manufacturer;
-        if (string.IsNullOrWhiteSpace(s.OriginalModel)) s.OriginalModel = live.Model;
+        if (string.IsNullOrWhiteSpace(settings.OriginalCpuName)) settings.OriginalCpuName = live.CpuName;
+        if (settings.OriginalCpuMhz == 0) settings.OriginalCpuMhz = live.CpuMhz;
+        if (string.IsNullOrWhiteSpace(settings.OriginalGpuName)) settings.OriginalGpuName = live.GpuName;
+        if (string.IsNullOrWhiteSpace(settings.OriginalManufacturer)) settings.OriginalManufacturer = live.Manufacturer;
+        if (string.IsNullOrWhiteSpace(settings.OriginalModel)) settings.OriginalModel = live.Model;
 
-        Write(s.SpoofedCpuName, s.SpoofedCpuMhz, s.SpoofedGpuName, s.SpoofedManufacturer, s.SpoofedModel);
-        s.SpecSpoofEnabled = true;
+        Write(settings.SpoofedCpuName, settings.SpoofedCpuMhz, settings.SpoofedGpuName, settings.SpoofedManufacturer, settings.SpoofedModel);
+        settings.SpecSpoofEnabled = true;
     }
 
     /// <summary>
     /// Writes the captured originals back; blank ones are left as they are.
     /// </summary>
-    public void Restore(AppSettings s)
+    public void Restore(AppSettings settings)
     {
-        Write(s.OriginalCpuName, s.OriginalCpuMhz, s.OriginalGpuName, s.OriginalManufacturer, s.OriginalModel);
-        s.SpecSpoofEnabled = false;
+        Write(settings.OriginalCpuName, settings.OriginalCpuMhz, settings.OriginalGpuName, settings.OriginalManufacturer, settings.OriginalModel);
+        settings.SpecSpoofEnabled = false;
     }
 
     /// <summary>
     /// Windows rebuilds the CPU key under HARDWARE at every boot, so an active spoof is written again at start.
     /// </summary>
-    public void ReapplyOnStartup(AppSettings s)
+    public void ReapplyOnStartup(AppSettings settings)
     {
-        if (s.SpecSpoofEnabled && s.AutoReapplySpecsOnStartup) Apply(s);
+        if (settings.SpecSpoofEnabled && settings.AutoReapplySpecsOnStartup) Apply(settings);
     }
 
     private void Write(string cpuName, int cpuMhz, string gpuName, string manufacturer, string model)
