@@ -6,7 +6,7 @@ namespace planet_tweaks;
 
 public partial class MainWindow
 {
-    // Restore All (TabPages.cs) walks these rows; applyAllBtn is declared with the Hone Tweaks page.
+    // Restore All (MainWindow.xaml.RevertAll.cs) walks these rows; applyAllBtn is declared with the Hone Tweaks page.
     private Button revertAllBtn = null!;
     private List<(Tweak, CheckBox, TextBlock, Border, Color)> allToggles = new();
 
