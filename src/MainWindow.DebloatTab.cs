@@ -32,7 +32,7 @@ public partial class MainWindow : Window
     /// </summary>
     private async System.Threading.Tasks.Task RenderDebloatTabAsync()
     {
-        ((Panel)ContentPanel).Children.Clear();
+        ContentPanel.Children.Clear();
         SectionSummary.Text = "Zero Bloatware · Clean UWP Package Removal · Browser Telemetry Stripper · Pure Gaming Performance";
         PageStatus.Text = "Debloat";
         PageCount.Text = string.Empty;
@@ -182,13 +182,13 @@ public partial class MainWindow : Window
         headerStack.Children.Add(actionRow);
 
         headerCard.Child = headerStack;
-        ((Panel)ContentPanel).Children.Add(headerCard);
+        ContentPanel.Children.Add(headerCard);
 
 
         // ══════════════════════════════════════════════════════════════
         // BROWSER DEBLOAT & TELEMETRY HARDENING CARD
         // ══════════════════════════════════════════════════════════════
-        ((Panel)ContentPanel).Children.Add(new TextBlock
+        ContentPanel.Children.Add(new TextBlock
         {
             Text = "🌐 Browser Debloat & Telemetry Strippers",
             FontSize = 14,
@@ -360,13 +360,13 @@ public partial class MainWindow : Window
         Grid.SetColumn(braveCard, 2);
         browserGrid.Children.Add(braveCard);
 
-        ((Panel)ContentPanel).Children.Add(browserGrid);
+        ContentPanel.Children.Add(browserGrid);
 
 
         // ══════════════════════════════════════════════════════════════
         // START MENU BLOATWARE CHECKLIST CARD
         // ══════════════════════════════════════════════════════════════
-        ((Panel)ContentPanel).Children.Add(new TextBlock
+        ContentPanel.Children.Add(new TextBlock
         {
             Text = "📋 Start Menu Bloatware Checklist (Multi-Select Purge)",
             FontSize = 14,
@@ -441,7 +441,7 @@ public partial class MainWindow : Window
         checklistControlPanel.Children.Add(purgeSelectedBtn);
         checklistStack.Children.Add(checklistControlPanel);
         checklistCard.Child = checklistStack;
-        ((Panel)ContentPanel).Children.Add(checklistCard);
+        ContentPanel.Children.Add(checklistCard);
 
         // Each entry pairs a catalog item with its checkbox and its detected state at render time.
         // This list is what Select All and Deselect All iterate over.
@@ -587,7 +587,7 @@ public partial class MainWindow : Window
             itemGrid.Children.Add(statusBadge);
 
             itemCard.Child = itemGrid;
-            ((Panel)ContentPanel).Children.Add(itemCard);
+            ContentPanel.Children.Add(itemCard);
 
             // Registers the row only after its controls are built, so the bulk select handlers see
             // every catalog row.
@@ -606,7 +606,7 @@ public partial class MainWindow : Window
         // detected. No empty header is ever shown.
         if (appsToDebloat.Count > 0)
         {
-            ((Panel)ContentPanel).Children.Add(new TextBlock
+            ContentPanel.Children.Add(new TextBlock
             {
                 Text = $"📦 Installed Bloatware Packages ({appsToDebloat.Count})",
                 FontSize = 14,
@@ -756,7 +756,7 @@ public partial class MainWindow : Window
                 cardGrid.Children.Add(btn);
 
                 card.Child = cardGrid;
-                ((Panel)ContentPanel).Children.Add(card);
+                ContentPanel.Children.Add(card);
             }
         }
 
@@ -764,7 +764,7 @@ public partial class MainWindow : Window
         // ── 4. CLEANED & REMOVED PACKAGES ────────────────────────────────
         if (appsCleaned.Count > 0)
         {
-            ((Panel)ContentPanel).Children.Add(new TextBlock
+            ContentPanel.Children.Add(new TextBlock
             {
                 Text = $"✅ Cleaned & Removed Packages ({appsCleaned.Count})",
                 FontSize = 14,
@@ -845,7 +845,7 @@ public partial class MainWindow : Window
                 cardGrid.Children.Add(badge);
 
                 card.Child = cardGrid;
-                ((Panel)ContentPanel).Children.Add(card);
+                ContentPanel.Children.Add(card);
             }
         }
     }
