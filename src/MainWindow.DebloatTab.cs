@@ -761,7 +761,7 @@ public partial class MainWindow : Window
         }
 
 
-        // ── 4. CLEANED & REMOVED PACKAGES ────────────────────────────────
+        // ── CLEANED & REMOVED PACKAGES ────────────────────────────────
         if (appsCleaned.Count > 0)
         {
             ContentPanel.Children.Add(new TextBlock
