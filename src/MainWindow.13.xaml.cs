@@ -524,7 +524,7 @@ public partial class MainWindow : Window
                     toggleSwitch.Click += async (s, e) =>
                     {
                         bool originalState = toggleSwitch.IsChecked == true;
-                        SetBusy(true, originalState ? t("ENABLING_OPTIMIZATION", targetTweak.Title) : t("RESTORING_DEFAULT", targetTweak.Title));
+                        SetBusy(true, originalState ? AppOptimizerText("ENABLING_OPTIMIZATION", targetTweak.Title) : AppOptimizerText("RESTORING_DEFAULT", targetTweak.Title));
                         // The switch is disabled while the operation runs, so a second click
                         // cannot start an overlapping apply or revert on the same tweak.
                         toggleSwitch.IsEnabled = false;
@@ -548,7 +548,7 @@ public partial class MainWindow : Window
                         // On failure the status line shows the manager's message instead of the
                         // success text.
                         SetBusy(false, result.Success
-                            ? (originalState ? t("APPLIED_SUCCESS", targetTweak.Title) : t("REVERTED_SUCCESS", targetTweak.Title))
+                            ? (originalState ? AppOptimizerText("APPLIED_SUCCESS", targetTweak.Title) : AppOptimizerText("REVERTED_SUCCESS", targetTweak.Title))
                             : result.Message);
 
                         // The switch is re-enabled only after the status has been reported.
@@ -580,7 +580,7 @@ public partial class MainWindow : Window
         // success text.
         applyAllBtn.Click += async (s, e) =>
         {
-            SetBusy(true, t("APPLYING_ALL_OPTIMIZATIONS"));
+            SetBusy(true, AppOptimizerText("APPLYING_ALL_OPTIMIZATIONS"));
             string? failure = null;
             // Tweaks are applied one after another in render order, not in parallel. Each switch
             // is locked only while its own tweak runs.
@@ -601,13 +601,13 @@ public partial class MainWindow : Window
                 activeStatsText.Text = $"🚀 {active} / {allToggles.Count} APP TWEAKS ACTIVE";
                 activeStatsText.Foreground = new SolidColorBrush(active > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
             }
-            SetBusy(false, failure ?? t("ALL_OPTIMIZATIONS_APPLIED"));
+            SetBusy(false, failure ?? AppOptimizerText("ALL_OPTIMIZATIONS_APPLIED"));
         };
 
         // This mirrors apply-all: a switch is turned off only when its revert succeeded.
         revertAllBtn.Click += async (s, e) =>
         {
-            SetBusy(true, t("REVERTING_TO_STOCK"));
+            SetBusy(true, AppOptimizerText("REVERTING_TO_STOCK"));
             string? failure = null;
             foreach (var entry in allToggles)
             {
@@ -626,7 +626,7 @@ public partial class MainWindow : Window
                 activeStatsText.Text = $"🚀 {active} / {allToggles.Count} APP TWEAKS ACTIVE";
                 activeStatsText.Foreground = new SolidColorBrush(active > 0 ? Color.FromRgb(16, 185, 129) : Color.FromRgb(156, 163, 175));
             }
-            SetBusy(false, failure ?? t("ALL_OPTIMIZATIONS_REVERTED"));
+            SetBusy(false, failure ?? AppOptimizerText("ALL_OPTIMIZATIONS_REVERTED"));
         };
 
         // This attaches the fully built page in a single step.

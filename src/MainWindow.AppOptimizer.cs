@@ -39,7 +39,7 @@ public partial class MainWindow
     /// The App Optimizer status text for key, formatted with args; an unknown key is returned as
     /// it is.
     /// </summary>
-    private string t(string key, params object[] args)
+    private string AppOptimizerText(string key, params object[] args)
         => AppOptimizerTexts.TryGetValue(key, out var format) ? string.Format(format, args) : key;
 
     /// <summary>
