@@ -35,7 +35,7 @@ namespace planet_tweaks
             if (dialog.ShowDialog() == true)
             {
                 ApplyCustomCursorFile(dialog.FileName);
-                statusText.Text = "✓ Custom Cursor: " + System.IO.Path.GetFileName(dialog.FileName);
+                cursorStatusText.Text = "✓ Custom Cursor: " + System.IO.Path.GetFileName(dialog.FileName);
                 ShowNotification($"🖱️ Custom cursor applied: {System.IO.Path.GetFileName(dialog.FileName)}!", true);
             }
         }
@@ -48,7 +48,7 @@ namespace planet_tweaks
                 // TextBlock.
                 string label = (btn.Content as TextBlock)?.Text ?? schemeKey;
                 ApplyMouseCursorScheme(schemeKey);
-                statusText.Text = "✓ Active Cursor: " + label;
+                cursorStatusText.Text = "✓ Active Cursor: " + label;
                 ShowNotification($"🖱️ Mouse cursor switched to {label}!", true);
             }
         }

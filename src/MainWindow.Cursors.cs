@@ -11,7 +11,7 @@ namespace planet_tweaks;
 public partial class MainWindow : Window
 {
     private const string CursorsKey = @"Control Panel\Cursors";
-    private TextBlock statusText = new();
+    private TextBlock cursorStatusText = new();
 
     /// <summary>
     /// The cursor roles of a Windows scheme, in the order the scheme lists their files.
