@@ -28,7 +28,7 @@ namespace planet_tweaks
             // one value.
             bool isActive = FilterKeysService.IsFilterKeysActive();
 
-            card = new Border
+            filterKeysCard = new Border
             {
                 Background = (Brush)FindResource("PanelBrush"),
                 BorderBrush = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush"),
@@ -89,9 +89,9 @@ namespace planet_tweaks
             headerGrid.Children.Add(titlePanel);
 
             // Status Badge
-            // The badge keeps a reference to its TextBlock through statusLabel. This is the only
+            // The badge keeps a reference to its TextBlock through filterKeysStatusLabel. This is the only
             // handle to the label text after construction.
-            statusBadge = new Border
+            filterKeysStatusBadge = new Border
             {
                 Background = isActive ? new SolidColorBrush(Color.FromArgb(40, 16, 185, 129)) : new SolidColorBrush(Color.FromArgb(40, 156, 163, 175)),
                 BorderBrush = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush"),
@@ -99,7 +99,7 @@ namespace planet_tweaks
                 CornerRadius = new CornerRadius(6),
                 Padding = new Thickness(12, 6, 12, 6),
                 VerticalAlignment = VerticalAlignment.Center,
-                Child = (statusLabel = new TextBlock
+                Child = (filterKeysStatusLabel = new TextBlock
                 {
                     Text = isActive ? "● PRO GAMING ACTIVE" : "○ STOCK (FLAGS 122)",
                     FontSize = 11,
@@ -107,8 +107,8 @@ namespace planet_tweaks
                     Foreground = isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush")
                 })
             };
-            Grid.SetColumn(statusBadge, 1);
-            headerGrid.Children.Add(statusBadge);
+            Grid.SetColumn(filterKeysStatusBadge, 1);
+            headerGrid.Children.Add(filterKeysStatusBadge);
 
             stack.Children.Add(headerGrid);
 
@@ -151,7 +151,7 @@ namespace planet_tweaks
 
             // The OFF button is highlighted in the opposite state from Competitive. Exactly one of
             // the two is accented at any time.
-            disableBtn = new Button
+            filterKeysDisableBtn = new Button
             {
                 Content = "🛡️ Turn FilterKeys OFF (Stock 1:1)",
                 Background = !isActive ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush"),
@@ -166,7 +166,7 @@ namespace planet_tweaks
 
             presetsPanel.Children.Add(compBtn);
             presetsPanel.Children.Add(turboBtn);
-            presetsPanel.Children.Add(disableBtn);
+            presetsPanel.Children.Add(filterKeysDisableBtn);
             stack.Children.Add(presetsPanel);
 
             // Custom Sliders box
@@ -325,7 +325,7 @@ namespace planet_tweaks
             // Register Click events
             compBtn.Click += FilterKeysCompBtn_Click;
             turboBtn.Click += FilterKeysUltraBtn_Click;
-            disableBtn.Click += FilterKeysDisableBtn_Click;
+            filterKeysDisableBtn.Click += FilterKeysDisableBtn_Click;
 
             var infoLabel = new TextBlock
             {
@@ -337,8 +337,8 @@ namespace planet_tweaks
             };
             stack.Children.Add(infoLabel);
 
-            card.Child = stack;
-            return card;
+            filterKeysCard.Child = stack;
+            return filterKeysCard;
         }
     }
 }

@@ -111,17 +111,17 @@ namespace planet_tweaks
             compBtn.Background = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush");
             compBtn.Foreground = active ? Brushes.Black : (Brush)FindResource("TextPrimaryBrush");
             
-            disableBtn.Background = !active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush");
-            disableBtn.Foreground = !active ? Brushes.Black : (Brush)FindResource("TextPrimaryBrush");
+            filterKeysDisableBtn.Background = !active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush");
+            filterKeysDisableBtn.Foreground = !active ? Brushes.Black : (Brush)FindResource("TextPrimaryBrush");
             
-            card.BorderBrush = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush");
+            filterKeysCard.BorderBrush = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("CardBorderBrush");
             
             // Premium interactive status pill updates
-            statusBadge.Background = active ? new SolidColorBrush(Color.FromArgb(40, 16, 185, 129)) : new SolidColorBrush(Color.FromArgb(40, 156, 163, 175));
-            statusBadge.BorderBrush = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush");
+            filterKeysStatusBadge.Background = active ? new SolidColorBrush(Color.FromArgb(40, 16, 185, 129)) : new SolidColorBrush(Color.FromArgb(40, 156, 163, 175));
+            filterKeysStatusBadge.BorderBrush = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush");
             
-            statusLabel.Text = active ? "● PRO GAMING ACTIVE" : "○ STOCK (FLAGS 122)";
-            statusLabel.Foreground = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush");
+            filterKeysStatusLabel.Text = active ? "● PRO GAMING ACTIVE" : "○ STOCK (FLAGS 122)";
+            filterKeysStatusLabel.Foreground = active ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("MutedBrush");
         }
 
         /// <summary>

@@ -15,13 +15,13 @@ namespace planet_tweaks;
 public partial class MainWindow
 {
     // FilterKeys card parts, set by CreateFilterKeysCard and restyled by the FilterKeys handlers.
-    private Border card = null!;
-    private Border statusBadge = null!;
-    private TextBlock statusLabel = null!;
+    private Border filterKeysCard = null!;
+    private Border filterKeysStatusBadge = null!;
+    private TextBlock filterKeysStatusLabel = null!;
     private TextBlock delayReadout = null!;
     private TextBlock rateReadout = null!;
     private Button compBtn = null!;
-    private Button disableBtn = null!;
+    private Button filterKeysDisableBtn = null!;
     private Slider delaySlider = null!;
     private Slider rateSlider = null!;
 
