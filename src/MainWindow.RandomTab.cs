@@ -166,7 +166,7 @@ public partial class MainWindow
                             if (!assignedTab.Equals("Random", StringComparison.OrdinalIgnoreCase))
                             {
                                 var tabInfo = GetTabInfo(assignedTab);
-                                tileGrid.Children.Add(CreateRandomSubTile(tabInfo.Item1, assignedTab, "PINNED TAB", false, tabInfo.Item2, async () =>
+                                tileGrid.Children.Add(CreateRandomSubTile(tabInfo.Icon, assignedTab, "PINNED TAB", false, tabInfo.Description, async () =>
                                 {
                                     SelectNavigation(assignedTab);
                                     await RenderCategoryAsync(assignedTab);
