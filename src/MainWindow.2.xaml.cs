@@ -127,7 +127,7 @@ public partial class MainWindow : Window
                     var newCard = CreateClipCompressorHeroCard();
                     // The rebuilt card replaces index 0 of the tools panel, so this card must stay
                     // the first child there or another card is overwritten.
-                    svToolsScroll().Children[0] = newCard;
+                    ClipCompressorToolsPanel().Children[0] = newCard;
                 }
             }
             else
@@ -136,7 +136,7 @@ public partial class MainWindow : Window
                 {
                     SaveCustomFfmpegPath(dlg.FileName);
                     var newCard = CreateClipCompressorHeroCard();
-                    svToolsScroll().Children[0] = newCard;
+                    ClipCompressorToolsPanel().Children[0] = newCard;
                 }
             }
         };
