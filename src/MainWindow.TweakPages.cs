@@ -13,7 +13,7 @@ namespace planet_tweaks;
 /// </summary>
 public partial class MainWindow
 {
-    // Hone Tweaks page (21:37, 21:58); applyAllBtn is also read by the App Optimizer bulk revert.
+    // Hone Tweaks page; applyAllBtn is also read by the App Optimizer bulk revert.
     private Button applyAllBtn = null!;
     private Button rollbackHoneBtn = null!;
     private List<Tweak> honeTweaks = new();
