@@ -172,7 +172,7 @@ namespace planet_tweaks
 
             // Local handler that captures this row's server and button. The rows are rebuilt on
             // success, so only the failure path has to restore the button.
-            async void ApplyHandler(object a, RoutedEventArgs b)
+            async void ApplyHandler(object sender, RoutedEventArgs e)
             {
                 applyBtn.IsEnabled = false;
                 applyBtn.Content = "Applying...";
