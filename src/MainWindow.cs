@@ -74,7 +74,7 @@ public partial class MainWindow : Window
             Margin = new Thickness(0, 0, 0, 16)
         };
 
-        var grid = new StackPanel();
+        var stack = new StackPanel();
 
         var header = new Grid { Margin = new Thickness(0, 0, 0, 8) };
         header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -120,9 +120,9 @@ public partial class MainWindow : Window
         Grid.SetColumn(queueStatus, 1);
         header.Children.Add(queueStatus);
 
-        grid.Children.Add(header);
+        stack.Children.Add(header);
 
-        grid.Children.Add(new TextBlock
+        stack.Children.Add(new TextBlock
         {
             Text = "Runs on app startup and every 60 minutes in the background. Silently re-enforces your 0-delay Mouse Packet Queue (restoring any 100/64 reverts back to 0), locks Windows 6/11 1:1 true raw mouse sensitivity, and prevents Windows updates from unapplying your tweaks.",
             FontSize = 11.5,
@@ -229,8 +229,8 @@ public partial class MainWindow : Window
         };
         btnPanel.Children.Add(calibBtn);
 
-        grid.Children.Add(btnPanel);
-        card.Child = grid;
+        stack.Children.Add(btnPanel);
+        card.Child = stack;
         return card;
     }
 
