@@ -6,7 +6,7 @@ namespace planet_tweaks;
 
 public partial class MainWindow
 {
-    // Restore All (TabPages.cs) walks these rows; applyAllBtn is declared with the Hone Tweaks page.
+    // Restore All (MainWindow.xaml.RevertAll.cs) walks these rows; applyAllBtn is declared with the Hone Tweaks page.
     private Button revertAllBtn = null!;
     private List<(Tweak, CheckBox, TextBlock, Border, Color)> allToggles = new();
 
@@ -39,7 +39,7 @@ public partial class MainWindow
     /// The App Optimizer status text for key, formatted with args; an unknown key is returned as
     /// it is.
     /// </summary>
-    private string t(string key, params object[] args)
+    private string AppOptimizerText(string key, params object[] args)
         => AppOptimizerTexts.TryGetValue(key, out var format) ? string.Format(format, args) : key;
 
     /// <summary>
