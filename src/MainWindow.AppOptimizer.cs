@@ -16,7 +16,7 @@ public partial class MainWindow
     private Button scanGhostBtn = null!;
     private Button freezeAllGhostBtn = null!;
 
-    // The telemetry scanner of MainWindow.23.xaml.cs; no page hosts it.
+    // The telemetry scanner of MainWindow.GhostAppsRefresh.cs; no page hosts it.
     private Button refreshBtn = null!;
     private StackPanel ghostTelemetryStack = null!;
     private StackPanel ghostBlockerStack = null!;

@@ -9,7 +9,7 @@ namespace planet_tweaks;
 
 public partial class MainWindow
 {
-    // Readouts of the second key-tester copy (src/MainWindow.20.xaml.cs, TestBox_* handlers),
+    // Readouts of the second key-tester copy (src/MainWindow.InputAndTweakHandlers.cs, TestBox_* handlers),
     // which no page builds; rateReadout is declared with the FilterKeys fields.
     private TextBox testBox = null!;
     private TextBlock keyReadout = null!;

@@ -9,7 +9,7 @@ namespace planet_tweaks;
 /// </summary>
 public partial class MainWindow
 {
-    // Update controls of MainWindow.25.xaml.cs (built in code, not in MainWindow.xaml).
+    // Update controls of MainWindow.UpdatesAndPreLaunch.cs (built in code, not in MainWindow.xaml).
     private Button CheckUpdatesBtn = null!;
     private Button ToggleNotesBtn = null!;
     private Button InstallUpdateBtn = null!;
