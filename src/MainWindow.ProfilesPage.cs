@@ -219,7 +219,7 @@ public partial class MainWindow : Window
         ContentPanel.Children.Add(safetyBanner);
 
         // 1. LIST OF SAVED PROFILES
-        var profRes = new TextBlock
+        var savedProfilesHeader = new TextBlock
         {
             Text = "SAVED PRESETS & PROFILES READY TO RUN",
             FontSize = 11,
@@ -227,13 +227,13 @@ public partial class MainWindow : Window
             Foreground = (Brush)FindResource("TextPrimaryBrush"),
             Margin = new Thickness(4, 4, 0, 10)
         };
-        ContentPanel.Children.Add(profRes);
+        ContentPanel.Children.Add(savedProfilesHeader);
 
         // The section header is added before this await, so it stays visible even when no profiles
         // are returned.
         var savedProfiles = await ProfileManagerService.Instance.GetLocalProfilesAsync();
         // A later reload or another screen may have replaced this header while the list loaded.
-        if (!ContentPanel.Children.Contains(profRes)) return;
+        if (!ContentPanel.Children.Contains(savedProfilesHeader)) return;
 
         // When the list is empty, a single guidance card is shown and the method returns early, so
         // the loop below never runs on an empty list.
@@ -260,7 +260,7 @@ public partial class MainWindow : Window
         // Each handler captures its own profile variable. Because a C# foreach creates a fresh
         // variable for every iteration, each card's buttons act on that card's profile and not on
         // the last one in the list.
-        foreach (var p in savedProfiles)
+        foreach (var profile in savedProfiles)
         {
             var profCard = new Border
             {
@@ -280,14 +280,14 @@ public partial class MainWindow : Window
             var titleRow = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 4) };
             titleRow.Children.Add(new TextBlock
             {
-                Text = GetAvatarEmoji(p.AuthorAvatarId),
+                Text = GetAvatarEmoji(profile.AuthorAvatarId),
                 FontSize = 16,
                 VerticalAlignment = System.Windows.VerticalAlignment.Center,
                 Margin = new Thickness(0, 0, 8, 0)
             });
             titleRow.Children.Add(new TextBlock
             {
-                Text = p.Name,
+                Text = profile.Name,
                 FontSize = 14,
                 FontWeight = FontWeights.Bold,
                 Foreground = (Brush)FindResource("TextPrimaryBrush"),
@@ -302,14 +302,14 @@ public partial class MainWindow : Window
                 CornerRadius = new CornerRadius(4),
                 Padding = new Thickness(5, 1, 5, 1),
                 Margin = new Thickness(8, 0, 0, 0),
-                Child = new TextBlock { Text = $"BY {p.AuthorGamerTag.ToUpperInvariant()}", FontSize = 8, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("AccentBrush") }
+                Child = new TextBlock { Text = $"BY {profile.AuthorGamerTag.ToUpperInvariant()}", FontSize = 8, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("AccentBrush") }
             };
             titleRow.Children.Add(badgeBorder);
             pInfo.Children.Add(titleRow);
 
             pInfo.Children.Add(new TextBlock
             {
-                Text = p.Description,
+                Text = profile.Description,
                 FontSize = 11,
                 Foreground = (Brush)FindResource("MutedBrush"),
                 TextWrapping = System.Windows.TextWrapping.Wrap,
@@ -320,12 +320,12 @@ public partial class MainWindow : Window
             // Titles are preferred over ids for the count. If the title list is null the id list
             // is used, and if both are null the count is 0. An empty but non-null title list
             // yields 0 even when ids exist.
-            int tCount = p.AppliedTweakTitles?.Count ?? p.AppliedTweakIds?.Count ?? 0;
-            pMetrics.Children.Add(CreateMetaTag($"⚡ {tCount} Tweaks"));
+            int tweakCount = profile.AppliedTweakTitles?.Count ?? profile.AppliedTweakIds?.Count ?? 0;
+            pMetrics.Children.Add(CreateMetaTag($"⚡ {tweakCount} Tweaks"));
             // The FilterKeys tag shows the delay first and the repeat value second. For example, a
             // delay of 0 and a repeat of 10 renders as "0/10ms".
-            if (p.ConfigureFilterKeys) pMetrics.Children.Add(CreateMetaTag($"⌨️ FilterKeys {p.FilterKeysDelayMs}/{p.FilterKeysRepeatMs}ms"));
-            if (p.AutoLockTimerResolution) pMetrics.Children.Add(CreateMetaTag("⏱️ 0.5ms Timer Lock"));
+            if (profile.ConfigureFilterKeys) pMetrics.Children.Add(CreateMetaTag($"⌨️ FilterKeys {profile.FilterKeysDelayMs}/{profile.FilterKeysRepeatMs}ms"));
+            if (profile.AutoLockTimerResolution) pMetrics.Children.Add(CreateMetaTag("⏱️ 0.5ms Timer Lock"));
             // The restore-point and crash-guard tags are added to every profile regardless of its
             // contents, which matches the banner text above.
             pMetrics.Children.Add(CreateMetaTag("🛡️ Restore Point"));
@@ -347,7 +347,7 @@ public partial class MainWindow : Window
                 Margin = new Thickness(0, 0, 8, 0),
                 Cursor = System.Windows.Input.Cursors.Hand
             };
-            runBtn.Click += async (_, _) => await RunProfilePipelineAsync(p);
+            runBtn.Click += async (_, _) => await RunProfilePipelineAsync(profile);
             pBtns.Children.Add(runBtn);
 
             var shareBtn = new Button
@@ -363,12 +363,12 @@ public partial class MainWindow : Window
                 Margin = new Thickness(0, 0, 6, 0),
                 Cursor = System.Windows.Input.Cursors.Hand
             };
-            shareBtn.Click += async (_, _) => await ExportProfileToFileAsync(p);
+            shareBtn.Click += async (_, _) => await ExportProfileToFileAsync(profile);
             pBtns.Children.Add(shareBtn);
 
             // The profile with this id gets no delete button. Every other profile, whether
             // imported or saved, can be deleted.
-            if (p.Id != "preset_esports_standard")
+            if (profile.Id != "preset_esports_standard")
             {
                 var deleteBtn = new Button
                 {
@@ -384,7 +384,7 @@ public partial class MainWindow : Window
                 };
                 // Deletion is passed the id rather than the profile object, so the service
                 // identifies which profile to remove by its id.
-                deleteBtn.Click += async (_, _) => await DeleteLocalProfileAsync(p.Id);
+                deleteBtn.Click += async (_, _) => await DeleteLocalProfileAsync(profile.Id);
                 pBtns.Children.Add(deleteBtn);
             }
 
