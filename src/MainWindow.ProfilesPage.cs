@@ -178,7 +178,7 @@ public partial class MainWindow : Window
         // 0.5 🛡️ SAFETY BANNER
         var safetyBanner = new Border
         {
-            Background = new SolidColorBrush(Color.FromRgb(10, (byte)PageSize, 26)),
+            Background = new SolidColorBrush(Color.FromRgb(10, 16, 26)),
             BorderBrush = new SolidColorBrush(Color.FromRgb(30, 58, 95)),
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(12),
