@@ -177,7 +177,6 @@ namespace planet_tweaks
                 grid.Children.Add(detailStack);
 
                 // Right action panel: Rollback button
-                var t = tweak; // capture
                 var revertBtn = new Button
                 {
                     Content = "↩️ Revert to Stock",
@@ -200,10 +199,10 @@ namespace planet_tweaks
                     revertBtn.Content = "Restoring...";
                     // Rollback is awaited before any UI change. On failure the card stays and the
                     // button is restored, so the user can retry without a full rescan.
-                    bool ok = await TweakInspectorService.RollbackTweakAsync(t);
+                    bool ok = await TweakInspectorService.RollbackTweakAsync(tweak);
                     if (ok)
                     {
-                        ShowNotification($"✓ '{t.Title}' reverted to stock Windows default.", true);
+                        ShowNotification($"✓ '{tweak.Title}' reverted to stock Windows default.", true);
                         // A full rescan and rerender happens instead of removing one card, so the
                         // counts, badge and rollback-all state always match the registry after the
                         // revert. This also discards this button and its handler.
@@ -211,7 +210,7 @@ namespace planet_tweaks
                     }
                     else
                     {
-                        ShowNotification($"Failed to revert '{t.Title}'.", false);
+                        ShowNotification($"Failed to revert '{tweak.Title}'.", false);
                         revertBtn.IsEnabled = true;
                         revertBtn.Content = "↩️ Revert to Stock";
                     }
