@@ -148,7 +148,7 @@ namespace planet_tweaks
                 detailStack.Children.Add(new TextBlock { Text = $"{tweak.RegistryPath}  »  {tweak.ValueName}", FontSize = 10.5, FontFamily = new System.Windows.Media.FontFamily("Consolas"), Foreground = (Brush)FindResource("MutedBrush"), Margin = new Thickness(0, 0, 0, 8) });
 
                 var comparisonPanel = new WrapPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
-                var activeBtn = new Border
+                var activeValueBadge = new Border
                 {
                     Background = new SolidColorBrush(Color.FromArgb(30, 34, 197, 94)), // Emerald Green
                     BorderBrush = new SolidColorBrush(Color.FromRgb(34, 197, 94)),
@@ -158,7 +158,7 @@ namespace planet_tweaks
                     Margin = new Thickness(0, 0, 8, 4),
                     Child = new TextBlock { Text = $"ACTIVE: {tweak.DisplayCurrentValue}", FontSize = 11, FontWeight = FontWeights.SemiBold, Foreground = new SolidColorBrush(Color.FromRgb(74, 222, 128)) }
                 };
-                var defaultBtn = new Border
+                var stockValueBadge = new Border
                 {
                     Background = (Brush)FindResource("SidebarBrush"),
                     BorderBrush = (Brush)FindResource("CardBorderBrush"),
@@ -169,8 +169,8 @@ namespace planet_tweaks
                     Child = new TextBlock { Text = $"STOCK DEFAULT: {tweak.DisplayStockValue}", FontSize = 11, Foreground = (Brush)FindResource("MutedBrush") }
                 };
 
-                comparisonPanel.Children.Add(activeBtn);
-                comparisonPanel.Children.Add(defaultBtn);
+                comparisonPanel.Children.Add(activeValueBadge);
+                comparisonPanel.Children.Add(stockValueBadge);
                 detailStack.Children.Add(comparisonPanel);
 
                 Grid.SetColumn(detailStack, 0);
