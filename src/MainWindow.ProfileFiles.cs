@@ -24,8 +24,7 @@ namespace planet_tweaks
             dialog.Filter = "Planet Profile (*.planetprofile)|*.planetprofile|All Files (*.*)|*.*";
             dialog.Title = "Select a .planetprofile to Run";
 
-            bool? result = dialog.ShowDialog();
-            if (result == true)
+            if (dialog.ShowDialog() == true)
             {
                 var profile = await ProfileManagerService.Instance.LoadProfileFromFileAsync(dialog.FileName);
                 if (profile != null)
