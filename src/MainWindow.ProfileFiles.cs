@@ -43,18 +43,18 @@ namespace planet_tweaks
         /// answers Yes. Each setting is applied independently, so a profile may change any subset
         /// of them.
         /// </summary>
-        private async Task ExecuteProfileApplication(PlanetProfile p)
+        private async Task ExecuteProfileApplication(PlanetProfile profile)
         {
             // Both "none" and an empty or null value mean the setting is left alone, so those
             // lines are left out of the dialog.
-            string speedModeLabel = (p.SpeedMode == "none" || string.IsNullOrEmpty(p.SpeedMode) ? "Not Changed" : p.SpeedMode);
-            string bufferLabel = (p.BufferMode == "none" || string.IsNullOrEmpty(p.BufferMode) ? "Not Changed" : p.BufferMode);
-            string ssdLabel = (p.SsdMode == "none" || string.IsNullOrEmpty(p.SsdMode) ? "Not Changed" : p.SsdMode);
-            string restartLabel = (p.RestartMode == "none" || string.IsNullOrEmpty(p.RestartMode) ? "Not Changed" : p.RestartMode);
+            string speedModeLabel = (profile.SpeedMode == "none" || string.IsNullOrEmpty(profile.SpeedMode) ? "Not Changed" : profile.SpeedMode);
+            string bufferLabel = (profile.BufferMode == "none" || string.IsNullOrEmpty(profile.BufferMode) ? "Not Changed" : profile.BufferMode);
+            string ssdLabel = (profile.SsdMode == "none" || string.IsNullOrEmpty(profile.SsdMode) ? "Not Changed" : profile.SsdMode);
+            string restartLabel = (profile.RestartMode == "none" || string.IsNullOrEmpty(profile.RestartMode) ? "Not Changed" : profile.RestartMode);
             // The Wi-Fi key is never put in the dialog; only the network name is shown.
-            string wifiLabel = (string.IsNullOrEmpty(p.WiFiSsid) ? "Not Changed" : p.WiFiSsid);
+            string wifiLabel = (string.IsNullOrEmpty(profile.WiFiSsid) ? "Not Changed" : profile.WiFiSsid);
 
-            string diagMessage = $"Starting to apply settings from .planetprofile file:\n\n{p.Name}\n\nDescription:\n{p.Description}\n\nYour current settings will change:";
+            string diagMessage = $"Starting to apply settings from .planetprofile file:\n\n{profile.Name}\n\nDescription:\n{profile.Description}\n\nYour current settings will change:";
 
             if (speedModeLabel != "Not Changed")
                 diagMessage += $"\n• Acceleration Plan: {speedModeLabel}";
@@ -80,44 +80,44 @@ namespace planet_tweaks
 
             // "ultra-sensitive" is applied as the "daily" plan; other values, including "none",
             // skip this step.
-            if (p.SpeedMode == "daily" || p.SpeedMode == "ultra-sensitive")
+            if (profile.SpeedMode == "daily" || profile.SpeedMode == "ultra-sensitive")
             {
                 await Task.Run(() => SystemOptimizerService.Instance.ApplyOptimization("daily"));
             }
-            else if (p.SpeedMode == "gaming")
+            else if (profile.SpeedMode == "gaming")
             {
                 await Task.Run(() => SystemOptimizerService.Instance.ApplyOptimization("gaming"));
             }
 
             // Only "max" triggers the browser buffer change; any other value leaves it untouched.
-            if (p.BufferMode == "max")
+            if (profile.BufferMode == "max")
             {
                 await PerformanceTurboService.Instance.ApplyBrowserTurboAsync("max");
             }
 
             // The mode string is passed through as is, but only "balanced" and "extreme" reach the
             // service.
-            if (p.SsdMode == "balanced" || p.SsdMode == "extreme")
+            if (profile.SsdMode == "balanced" || profile.SsdMode == "extreme")
             {
-                await Task.Run(() => SsdTrimService.Instance.ApplySettings(p.SsdMode));
+                await Task.Run(() => SsdTrimService.Instance.ApplySettings(profile.SsdMode));
             }
 
-            if (p.RestartMode == "auto")
+            if (profile.RestartMode == "auto")
             {
                 await Task.Run(() => StartupService.Instance.ApplySettings("auto"));
             }
 
             // Both the SSID and the key must be non-blank; a profile with a network name but no
             // key shows the network in the dialog but does not connect.
-            if (!string.IsNullOrWhiteSpace(p.WiFiSsid) && !string.IsNullOrWhiteSpace(p.WiFiKey))
+            if (!string.IsNullOrWhiteSpace(profile.WiFiSsid) && !string.IsNullOrWhiteSpace(profile.WiFiKey))
             {
                 // Runs on the UI thread; a failed connection is reported and ends the apply
                 // without the success notification.
                 try 
                 {
-                    if (!Application.Current.Dispatcher.Invoke(() => WiFiService.Instance.ConnectAndSaveProfile(p.WiFiSsid, p.WiFiKey)))
+                    if (!Application.Current.Dispatcher.Invoke(() => WiFiService.Instance.ConnectAndSaveProfile(profile.WiFiSsid, profile.WiFiKey)))
                     {
-                        ShowNotification($"Wi-Fi settings were not applied: could not connect to {p.WiFiSsid}.", false);
+                        ShowNotification($"Wi-Fi settings were not applied: could not connect to {profile.WiFiSsid}.", false);
                         return;
                     }
                 }
