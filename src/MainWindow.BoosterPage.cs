@@ -62,35 +62,35 @@ public partial class MainWindow : Window
 
     private sealed class TaskRowScope
     {
-        public TaskProcessInfo p;
+        public TaskProcessInfo process;
         public BoosterPageScope booster;
 
-        internal bool IsSameProcess(string x)
+        internal bool IsSameProcess(string processName)
         {
-            return x.Equals(p.ProcessName, StringComparison.OrdinalIgnoreCase);
+            return processName.Equals(process.ProcessName, StringComparison.OrdinalIgnoreCase);
         }
     }
 
     private sealed class TaskRowCheckScope
     {
-        public CheckBox cb;
+        public CheckBox checkBox;
         public TaskRowScope row;
 
         internal async void ExcludeTask_Chk_Handler(object sender, RoutedEventArgs e)
         {
             // An unchecked box means the user wants this process kept open, so it joins the
             // persisted exclusion list.
-            if (cb.IsChecked == false)
+            if (checkBox.IsChecked == false)
             {
                 // Case-insensitive check keeps the saved list free of entries that differ only in
                 // letter case, so a repeated uncheck neither saves nor notifies again.
-                if (!row.booster.owner.appSettings.UserExcludedProcesses.Contains(row.p.ProcessName,
+                if (!row.booster.owner.appSettings.UserExcludedProcesses.Contains(row.process.ProcessName,
                         StringComparer.OrdinalIgnoreCase))
                 {
-                    row.booster.owner.appSettings.UserExcludedProcesses.Add(row.p.ProcessName);
+                    row.booster.owner.appSettings.UserExcludedProcesses.Add(row.process.ProcessName);
                     await row.booster.owner.appSettings.SaveAsync();
                     row.booster.owner.ShowNotification(
-                        $"🛡️ '{row.p.DisplayName}' will always be kept open and never auto-selected.", true);
+                        $"🛡️ '{row.process.DisplayName}' will always be kept open and never auto-selected.", true);
                 }
             }
             else

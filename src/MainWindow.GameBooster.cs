@@ -107,7 +107,7 @@ public partial class MainWindow
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var row = new TaskRowScope { p = p, booster = scope };
+            var row = new TaskRowScope { process = p, booster = scope };
             var cb = new CheckBox
             {
                 IsChecked = p.IsSelectedToClose,
@@ -115,7 +115,7 @@ public partial class MainWindow
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(0, 0, 12, 0)
             };
-            var check = new TaskRowCheckScope { cb = cb, row = row };
+            var check = new TaskRowCheckScope { checkBox = cb, row = row };
             cb.Click += check.ExcludeTask_Chk_Handler;
             scope.checkItems.Add((cb, p));
             grid.Children.Add(cb);
