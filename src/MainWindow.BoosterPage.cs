@@ -168,15 +168,15 @@ public partial class MainWindow : Window
             int appliedCount = 0;
             // Only unchecked tweaks are applied, so a tweak already active is never applied twice.
             // A failed apply leaves its row untouched and is not counted.
-            foreach (var (t, cb, badge, border, accentColor) in allToggles)
+            foreach (var (tweak, cb, badge, border, accentColor) in allToggles)
                 if (cb.IsChecked != true)
                 {
-                    var r = await owner.tweakManager.Apply(t);
-                    if (r.Success)
+                    var result = await owner.tweakManager.Apply(tweak);
+                    if (result.Success)
                     {
                         // One restart-requiring tweak is enough to raise the prompt once after the
                         // loop, rather than once per tweak.
-                        if (t.RequiresRestart) restart = true;
+                        if (tweak.RequiresRestart) restart = true;
                         cb.IsChecked = true;
                         // Active rows use the tweak's accent color at low alpha (35 fill, 120
                         // border), matching how an active card is tinted.
@@ -209,11 +209,11 @@ public partial class MainWindow : Window
             int revertedCount = 0;
             // Only checked tweaks are reverted; a failed revert keeps its row shown as active and
             // is not counted.
-            foreach (var (t, cb, badge, border, _) in allToggles)
+            foreach (var (tweak, cb, badge, border, _) in allToggles)
                 if (cb.IsChecked == true)
                 {
-                    var r = await owner.tweakManager.Revert(t);
-                    if (r.Success)
+                    var result = await owner.tweakManager.Revert(tweak);
+                    if (result.Success)
                     {
                         cb.IsChecked = false;
                         border.Background = new SolidColorBrush(Color.FromArgb(10, 255, 255, 255));
@@ -222,7 +222,7 @@ public partial class MainWindow : Window
                         // The badge text and color are rebuilt from the category because the row
                         // no longer carries its inactive look once it was marked ACTIVE. These
                         // mappings have to match those used when the cards are first drawn.
-                        badge.Text = t.Category switch
+                        badge.Text = tweak.Category switch
                         {
                             "Network" => "SAFE",
                             "Timer" => "PRO MODE",
@@ -238,7 +238,7 @@ public partial class MainWindow : Window
 
                         // Categories without their own entry, including Network, Process, Windows
                         // and Registry, fall back to the default green.
-                        var origColor = t.Category switch
+                        var origColor = tweak.Category switch
                         {
                             "Timer" => Color.FromRgb(168, 85, 247),
                             "Special" => Color.FromRgb(14, 165, 233),
