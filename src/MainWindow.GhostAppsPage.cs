@@ -95,7 +95,7 @@ public partial class MainWindow : Window
             ghostCardsStack.Children.Add(emptyCard);
         }
 
-        foreach (var st in displayedApps)
+        foreach (var app in displayedApps)
         {
             var card = new Border
             {
@@ -118,7 +118,7 @@ public partial class MainWindow : Window
 
             titleRow.Children.Add(new TextBlock
             {
-                Text = $"{st.Definition.Icon} {st.Definition.Name}",
+                Text = $"{app.Definition.Icon} {app.Definition.Name}",
                 FontSize = 13.5,
                 FontWeight = FontWeights.Bold,
                 Foreground = Brushes.White,
@@ -137,7 +137,7 @@ public partial class MainWindow : Window
                 VerticalAlignment = VerticalAlignment.Center,
                 Child = new TextBlock
                 {
-                    Text = st.Definition.Category.ToUpperInvariant(),
+                    Text = app.Definition.Category.ToUpperInvariant(),
                     FontSize = 9,
                     FontWeight = FontWeights.SemiBold,
                     Foreground = new SolidColorBrush(Color.FromRgb(156, 163, 175))
@@ -157,7 +157,7 @@ public partial class MainWindow : Window
                 FontWeight = FontWeights.Bold
             };
 
-            switch (st.State)
+            switch (app.State)
             {
                 case GhostAppState.RunningGhost:
                     tagBorder.Background = new SolidColorBrush(Color.FromArgb(35, 244, 63, 94));
@@ -165,7 +165,7 @@ public partial class MainWindow : Window
                     tagBorder.BorderThickness = new Thickness(1);
                     // A RunningGhost entry with no live process is still flagged, because an
                     // auto-start service alone is enough to show the warning tag.
-                    tagText.Text = st.ActiveProcesses.Count > 0 ? "⚠️ GHOST ACTIVE (Running in RAM)" : "⚠️ AUTO-START SERVICE ACTIVE";
+                    tagText.Text = app.ActiveProcesses.Count > 0 ? "⚠️ GHOST ACTIVE (Running in RAM)" : "⚠️ AUTO-START SERVICE ACTIVE";
                     tagText.Foreground = new SolidColorBrush(Color.FromRgb(251, 113, 133));
                     break;
                 case GhostAppState.OptimizedDemand:
@@ -191,7 +191,7 @@ public partial class MainWindow : Window
 
             infoStack.Children.Add(new TextBlock
             {
-                Text = st.Definition.Description,
+                Text = app.Definition.Description,
                 FontSize = 11,
                 Foreground = new SolidColorBrush(Color.FromRgb(156, 163, 175)),
                 TextWrapping = TextWrapping.Wrap,
@@ -201,7 +201,7 @@ public partial class MainWindow : Window
             var bottomStack = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 0) };
             bottomStack.Children.Add(new TextBlock
             {
-                Text = $"⚡ {st.Definition.ImpactDescription}",
+                Text = $"⚡ {app.Definition.ImpactDescription}",
                 FontSize = 10,
                 FontWeight = FontWeights.SemiBold,
                 Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248)),
@@ -210,20 +210,20 @@ public partial class MainWindow : Window
 
             // Live processes take priority over the service list; only one of the two lines is
             // shown per card, and neither when both lists are empty.
-            if (st.ActiveProcesses.Count > 0)
+            if (app.ActiveProcesses.Count > 0)
             {
                 bottomStack.Children.Add(new TextBlock
                 {
-                    Text = $"Active daemons: {string.Join(", ", st.ActiveProcesses)}",
+                    Text = $"Active daemons: {string.Join(", ", app.ActiveProcesses)}",
                     FontSize = 10,
                     Foreground = new SolidColorBrush(Color.FromRgb(244, 114, 182))
                 });
             }
-            else if (st.DetectedServices.Count > 0)
+            else if (app.DetectedServices.Count > 0)
             {
                 bottomStack.Children.Add(new TextBlock
                 {
-                    Text = $"Detected services: {string.Join(", ", st.DetectedServices)}",
+                    Text = $"Detected services: {string.Join(", ", app.DetectedServices)}",
                     FontSize = 10,
                     Foreground = new SolidColorBrush(Color.FromRgb(107, 114, 128))
                 });
@@ -240,7 +240,7 @@ public partial class MainWindow : Window
             };
             Grid.SetColumn(actionPanel, 1);
 
-            if (st.State == GhostAppState.RunningGhost)
+            if (app.State == GhostAppState.RunningGhost)
             {
                 var freezeBtn = new Button
                 {
@@ -253,7 +253,7 @@ public partial class MainWindow : Window
                     Margin = new Thickness(0, 0, 6, 0),
                     Cursor = System.Windows.Input.Cursors.Hand
                 };
-                // The handler captures this iteration's st, so it acts on the entry the card was
+                // The handler captures this iteration's app, so it acts on the entry the card was
                 // built from, not on state re-read at click time. The rescan rebuilds the card, so
                 // the disabled button is never re-enabled here.
                 freezeBtn.Click += async (s, e) =>
@@ -265,7 +265,7 @@ public partial class MainWindow : Window
                         // Each service is given start type 3 before it is stopped. A failure on
                         // any service jumps to the catch, so earlier services stay changed and
                         // later ones are not touched.
-                        foreach (var svc in st.DetectedServices)
+                        foreach (var svc in app.DetectedServices)
                         {
                             // Start type 3 is the Windows service start value for demand (manual)
                             // start.
@@ -274,8 +274,8 @@ public partial class MainWindow : Window
                         }
                         // Processes are killed only after every service call succeeds; a service
                         // failure skips the kill.
-                        await GhostAppService.KillAppProcessesAsync(st.Definition);
-                        ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
+                        await GhostAppService.KillAppProcessesAsync(app.Definition);
+                        ShowNotification($"❄️ {app.Definition.Name} background ghost watchdogs frozen successfully.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
@@ -304,8 +304,8 @@ public partial class MainWindow : Window
                     {
                         // Force close leaves the service start settings as they are, so an
                         // auto-start service stays flagged after the rescan.
-                        await GhostAppService.ForceKillAppAsync(st.Definition);
-                        ShowNotification($"⚡ Force-closed all instances & child processes of {st.Definition.Name}.", true);
+                        await GhostAppService.ForceKillAppAsync(app.Definition);
+                        ShowNotification($"⚡ Force-closed all instances & child processes of {app.Definition.Name}.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
@@ -318,7 +318,7 @@ public partial class MainWindow : Window
                 actionPanel.Children.Add(freezeBtn);
                 actionPanel.Children.Add(killBtn);
             }
-            else if (st.State == GhostAppState.OptimizedDemand)
+            else if (app.State == GhostAppState.OptimizedDemand)
             {
                 var restoreBtn = new Button
                 {
@@ -339,13 +339,13 @@ public partial class MainWindow : Window
                     restoreBtn.Content = "Restoring...";
                     try
                     {
-                        foreach (var svc in st.DetectedServices)
+                        foreach (var svc in app.DetectedServices)
                         {
                             // Start type 2 is automatic; "uhssvc" (compared case-insensitively)
                             // gets 4 (disabled) instead.
                             await ServicePatcherService.SetServiceStartTypeAsync(svc, svc.Equals("uhssvc", StringComparison.OrdinalIgnoreCase) ? 4 : 2);
                         }
-                        ShowNotification($"🔙 Startup configuration for {st.Definition.Name} restored to automatic.", true);
+                        ShowNotification($"🔙 Startup configuration for {app.Definition.Name} restored to automatic.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
@@ -375,12 +375,12 @@ public partial class MainWindow : Window
                     {
                         // Same steps as the freeze handler, but without killing processes, since a
                         // demand-only entry is not expected to have running daemons.
-                        foreach (var svc in st.DetectedServices)
+                        foreach (var svc in app.DetectedServices)
                         {
                             await ServicePatcherService.SetServiceStartTypeAsync(svc, 3);
                             await ServicePatcherService.StopServiceAsync(svc);
                         }
-                        ShowNotification($"❄️ {st.Definition.Name} background ghost watchdogs frozen successfully.", true);
+                        ShowNotification($"❄️ {app.Definition.Name} background ghost watchdogs frozen successfully.", true);
                         await ScanGhostAppsUiAsync();
                     }
                     catch (Exception ex)
