@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shell;
-using System.Linq;
 using Microsoft.Win32;
 using planet_tweaks.Services;
 
