@@ -329,21 +329,19 @@ namespace planet_tweaks
             string normItem = PreLaunchService.NormalizeAppIdentity(item.Name);
             bool isChecked = cfg.ItemsToOpen.Any(i => i.TargetPath.Equals(item.TargetPath, StringComparison.OrdinalIgnoreCase) || PreLaunchService.NormalizeAppIdentity(i.Name) == normItem);
 
-            var captured = item;
-
             void ApplyToggle(bool nowChecked)
             {
                 if (nowChecked)
                 {
-                    if (!cfg.ItemsToOpen.Any(i => i.TargetPath.Equals(captured.TargetPath, StringComparison.OrdinalIgnoreCase) || PreLaunchService.NormalizeAppIdentity(i.Name) == normItem))
+                    if (!cfg.ItemsToOpen.Any(i => i.TargetPath.Equals(item.TargetPath, StringComparison.OrdinalIgnoreCase) || PreLaunchService.NormalizeAppIdentity(i.Name) == normItem))
                     {
                         // A fresh copy is added rather than the rendered item itself, so later
                         // edits to the list entry do not alter the object this row was drawn from.
                         cfg.ItemsToOpen.Add(new PreLaunchOpenItem
                         {
-                            Name = captured.Name,
-                            TargetPath = captured.TargetPath,
-                            Category = captured.Category
+                            Name = item.Name,
+                            TargetPath = item.TargetPath,
+                            Category = item.Category
                         });
                     }
                 }
@@ -352,7 +350,7 @@ namespace planet_tweaks
                     // Unchecking removes every entry matching by path or normalized name, not only
                     // the one this row was built from; this keeps the list free of duplicates that
                     // the checked test would otherwise still see.
-                    cfg.ItemsToOpen.RemoveAll(i => i.TargetPath.Equals(captured.TargetPath, StringComparison.OrdinalIgnoreCase) || PreLaunchService.NormalizeAppIdentity(i.Name) == normItem);
+                    cfg.ItemsToOpen.RemoveAll(i => i.TargetPath.Equals(item.TargetPath, StringComparison.OrdinalIgnoreCase) || PreLaunchService.NormalizeAppIdentity(i.Name) == normItem);
                 }
                 svc.Save();
                 ContentPanel.Children.Clear();
@@ -395,9 +393,9 @@ namespace planet_tweaks
 
             delBtn.Click += (s, e) =>
             {
-                svc.HideOpenItem(captured);
+                svc.HideOpenItem(item);
                 BuildNavigation();
-                ShowNotification($"🗑️ Removed '{captured.Name}' — restore anytime in 🗑️ Deleted Tabs!", true);
+                ShowNotification($"🗑️ Removed '{item.Name}' — restore anytime in 🗑️ Deleted Tabs!", true);
                 ContentPanel.Children.Clear();
                 RenderRandomPreLaunchView();
             };
