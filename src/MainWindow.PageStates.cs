@@ -273,9 +273,9 @@ public partial class MainWindow : Window
                     UseShellExecute = false,
                     CreateNoWindow = true
                 };
-                using (var p = Process.Start(psInfo))
+                using (var process = Process.Start(psInfo))
                 {
-                    p?.WaitForExit(timeoutMs);
+                    process?.WaitForExit(timeoutMs);
                 }
             }
             catch { }
