@@ -110,7 +110,7 @@ public class TweakEngineTests
             "Disable Core Parking (Power Setting Override)", "Full Screen Exclusive Priority", "Disable Power Throttling", "Disable Telemetry & Diagnostic Data Collection"
         };
         Assert.Empty(named.Where(n => !titles.Contains(n)));
-        // MainWindow.4.cs: pack fragments, and the unsupported-reason fragments of the full card
+        // MainWindow.UltraProModal.cs: pack fragments, and the unsupported-reason fragments of the full card
         string[] fragments =
         {
             "DirectX Flip", "GPU Task Priority", "Game Thread Priority", "Power Throttling", "Game DVR Full System", "Win32 Priority Separation",
