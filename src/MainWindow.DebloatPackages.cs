@@ -404,7 +404,7 @@ namespace planet_tweaks
             {
                 // Names are compared case-insensitively, so "Foo.App" and "foo.app" are treated as
                 // the same entry.
-                var removed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 try
                 {
                     var psi = new System.Diagnostics.ProcessStartInfo
@@ -428,14 +428,14 @@ namespace planet_tweaks
                         foreach (var line in lines)
                         {
                             var trimmed = line.Trim();
-                            if (!string.IsNullOrWhiteSpace(trimmed)) removed.Add(trimmed);
+                            if (!string.IsNullOrWhiteSpace(trimmed)) names.Add(trimmed);
                         }
                     }
                 }
                 catch { }
                 // If PowerShell fails to start or errors, the set is empty. An empty result is not
                 // cached, so the next call scans again.
-                return removed;
+                return names;
             });
 
             if (packages.Count > 0)
