@@ -23,15 +23,15 @@ namespace planet_tweaks
         /// Every caller, including each toggle below, must clear ContentPanel before calling, or
         /// the page appears twice.
         /// </summary>
-        private void RenderRemodeledPerformanceEngines()
+        private void RenderPerformanceEngines()
         {
             // The attached row and column are set before the card is added. Any cell left unset
             // defaults to row 0, column 0, where cards would stack on top of each other.
-            void PlaceInGrid(Grid cb, Border card, int row, int col)
+            void PlaceInGrid(Grid grid, Border card, int row, int col)
             {
                 Grid.SetRow(card, row);
                 Grid.SetColumn(card, col);
-                cb.Children.Add(card);
+                grid.Children.Add(card);
             }
 
             // Both hook flags are read once per render. The banner shows the state at draw time
@@ -191,7 +191,7 @@ namespace planet_tweaks
 
             // A new button is made on every render and handed to the AI card as extra content. The
             // old button goes away with the cleared page, so its handler does not pile up.
-            Button manageSoftwareButton = new Button
+            Button aiStudioButton = new Button
             {
                 Content = "Studio ↗",
                 Padding = new Thickness(10, 6, 10, 6),
@@ -204,7 +204,7 @@ namespace planet_tweaks
                 FontSize = 10.5,
                 Cursor = Cursors.Hand
             };
-            manageSoftwareButton.Click += ToggleAiAssistantRoute_Click;
+            aiStudioButton.Click += ToggleAiAssistantRoute_Click;
 
             // Toggling the assistant changes only the sidebar visibility through
             // ApplyAiAssistantVisibilityState. The voice toggle below is stored separately.
@@ -214,7 +214,7 @@ namespace planet_tweaks
                 await SaveAppSettingsAsync();
                 ApplyAiAssistantVisibilityState();
                 RenderSettings();
-            }, 1, manageSoftwareButton), 0, 1);
+            }, 1, aiStudioButton), 0, 1);
 
             bool voiceOn = appSettings.EnableVoiceAssistant;
             // Voice and the other module toggles below only save their flag. Whatever reads these

@@ -1049,9 +1049,9 @@ namespace planet_tweaks
             // ---------- 2. PERFORMANCE ENGINES TAB ----------
             if (_settingsActiveSubTab == "engines")
             {
-                // This tab's content is built entirely by RenderRemodeledPerformanceEngines;
+                // This tab's content is built entirely by RenderPerformanceEngines;
                 // nothing else is added here.
-                RenderRemodeledPerformanceEngines();
+                RenderPerformanceEngines();
                 return;
             }
 
