@@ -9,11 +9,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using planet_tweaks.Services;
 using WinForms = System.Windows.Forms;
-using RegistryTools = Microsoft.Win32.Registry;
 using RegistryHive = Microsoft.Win32.RegistryHive;
 using RegistryKey = Microsoft.Win32.RegistryKey;
 using RegistryValueKind = Microsoft.Win32.RegistryValueKind;
-using SysMath = System.Math;
 
 namespace planet_tweaks;
 
@@ -52,8 +50,8 @@ public partial class MainWindow : Window
         double minHeight = 220;
         // The ceiling leaves 90 px of window above the drawer but never drops below 320, so a
         // short window still allows a 320 px drawer even if it overflows.
-        double maxHeight = SysMath.Max(320, ActualHeight - 90);
-        double targetHeight = SysMath.Clamp(_drawerStartHeight + deltaY, minHeight, maxHeight);
+        double maxHeight = Math.Max(320, ActualHeight - 90);
+        double targetHeight = Math.Clamp(_drawerStartHeight + deltaY, minHeight, maxHeight);
 
         StudioDrawerPanel.Height = targetHeight;
         // The height is kept in settings on every move but only written to storage once, on mouse
@@ -88,7 +86,7 @@ public partial class MainWindow : Window
         {
             // Applies the same ceiling as dragging, so a height saved in a taller window is shrunk
             // to fit this one.
-            StudioDrawerPanel.Height = SysMath.Min(appSettings.StudioDrawerHeight, SysMath.Max(320, ActualHeight - 90));
+            StudioDrawerPanel.Height = Math.Min(appSettings.StudioDrawerHeight, Math.Max(320, ActualHeight - 90));
         }
 
         OpenStudioDrawer(initialMode);
