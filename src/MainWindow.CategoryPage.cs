@@ -174,13 +174,13 @@ public partial class MainWindow : Window
                 List<object> merged = searchTweakMatches.Concat(searchDefinitionMatches).ToList();
                 // There is always at least one page. With 33 matches: 33 / 16 = 2.06, rounded up
                 // to 3 pages. With 0 matches the result is 1, not 0.
-                int num = Math.Max(1, (int)Math.Ceiling((double)merged.Count / 16.0));
-                totalPages = num;
-                // The page number may be left over from another view, so it is clamped into 1..num
-                // before use. Otherwise Skip could return nothing.
-                currentPage = Math.Clamp(currentPage, 1, num);
+                int searchPageCount = Math.Max(1, (int)Math.Ceiling((double)merged.Count / PageSize));
+                totalPages = searchPageCount;
+                // The page number may be left over from another view, so it is clamped into
+                // 1..searchPageCount before use. Otherwise Skip could return nothing.
+                currentPage = Math.Clamp(currentPage, 1, searchPageCount);
                 PageStatus.Text = $"Page {currentPage}";
-                PageCount.Text = $"{currentPage} / {num}";
+                PageCount.Text = $"{currentPage} / {searchPageCount}";
                 SectionSummary.Text = $"Found {merged.Count} match(es) across all categories";
                 if (merged.Count == 0)
                 {
@@ -197,8 +197,7 @@ public partial class MainWindow : Window
                     {
                         HorizontalAlignment = HorizontalAlignment.Center
                     };
-                    UIElementCollection children = emptyPanel.Children;
-                    children.Add(new TextBlock
+                    emptyPanel.Children.Add(new TextBlock
                     {
                         Text = "No optimizations found matching \"" + query + "\"",
                         FontSize = 16.0,
@@ -206,7 +205,7 @@ public partial class MainWindow : Window
                         Foreground = (Brush)FindResource("TextPrimaryBrush"),
                         HorizontalAlignment = HorizontalAlignment.Center
                     });
-                    children.Add(new TextBlock
+                    emptyPanel.Children.Add(new TextBlock
                     {
                         Text = "Try searching for 'Timer', 'DNS', 'Nvidia', 'RAM', 'FPS', 'FilterKeys', 'MSI', or 'Telemetry'.",
                         FontSize = 12.0,
@@ -233,7 +232,7 @@ public partial class MainWindow : Window
                         SearchBox.Text = "";
                         await RenderCategoryAsync(selectedCategory);
                     };
-                    children.Add(clearSearchBtn);
+                    emptyPanel.Children.Add(clearSearchBtn);
                     empty.Child = emptyPanel;
                     ContentPanel.Children.Add(empty);
                     return;
@@ -241,13 +240,13 @@ public partial class MainWindow : Window
                 BeginTweakTwoColumnGrid();
                 // The page window starts at (currentPage - 1) * PageSize. Page 1 starts at item 0,
                 // and page 2 starts at PageSize.
-                foreach (object item2 in merged.Skip((currentPage - 1) * PageSize).Take(PageSize))
+                foreach (object entry in merged.Skip((currentPage - 1) * PageSize).Take(PageSize))
                 {
-                    if (item2 is Tweak tweak2)
+                    if (entry is Tweak tweak)
                     {
-                        await AddCompactTemplateTweakCardAsync(tweak2);
+                        await AddCompactTemplateTweakCardAsync(tweak);
                     }
-                    else if (item2 is TweakDefinition definition)
+                    else if (entry is TweakDefinition definition)
                     {
                         await AddCompactDefinitionTweakCardAsync(definition);
                     }
@@ -402,24 +401,24 @@ public partial class MainWindow : Window
             int appliedCount = 0;
             // Status is checked one entry at a time, with an await for each, so this loop grows
             // with the size of the category before any card is drawn.
-            foreach (object obj in items)
+            foreach (object entry in items)
             {
-                if (obj is Tweak tweak2)
+                if (entry is Tweak tweak)
                 {
                     // An entry counts as safe only if its risk is Low or lower and it
                     // is supported on this system.
-                    if (tweak2.Risk <= RiskLevel.Low && tweak2.IsSupported)
+                    if (tweak.Risk <= RiskLevel.Low && tweak.IsSupported)
                     {
                         safeCount++;
                     }
                     // Only an Enabled status counts as applied. Any other status is left out of
                     // appliedCount.
-                    if ((await tweakManager.CheckStatus(tweak2)).Status == TweakStatus.Enabled)
+                    if ((await tweakManager.CheckStatus(tweak)).Status == TweakStatus.Enabled)
                     {
                         appliedCount++;
                     }
                 }
-                else if (obj is TweakDefinition definition)
+                else if (entry is TweakDefinition definition)
                 {
                     if (definition.Risk <= RiskLevel.Low && definition.IsSupported)
                     {
@@ -434,11 +433,11 @@ public partial class MainWindow : Window
             // Pending is every entry that is not applied, floored at 0. With 20 entries and 7
             // applied, pending is 13.
             int pendingCount = Math.Max(0, items.Count - appliedCount);
-            int num3 = Math.Max(1, (int)Math.Ceiling((double)items.Count / 16.0));
-            totalPages = num3;
-            currentPage = Math.Clamp(currentPage, 1, num3);
+            int pageCount = Math.Max(1, (int)Math.Ceiling((double)items.Count / PageSize));
+            totalPages = pageCount;
+            currentPage = Math.Clamp(currentPage, 1, pageCount);
             PageStatus.Text = $"Page {currentPage}";
-            PageCount.Text = $"{currentPage} / {num3}";
+            PageCount.Text = $"{currentPage} / {pageCount}";
             SectionSummary.Text = $"{items.Count} catalog entries · {appliedCount} active on system";
             // The batch header appears only on the first page, and only when the category has
             // entries.
@@ -457,15 +456,15 @@ public partial class MainWindow : Window
                 ContentPanel.Children.Add(CreateCpuAffinityHeroCard());
             }
             BeginTweakTwoColumnGrid();
-            foreach (object item3 in items.Skip((currentPage - 1) * PageSize).Take(PageSize))
+            foreach (object entry in items.Skip((currentPage - 1) * PageSize).Take(PageSize))
             {
-                if (item3 is Tweak tweak3)
+                if (entry is Tweak tweak)
                 {
-                    await AddCompactTemplateTweakCardAsync(tweak3);
+                    await AddCompactTemplateTweakCardAsync(tweak);
                 }
-                else if (item3 is TweakDefinition definition2)
+                else if (entry is TweakDefinition definition)
                 {
-                    await AddCompactDefinitionTweakCardAsync(definition2);
+                    await AddCompactDefinitionTweakCardAsync(definition);
                 }
             }
             // The banner is added after the page content has been built.
