@@ -244,9 +244,9 @@ public partial class MainWindow : Window
 
         // The tweak count is read once here and reused in the header score, the uptime panel and
         // the safety card, so all three show the same figure for this render.
-        int ltCount = tweakManager.CountLiveAppliedTweaks();
-        double ramU = hardwareMonitor.RamTotalGb > 0 ? (hardwareMonitor.RamUsedGb / hardwareMonitor.RamTotalGb) * 100 : 0;
-        LatencyScoreResult latencyScore = LatencyScoreEngine.CalculateScore(ltCount, 158, TimerResolutionService.Instance.CurrentResolutionMs, ramU);
+        int appliedTweakCount = tweakManager.CountLiveAppliedTweaks();
+        double ramUsagePercent = hardwareMonitor.RamTotalGb > 0 ? (hardwareMonitor.RamUsedGb / hardwareMonitor.RamTotalGb) * 100 : 0;
+        LatencyScoreResult latencyScore = LatencyScoreEngine.CalculateScore(appliedTweakCount, 158, TimerResolutionService.Instance.CurrentResolutionMs, ramUsagePercent);
 
         // Parse color from hex string safely
         SolidColorBrush scoreBrush;
@@ -349,7 +349,7 @@ public partial class MainWindow : Window
                             },
                             new TextBlock
                             {
-                                Text = $"🔑 Optimizations: {ltCount} Active",
+                                Text = $"🔑 Optimizations: {appliedTweakCount} Active",
                                 FontSize = 10,
                                 Foreground = (Brush)FindResource("TextSecondaryBrush"),
                                 HorizontalAlignment = HorizontalAlignment.Right,
@@ -538,7 +538,7 @@ public partial class MainWindow : Window
         healthStack.Children.Add(new TextBlock { Text = "SYSTEM HARDENING & SAFETY", FontSize = 9, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("MutedBrush") });
         healthStack.Children.Add(new TextBlock
         {
-            Text = $"{ltCount} Optimizations",
+            Text = $"{appliedTweakCount} Optimizations",
             FontSize = 17,
             FontWeight = FontWeights.Bold,
             Foreground = (Brush)FindResource("TextPrimaryBrush"),
@@ -731,11 +731,11 @@ public partial class MainWindow : Window
 
         // Same guarded percentage as above. The bar's Value is set to it directly, so it relies on
         // the HudBar style's range, assumed to be 0 to 100.
-        double ramPctNonZero = hardwareMonitor.RamTotalGb > 0 ? (hardwareMonitor.RamUsedGb / hardwareMonitor.RamTotalGb) * 100 : 0;
-        ramLiveValueText = new TextBlock { Text = $"{ramPctNonZero:F0}%", FontSize = 28, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush"), Margin = new Thickness(0, 6, 0, 0) };
+        double ramLivePercent = hardwareMonitor.RamTotalGb > 0 ? (hardwareMonitor.RamUsedGb / hardwareMonitor.RamTotalGb) * 100 : 0;
+        ramLiveValueText = new TextBlock { Text = $"{ramLivePercent:F0}%", FontSize = 28, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush"), Margin = new Thickness(0, 6, 0, 0) };
         ramStatsStack.Children.Add(ramLiveValueText);
 
-        ramLiveBar = new ProgressBar { Style = (Style)FindResource("HudBar"), Value = ramPctNonZero, Margin = new Thickness(0, 6, 0, 10) };
+        ramLiveBar = new ProgressBar { Style = (Style)FindResource("HudBar"), Value = ramLivePercent, Margin = new Thickness(0, 6, 0, 10) };
         ramStatsStack.Children.Add(ramLiveBar);
 
         Grid ramInnerStats = new Grid();
@@ -876,9 +876,9 @@ public partial class MainWindow : Window
         esportsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         esportsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-        // The btn field is the category name passed to the navigator, not the button label; every
+        // The category field is the name passed to the navigator, not the button label; every
         // button reads "Open Hub ›".
-        var hubs = new (string e, string title, string desc, string btn, int col)[]
+        var hubs = new (string emoji, string title, string desc, string category, int col)[]
         {
             ("🚀", "Game Booster", "Active Process Tuning", "Game Booster", 0),
             ("🎛️", "Macro Studio", "Hardware Scancodes", "Macros", 1),
@@ -902,7 +902,7 @@ public partial class MainWindow : Window
             StackPanel hubStack = new StackPanel();
 
             StackPanel hubTitleRow = new StackPanel { Orientation = Orientation.Horizontal };
-            hubTitleRow.Children.Add(new TextBlock { Text = h.e, FontSize = 13, Margin = new Thickness(0, 0, 6, 0) });
+            hubTitleRow.Children.Add(new TextBlock { Text = h.emoji, FontSize = 13, Margin = new Thickness(0, 0, 6, 0) });
             hubTitleRow.Children.Add(new TextBlock { Text = h.title, FontSize = 12, FontWeight = FontWeights.Bold, Foreground = (Brush)FindResource("TextPrimaryBrush"), VerticalAlignment = VerticalAlignment.Center });
             hubStack.Children.Add(hubTitleRow);
 
@@ -921,7 +921,7 @@ public partial class MainWindow : Window
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Cursor = Cursors.Hand
             };
-            openBtn.Click += async (_, _) => await NavigateToCategoryAsync(h.btn);
+            openBtn.Click += async (_, _) => await NavigateToCategoryAsync(h.category);
             hubStack.Children.Add(openBtn);
 
             hubCard.Child = hubStack;
