@@ -39,7 +39,7 @@ public partial class MainWindow : Window
         // would stack a new dashboard under the old one.
         ContentPanel.Children.Clear();
 
-        // --- 1. Premium Galaxy Command Center Header ---
+        // --- Premium Galaxy Command Center Header ---
         Border headerCard = new Border
         {
             Background = (Brush)FindResource("AccentPanelBrush"),
@@ -376,7 +376,7 @@ public partial class MainWindow : Window
         headerCard.Child = headerGrid;
         ContentPanel.Children.Add(headerCard);
 
-        // --- 3.5 Premium Performance HUD Row (Timer, RAM, Thermals, Safety) ---
+        // --- Premium Performance HUD Row (Timer, RAM, Thermals, Safety) ---
         Grid hudGrid = new Grid { Margin = new Thickness(0, 0, 0, 16) };
         // Four equal star columns hold the timer, RAM, thermals and safety cards at indexes 0 to
         // 3. Only the last card has no right margin, so the gaps stay even.
@@ -571,7 +571,7 @@ public partial class MainWindow : Window
 
         ContentPanel.Children.Add(hudGrid);
 
-        // --- 3.6 Live Device Telemetry Cards Row (CPU, GPU, RAM) ---
+        // --- Live Device Telemetry Cards Row (CPU, GPU, RAM) ---
         Grid telemetryGrid = new Grid { Margin = new Thickness(0, 0, 0, 16) };
         telemetryGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         telemetryGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -769,7 +769,7 @@ public partial class MainWindow : Window
 
         ContentPanel.Children.Add(telemetryGrid);
 
-        // --- 3. Specialized Optimizers Grid ---
+        // --- Specialized Optimizers Grid ---
         ContentPanel.Children.Add(new TextBlock
         {
             Text = "⚡ Specialized One-Click Optimizers",
@@ -860,7 +860,7 @@ public partial class MainWindow : Window
 
         ContentPanel.Children.Add(optimizerGrid);
 
-        // --- 4. Esports Quick Launch Hubs ---
+        // --- Esports Quick Launch Hubs ---
         ContentPanel.Children.Add(new TextBlock
         {
             Text = "🚀 Esports Quick Launch Hubs",
@@ -930,7 +930,7 @@ public partial class MainWindow : Window
 
         ContentPanel.Children.Add(esportsGrid);
 
-        // --- 5. Quick Access Panels ---
+        // --- Quick Access Panels ---
         Grid quickGrid = new Grid { Margin = new Thickness(0, 0, 0, 14) };
         // The monitor card and the Discord card share the width in a 1.6 to 1.1 ratio.
         quickGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.6, GridUnitType.Star) });
