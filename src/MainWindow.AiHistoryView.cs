@@ -201,13 +201,13 @@ namespace planet_tweaks
                         // This takes the last message, not the first, so the snippet shows where
                         // the conversation left off. The Count > 0 check above keeps Last() from
                         // throwing on a session with no messages.
-                        var firstMsg = session.Messages.Last();
+                        var lastMessage = session.Messages.Last();
                         // Caps the snippet at 120 characters plus "...". For example, a
                         // 300-character message shows its first 120 characters and then the
                         // ellipsis, while a message of exactly 120 characters is shown whole.
                         // Substring counts UTF-16 units, so the cut can fall inside a surrogate
                         // pair such as an emoji.
-                        var snippet = firstMsg.Content.Length > 120 ? firstMsg.Content.Substring(0, 120) + "..." : firstMsg.Content;
+                        var snippet = lastMessage.Content.Length > 120 ? lastMessage.Content.Substring(0, 120) + "..." : lastMessage.Content;
                         infoStack.Children.Add(new TextBlock
                         {
                             Text = $"\"{snippet}\"",
