@@ -204,15 +204,12 @@ public partial class MainWindow : Window
                 Cursor = System.Windows.Input.Cursors.Hand
             };
 
-            // The id is copied into a per-iteration local so that each handler keeps its own tone
-            // id.
-            var capturedId = id;
             btn.Click += async (_, _) =>
             {
                 // This writes to the captured local as well as to the setting, so the Save
                 // button's later assignment of currentTone sees the clicked tone.
-                currentTone = capturedId;
-                appSettings.CustomAiTone = capturedId;
+                currentTone = id;
+                appSettings.CustomAiTone = id;
                 customPersonaBox.Visibility = currentTone.Equals("Custom Persona", StringComparison.OrdinalIgnoreCase)
                     ? Visibility.Visible
                     : Visibility.Collapsed;
@@ -234,7 +231,7 @@ public partial class MainWindow : Window
                 }
             };
 
-            toneButtons.Add((capturedId, btn));
+            toneButtons.Add((id, btn));
             btnWrap.Children.Add(btn);
         }
         identityStack.Children.Add(btnWrap);
@@ -323,13 +320,12 @@ public partial class MainWindow : Window
             modelInner.Children.Add(subBlock);
             modelOuter.Child = modelInner;
 
-            var capturedTier = tierId;
             // MouseDown fires for any mouse button, so a right-click also selects a card.
             modelOuter.MouseDown += (_, _) =>
             {
                 // The model choice, like the speed choice, is held only in this local until Save
                 // writes it to NovaModelTier.
-                currentSelectedModel = capturedTier;
+                currentSelectedModel = tierId;
                 foreach (var (mId, mBorder, mTitle, mSub) in modelButtons)
                 {
                     // This comparison is case-sensitive, while the initial highlight ignores case.
@@ -343,7 +339,7 @@ public partial class MainWindow : Window
                 }
             };
 
-            modelButtons.Add((capturedTier, modelOuter, titleBlock, subBlock));
+            modelButtons.Add((tierId, modelOuter, titleBlock, subBlock));
             modelStack.Children.Add(modelOuter);
         }
         modelTiersStack.Children.Add(modelStack);
@@ -432,12 +428,11 @@ public partial class MainWindow : Window
             speedInner.Children.Add(subBlock);
             speedOuter.Child = speedInner;
 
-            var capturedSpd = speedId;
             speedOuter.MouseDown += (_, _) =>
             {
                 // The speed choice lives only in this local until the Save button copies it into
                 // AiReasoningSpeed. Unlike a tone click, a click here writes nothing to settings.
-                currentSelectedSpeed = capturedSpd;
+                currentSelectedSpeed = speedId;
                 foreach (var (sId, sBorder, sTitle, sSub) in speedButtons)
                 {
                     // Repainting uses exact ordinal equality, so after the first click the
@@ -451,7 +446,7 @@ public partial class MainWindow : Window
                 }
             };
 
-            speedButtons.Add((capturedSpd, speedOuter, titleBlock, subBlock));
+            speedButtons.Add((speedId, speedOuter, titleBlock, subBlock));
             speedStackInner.Children.Add(speedOuter);
         }
         speedStack.Children.Add(speedStackInner);
