@@ -146,7 +146,7 @@ namespace planet_tweaks
             // This state lives in locals captured by the handlers below. Each card instance
             // therefore keeps its own independent measurement.
             long firstDownTick = 0;
-            long secondDownTick = 0;
+            long previousDownTick = 0;
             int hitCount = 0;
             Key currentHeldKey = Key.None;
 
@@ -155,7 +155,7 @@ namespace planet_tweaks
             testBox.GotFocus += (_, _) =>
             {
                 firstDownTick = 0;
-                secondDownTick = 0;
+                previousDownTick = 0;
                 hitCount = 0;
                 currentHeldKey = Key.None;
                 rateReadout.Text = "--";
@@ -189,12 +189,12 @@ namespace planet_tweaks
                     hitCount = 0;
                     testBox.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(25, 45, 212, 191));
 
-                    // firstDownTick and secondDownTick both start at the same timestamp.
+                    // firstDownTick and previousDownTick both start at the same timestamp.
                     // firstDownTick anchors the repeat delay and the press time, and
-                    // secondDownTick is the previous KeyDown used for the repeat interval.
+                    // previousDownTick is the previous KeyDown used for the repeat interval.
                     firstDownTick = now;
                     currentHeldKey = ev.Key;
-                    secondDownTick = now;
+                    previousDownTick = now;
 
                     repeatDelayReadout.Text = "0.00 s";
                     repeatDelayReadout.Tag = "pass";
@@ -208,19 +208,19 @@ namespace planet_tweaks
                 // rate.
                 hitCount++;
                 // delta is in raw Stopwatch ticks, not milliseconds. It has to be taken before
-                // secondDownTick moves to now.
-                double delta = now - secondDownTick;
-                secondDownTick = now;
+                // previousDownTick moves to now.
+                double delta = now - previousDownTick;
+                previousDownTick = now;
                 // This converts ticks to milliseconds. For example, with a 10,000,000 Hz
                 // Stopwatch, a gap of 5,000,000 ticks gives 500 ms.
-                double newlyFormatted = (now - firstDownTick) * 1000.0 / System.Diagnostics.Stopwatch.Frequency;
+                double elapsedMs = (now - firstDownTick) * 1000.0 / System.Diagnostics.Stopwatch.Frequency;
 
                 // Only the gap between the first KeyDown and the first repeat is the repeat delay.
                 // It is shown in seconds, so 500 ms displays as "0.50 s". No rate is computed yet
                 // because there is only one repeat so far.
                 if (hitCount == 1)
                 {
-                    repeatDelayReadout.Text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} s", newlyFormatted / 1000.0);
+                    repeatDelayReadout.Text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} s", elapsedMs / 1000.0);
                     repeatDelayReadout.Tag = "pass";
                     rateReadout.Text = "Streaming...";
                     rateReadout.Tag = "warn";
@@ -277,7 +277,7 @@ namespace planet_tweaks
             clearButton.Click += (_, _) =>
             {
                 firstDownTick = 0;
-                secondDownTick = 0;
+                previousDownTick = 0;
                 hitCount = 0;
                 currentHeldKey = Key.None;
                 rateReadout.Text = "--";
