@@ -827,7 +827,7 @@ public partial class MainWindow : Window
                     Cursor = Cursors.Hand,
                     Background = (Brush)FindResource("AccentBrush"),
                     BorderThickness = new Thickness(0),
-                    Foreground = (Brush)System.Windows.Media.Brushes.Black
+                    Foreground = System.Windows.Media.Brushes.Black
                 };
                 // The group is a deferred grouping over profile.Items, so it is re-enumerated on
                 // each click. Items with no apply command or no support are skipped and left out of
