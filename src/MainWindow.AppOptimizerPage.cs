@@ -285,7 +285,7 @@ public partial class MainWindow : Window
         // ══════════════════════════════════════════════════════════
         // 2. ACTIVE APPS TWEAKS MATRIX
         // ══════════════════════════════════════════════════════════
-        var appGroups = new[]
+        var appGroups = new (string Title, string Subtitle, string Icon, Color Accent, string Tag, string[] TweakTitles)[]
         {
             ("Esports Input & Key Lock Optimizer", "Scancode keyboard locks, accessibility popups & tray decluttering for tournament play", "⌨\uFE0F", Color.FromRgb(168, 85, 247), "INPUT & KEY LOCK", new[] {
                 "Disable Caps Lock Key (Esports WASD Lock)",
@@ -358,13 +358,13 @@ public partial class MainWindow : Window
                 Width = 36,
                 Height = 36,
                 CornerRadius = new CornerRadius(8),
-                Background = new SolidColorBrush(Color.FromArgb(30, group.Item4.R, group.Item4.G, group.Item4.B)),
-                BorderBrush = new SolidColorBrush(Color.FromArgb(100, group.Item4.R, group.Item4.G, group.Item4.B)),
+                Background = new SolidColorBrush(Color.FromArgb(30, group.Accent.R, group.Accent.G, group.Accent.B)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(100, group.Accent.R, group.Accent.G, group.Accent.B)),
                 BorderThickness = new Thickness(1),
                 Margin = new Thickness(0, 0, 12, 0),
                 Child = new TextBlock
                 {
-                    Text = group.Item3,
+                    Text = group.Icon,
                     FontSize = 18,
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center
@@ -375,14 +375,14 @@ public partial class MainWindow : Window
             var titleStack = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             titleStack.Children.Add(new TextBlock
             {
-                Text = group.Item1,
+                Text = group.Title,
                 FontSize = 15,
                 FontWeight = FontWeights.Bold,
                 Foreground = Brushes.White
             });
             titleStack.Children.Add(new TextBlock
             {
-                Text = group.Item2,
+                Text = group.Subtitle,
                 FontSize = 11,
                 Foreground = new SolidColorBrush(Color.FromRgb(156, 163, 175)),
                 Margin = new Thickness(0, 2, 0, 0)
@@ -391,18 +391,18 @@ public partial class MainWindow : Window
 
             var tagBadge = new Border
             {
-                Background = new SolidColorBrush(Color.FromArgb(25, group.Item4.R, group.Item4.G, group.Item4.B)),
-                BorderBrush = new SolidColorBrush(Color.FromArgb(80, group.Item4.R, group.Item4.G, group.Item4.B)),
+                Background = new SolidColorBrush(Color.FromArgb(25, group.Accent.R, group.Accent.G, group.Accent.B)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(80, group.Accent.R, group.Accent.G, group.Accent.B)),
                 BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(6),
                 Padding = new Thickness(8, 3, 8, 3),
                 VerticalAlignment = VerticalAlignment.Center,
                 Child = new TextBlock
                 {
-                    Text = group.Item5,
+                    Text = group.Tag,
                     FontSize = 9.5,
                     FontWeight = FontWeights.Bold,
-                    Foreground = new SolidColorBrush(group.Item4)
+                    Foreground = new SolidColorBrush(group.Accent)
                 }
             };
             Grid.SetColumn(tagBadge, 1);
@@ -412,7 +412,7 @@ public partial class MainWindow : Window
             groupPanel.Children.Add(coreHeader);
 
             // Map tweaks
-            foreach (var tweakTitle in group.Item6)
+            foreach (var tweakTitle in group.TweakTitles)
             {
                 // Titles must match Tweak.Title exactly. A title with no match is skipped
                 // silently, so a group can end up showing only its header.
@@ -437,7 +437,7 @@ public partial class MainWindow : Window
                     };
                     // The handlers capture this group's colour, so each card highlights in its own
                     // accent.
-                    tweakCard.MouseEnter += (s, e) => ((Border)s).BorderBrush = new SolidColorBrush(group.Item4);
+                    tweakCard.MouseEnter += (s, e) => ((Border)s).BorderBrush = new SolidColorBrush(group.Accent);
                     tweakCard.MouseLeave += (s, e) => ((Border)s).BorderBrush = new SolidColorBrush(Color.FromRgb(26, 26, 32));
 
                     var tweakLayout = new Grid();
@@ -510,7 +510,7 @@ public partial class MainWindow : Window
                     statusBadge.Child = statusText;
                     // The badge is set from the status read at render time, before the switch
                     // exists.
-                    UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, isEnabled);
+                    UpdateTweakStatusBadge(statusBadge, statusText, group.Accent, isEnabled);
 
                     var toggleSwitch = new CheckBox
                     {
@@ -523,8 +523,8 @@ public partial class MainWindow : Window
                     // state the user asked for.
                     toggleSwitch.Click += async (s, e) =>
                     {
-                        bool originalState = toggleSwitch.IsChecked == true;
-                        SetBusy(true, originalState ? t("ENABLING_OPTIMIZATION", targetTweak.Title) : t("RESTORING_DEFAULT", targetTweak.Title));
+                        bool requestedState = toggleSwitch.IsChecked == true;
+                        SetBusy(true, requestedState ? t("ENABLING_OPTIMIZATION", targetTweak.Title) : t("RESTORING_DEFAULT", targetTweak.Title));
                         // The switch is disabled while the operation runs, so a second click
                         // cannot start an overlapping apply or revert on the same tweak.
                         toggleSwitch.IsEnabled = false;
@@ -532,9 +532,9 @@ public partial class MainWindow : Window
                         // Apply runs when the switch was turned on and Revert when it was turned
                         // off. On failure the switch goes back, so the badge and counts show the
                         // state before the click.
-                        OperationResult result = originalState ? await tweakManager.Apply(targetTweak) : await tweakManager.Revert(targetTweak);
-                        if (!result.Success) toggleSwitch.IsChecked = !originalState;
-                        UpdateTweakStatusBadge(statusBadge, statusText, group.Item4, toggleSwitch.IsChecked == true);
+                        OperationResult result = requestedState ? await tweakManager.Apply(targetTweak) : await tweakManager.Revert(targetTweak);
+                        if (!result.Success) toggleSwitch.IsChecked = !requestedState;
+                        UpdateTweakStatusBadge(statusBadge, statusText, group.Accent, toggleSwitch.IsChecked == true);
                         UpdateCounters();
                         if (activeStatsText != null)
                         {
@@ -548,7 +548,7 @@ public partial class MainWindow : Window
                         // On failure the status line shows the manager's message instead of the
                         // success text.
                         SetBusy(false, result.Success
-                            ? (originalState ? t("APPLIED_SUCCESS", targetTweak.Title) : t("REVERTED_SUCCESS", targetTweak.Title))
+                            ? (requestedState ? t("APPLIED_SUCCESS", targetTweak.Title) : t("REVERTED_SUCCESS", targetTweak.Title))
                             : result.Message);
 
                         // The switch is re-enabled only after the status has been reported.
@@ -561,7 +561,7 @@ public partial class MainWindow : Window
                     tweakCard.Child = tweakLayout;
                     groupPanel.Children.Add(tweakCard);
 
-                    allToggles.Add((targetTweak, toggleSwitch, statusText, statusBadge, group.Item4));
+                    allToggles.Add((targetTweak, toggleSwitch, statusText, statusBadge, group.Accent));
                 }
             }
 
