@@ -35,7 +35,7 @@ public partial class MainWindow : Window
         var mainContainer = new StackPanel { Margin = new Thickness(0, 0, 0, 32) };
 
         // ══════════════════════════════════════════════════════════
-        // 1. GLOBAL APP OPTIMIZER HERO & QUICK ACTIONS
+        // GLOBAL APP OPTIMIZER HERO & QUICK ACTIONS
         // ══════════════════════════════════════════════════════════
         var heroBorder = new Border
         {
@@ -143,7 +143,7 @@ public partial class MainWindow : Window
         mainContainer.Children.Add(heroBorder);
 
         // ══════════════════════════════════════════════════════════
-        // 1.5. GHOST WATCHDOG & ANTI BOOT LAGGER SECTION
+        // GHOST WATCHDOG & ANTI BOOT LAGGER SECTION
         // ══════════════════════════════════════════════════════════
         var ghostBorder = new Border
         {
@@ -283,7 +283,7 @@ public partial class MainWindow : Window
         _ = ScanGhostAppsUiAsync();
 
         // ══════════════════════════════════════════════════════════
-        // 2. ACTIVE APPS TWEAKS MATRIX
+        // ACTIVE APPS TWEAKS MATRIX
         // ══════════════════════════════════════════════════════════
         var appGroups = new (string Title, string Subtitle, string Icon, Color Accent, string Tag, string[] TweakTitles)[]
         {
