@@ -243,7 +243,7 @@ public partial class MainWindow : Window
     TextBox textBox = new TextBox()
     {
       Text = string.IsNullOrWhiteSpace(studio.config.Name) ? "My Custom Reticle" : studio.config.Name,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) PageSize, (byte) PageSize, (byte) 22)),
+      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
       BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
@@ -479,7 +479,7 @@ public partial class MainWindow : Window
       FontFamily = new FontFamily("Consolas, Courier New"),
       FontSize = 13.0,
       FontWeight = FontWeights.Bold,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) PageSize, (byte) PageSize, (byte) 22)),
+      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
       Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
       BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
