@@ -318,7 +318,7 @@ public partial class MainWindow : Window
     WrapPanel wrapPanel1 = new WrapPanel();
     ((FrameworkElement) wrapPanel1).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
     WrapPanel child2 = wrapPanel1;
-    (string, string)[] valueTupleArray1 = new (string, string)[12]
+    (string Key, string Label)[] styleChoices = new (string, string)[12]
     {
       ("Cross", "+ Cross"),
       ("Dot", "● Micro Dot"),
@@ -339,27 +339,27 @@ public partial class MainWindow : Window
     studio.styleButtons = valueTupleList1;
     // Each iteration creates its own StyleOption, so every button's Click is bound to an object
     // holding that button's own key. The key is assigned before the handler is attached.
-    foreach ((string, string) valueTuple in valueTupleArray1)
+    foreach ((string Key, string Label) style in styleChoices)
     {
       StyleOption styleOption = new StyleOption();
       styleOption.parent = studio;
       // The match ignores case, so a stored style such as "cross" still highlights the "Cross"
       // button.
-      bool flag = styleOption.parent.config.Style.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase);
+      bool isSelected = styleOption.parent.config.Style.Equals(style.Key, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
-      button.Content = (object) valueTuple.Item2;
+      button.Content = (object) style.Label;
       ((Control) button).Padding = new Thickness(11.0, 6.0, 11.0, 6.0);
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 6.0, 6.0);
-      ((Control) button).Background = flag ? (Brush) this.FindResource((object) "AccentBadgeBrush") : (Brush) this.FindResource((object) "SidebarBrush");
-      ((Control) button).BorderBrush = flag ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "CardBorderBrush");
-      ((Control) button).Foreground = flag ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextPrimaryBrush");
-      ((Control) button).FontWeight = flag ? FontWeights.Bold : FontWeights.Normal;
+      ((Control) button).Background = isSelected ? (Brush) this.FindResource((object) "AccentBadgeBrush") : (Brush) this.FindResource((object) "SidebarBrush");
+      ((Control) button).BorderBrush = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "CardBorderBrush");
+      ((Control) button).Foreground = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextPrimaryBrush");
+      ((Control) button).FontWeight = isSelected ? FontWeights.Bold : FontWeights.Normal;
       ((Control) button).FontSize = 11.5;
       ((FrameworkElement) button).Cursor = Cursors.Hand;
       Button styleButton1 = button;
-      styleOption.styleKey = valueTuple.Item1;
+      styleOption.styleKey = style.Key;
       ((ButtonBase) styleButton1).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
-      styleOption.parent.styleButtons.Add((valueTuple.Item1, styleButton1));
+      styleOption.parent.styleButtons.Add((style.Key, styleButton1));
       ((Panel) child2).Children.Add((UIElement) styleButton1);
     }
     ((Panel) stackPanel13).Children.Add((UIElement) child2);
@@ -525,7 +525,7 @@ public partial class MainWindow : Window
     WrapPanel wrapPanel2 = new WrapPanel();
     ((FrameworkElement) wrapPanel2).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
     WrapPanel child3 = wrapPanel2;
-    (string, string)[] valueTupleArray2 = new (string, string)[10]
+    (string Hex, string Name)[] paletteColors = new (string, string)[10]
     {
       ("#00FF66", "Mongraal Neon Green"),
       ("#00FFFF", "TenZ Cyber Cyan"),
@@ -541,7 +541,7 @@ public partial class MainWindow : Window
     // One PaletteSwatch per colour holds that swatch's hex, so each Click applies its own value.
     // These hex strings are fixed literals, which is why the conversion below is not guarded the
     // way the stored colour is.
-    foreach ((string, string) valueTuple in valueTupleArray2)
+    foreach ((string Hex, string Name) color in paletteColors)
     {
       PaletteSwatch paletteSwatch = new PaletteSwatch();
       paletteSwatch.parent = studio;
@@ -551,12 +551,12 @@ public partial class MainWindow : Window
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 6.0);
       ((Control) button).Padding = new Thickness(0.0);
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(valueTuple.Item1)!;
-      ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
+      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
+      ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
       ((Control) button).BorderThickness = new Thickness(1.5);
-      ((FrameworkElement) button).ToolTip = (object) valueTuple.Item2;
+      ((FrameworkElement) button).ToolTip = (object) color.Name;
       Button swatch = button;
-      paletteSwatch.chosenHex = valueTuple.Item1;
+      paletteSwatch.chosenHex = color.Hex;
       ((ButtonBase) swatch).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
       ((Panel) child3).Children.Add((UIElement) swatch);
     }
@@ -618,7 +618,7 @@ public partial class MainWindow : Window
     WrapPanel wrapPanel3 = new WrapPanel();
     ((FrameworkElement) wrapPanel3).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
     WrapPanel child4 = wrapPanel3;
-    (string, string)[] valueTupleArray3 = new (string, string)[6]
+    (string Hex, string Name)[] outlineColors = new (string, string)[6]
     {
       ("#000000", "Pure Black (Standard Esports)"),
       ("#0A0A0E", "Deep Obsidian"),
@@ -631,30 +631,30 @@ public partial class MainWindow : Window
     // the others.
     List<Button> buttonList = new List<Button>();
     studio.outlineSwatchButtons = buttonList;
-    foreach ((string, string) valueTuple in valueTupleArray3)
+    foreach ((string Hex, string Name) color in outlineColors)
     {
       OutlineSwatch outlineSwatch = new OutlineSwatch();
       outlineSwatch.parent = studio;
       // Match against the current outline colour, ignoring case. The live swatch gets an accent
       // border 2 thick, and the rest get a gray border 1 thick.
-      bool isLive = outlineSwatch.parent.config.OutlineColorHex.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase);
+      bool isLive = outlineSwatch.parent.config.OutlineColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
       ((FrameworkElement) button).Width = 26.0;
       ((FrameworkElement) button).Height = 26.0;
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 4.0);
       ((Control) button).Padding = new Thickness(0.0);
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(valueTuple.Item1)!;
+      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
       ((Control) button).BorderBrush = isLive ? (Brush) this.FindResource((object) "AccentBrush") : Brushes.Gray;
       ((Control) button).BorderThickness = new Thickness(isLive ? 2.0 : 1.0);
-      ((FrameworkElement) button).ToolTip = (object) valueTuple.Item2;
+      ((FrameworkElement) button).ToolTip = (object) color.Name;
       // The swatch keeps a reference to its own button as well as its hex, so its handler can
       // restyle the button that was clicked.
-      outlineSwatch.oBtn = button;
-      outlineSwatch.ocHex = valueTuple.Item1;
-      ((ButtonBase) outlineSwatch.oBtn).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
-      outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.oBtn);
-      ((Panel) child4).Children.Add((UIElement) outlineSwatch.oBtn);
+      outlineSwatch.swatchButton = button;
+      outlineSwatch.chosenHex = color.Hex;
+      ((ButtonBase) outlineSwatch.swatchButton).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
+      outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.swatchButton);
+      ((Panel) child4).Children.Add((UIElement) outlineSwatch.swatchButton);
     }
     ((Panel) stackPanel15).Children.Add((UIElement) child4);
     StackPanel stackPanel16 = new StackPanel()
@@ -850,7 +850,7 @@ public partial class MainWindow : Window
   private sealed partial class OutlineSwatch
   {
     public CrosshairStudioContext parent = null!;
-    public Button oBtn = null!;
-    public string ocHex = "";
+    public Button swatchButton = null!;
+    public string chosenHex = "";
   }
 }

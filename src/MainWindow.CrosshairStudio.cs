@@ -305,10 +305,10 @@ public partial class MainWindow
     {
         internal void OutlineSwatch_Click(object sender, RoutedEventArgs e)
         {
-            parent.config.OutlineColorHex = ocHex;
+            parent.config.OutlineColorHex = chosenHex;
             foreach (Button button in parent.outlineSwatchButtons)
             {
-                bool live = button == oBtn;
+                bool live = button == swatchButton;
                 button.BorderBrush = live ? (Brush)parent.owner.FindResource("AccentBrush") : Brushes.Gray;
                 button.BorderThickness = new Thickness(live ? 2.0 : 1.0);
             }
