@@ -552,15 +552,15 @@ namespace planet_tweaks
                 themeStack.Children.Add(themeGrid);
 
                 // ZERO OVERHEAD TOGGLE
-                var safeMode = themeManager.DisableTransparency;
+                var solidMode = themeManager.DisableTransparency;
                 string themeName = themeManager.CurrentTheme.Name;
                 var enableSolidModeButton = new Button
                 {
-                    Content = safeMode ? $"✓ {themeName} Solid Active (Zero DWM GPU Overhead)" : $"⚡ Enable {themeName} Solid Mode (Max Desktop FPS)",
+                    Content = solidMode ? $"✓ {themeName} Solid Active (Zero DWM GPU Overhead)" : $"⚡ Enable {themeName} Solid Mode (Max Desktop FPS)",
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     Padding = new Thickness(18, 9, 18, 9),
-                    Background = safeMode ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush"),
-                    Foreground = safeMode ? Brushes.Black : (Brush)FindResource("TextPrimaryBrush"),
+                    Background = solidMode ? (Brush)FindResource("AccentBrush") : (Brush)FindResource("SidebarBrush"),
+                    Foreground = solidMode ? Brushes.Black : (Brush)FindResource("TextPrimaryBrush"),
                     FontWeight = FontWeights.SemiBold,
                     FontSize = 12,
                     Cursor = System.Windows.Input.Cursors.Hand,
