@@ -94,14 +94,13 @@ public partial class MainWindow : Window
       FontSize = 10.5
     };
     ((FrameworkElement) textBlock2).Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
-    TextBlock child1 = textBlock2;
-    ((Panel) stackPanel2).Children.Add((UIElement) child1);
+    ((Panel) stackPanel2).Children.Add((UIElement) textBlock2);
     ((Panel) grid).Children.Add((UIElement) stackPanel2);
     StackPanel stackPanel4 = new StackPanel() { Orientation = Orientation.Horizontal };
     ((FrameworkElement) stackPanel4).VerticalAlignment = VerticalAlignment.Center;
     StackPanel stackPanel5 = stackPanel4;
     Grid.SetColumn((UIElement) stackPanel5, 1);
-    Button button1 = new Button()
+    Button toggleBtn = new Button()
     {
       Content = (object) (studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)"),
       Background = studio.config.IsVisible ? (Brush) this.FindResource((object) "SidebarBrush") : (Brush) this.FindResource((object) "AccentBrush"),
@@ -114,8 +113,8 @@ public partial class MainWindow : Window
     };
     // The toggle button is stored now, but its Click handler is attached only at the end of the
     // build, once every context field it might touch has been assigned.
-    studio.toggleBtn = button1;
-    Button button2 = new Button()
+    studio.toggleBtn = toggleBtn;
+    Button destroyBtn = new Button()
     {
       Content = (object) "🛑 Destroy Overlay",
       Background = (Brush) new SolidColorBrush(Color.FromArgb((byte) 30, (byte) 239, (byte) 68, (byte) 68)),
@@ -127,7 +126,7 @@ public partial class MainWindow : Window
       Cursor = Cursors.Hand
     };
     ((Panel) stackPanel4).Children.Add((UIElement) studio.toggleBtn);
-    ((Panel) stackPanel4).Children.Add((UIElement) button2);
+    ((Panel) stackPanel4).Children.Add((UIElement) destroyBtn);
     ((Panel) grid).Children.Add((UIElement) stackPanel5);
     ((Decorator) border).Child = (UIElement) grid;
     ((Panel) this.ContentPanel).Children.Add((UIElement) border);
@@ -256,7 +255,7 @@ public partial class MainWindow : Window
     studio.nameBox = textBox;
     Grid.SetColumn((UIElement) studio.nameBox, 0);
     ((Panel) grid2).Children.Add((UIElement) studio.nameBox);
-    Button button3 = new Button()
+    Button saveBtn = new Button()
     {
       Content = (object) "💾 Save Preset",
       Background = (Brush) this.FindResource((object) "AccentBrush"),
@@ -266,8 +265,8 @@ public partial class MainWindow : Window
       Padding = new Thickness(12.0, 7.0, 12.0, 7.0),
       Cursor = Cursors.Hand
     };
-    Grid.SetColumn((UIElement) button3, 1);
-    ((Panel) grid2).Children.Add((UIElement) button3);
+    Grid.SetColumn((UIElement) saveBtn, 1);
+    ((Panel) grid2).Children.Add((UIElement) saveBtn);
     ((Panel) stackPanel11).Children.Add((UIElement) grid2);
     TextBlock textBlock4 = new TextBlock()
     {
@@ -315,9 +314,8 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 8.0)
     });
-    WrapPanel wrapPanel1 = new WrapPanel();
-    ((FrameworkElement) wrapPanel1).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
-    WrapPanel child2 = wrapPanel1;
+    WrapPanel styleButtonsPanel = new WrapPanel();
+    ((FrameworkElement) styleButtonsPanel).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
     (string Key, string Label)[] styleChoices = new (string, string)[12]
     {
       ("Cross", "+ Cross"),
@@ -335,8 +333,7 @@ public partial class MainWindow : Window
     };
     // Each entry pairs a style key with its button, so a later style change can restyle the
     // selected button and reset the others by key.
-    List<(string, Button)> valueTupleList1 = new List<(string, Button)>();
-    studio.styleButtons = valueTupleList1;
+    studio.styleButtons = new List<(string, Button)>();
     // Each iteration creates its own StyleOption, so every button's Click is bound to an object
     // holding that button's own key. The key is assigned before the handler is attached.
     foreach ((string Key, string Label) style in styleChoices)
@@ -356,13 +353,12 @@ public partial class MainWindow : Window
       ((Control) button).FontWeight = isSelected ? FontWeights.Bold : FontWeights.Normal;
       ((Control) button).FontSize = 11.5;
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      Button styleButton1 = button;
       styleOption.styleKey = style.Key;
-      ((ButtonBase) styleButton1).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
-      styleOption.parent.styleButtons.Add((style.Key, styleButton1));
-      ((Panel) child2).Children.Add((UIElement) styleButton1);
+      ((ButtonBase) button).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
+      styleOption.parent.styleButtons.Add((style.Key, button));
+      ((Panel) styleButtonsPanel).Children.Add((UIElement) button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) child2);
+    ((Panel) stackPanel13).Children.Add((UIElement) styleButtonsPanel);
     ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
     {
       Text = "2. RETICLE COLOR STUDIO (MOUSE SPECTRUM & CUSTOM HEX)",
@@ -522,9 +518,8 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "MutedBrush"),
       Margin = new Thickness(0.0, 10.0, 0.0, 6.0)
     });
-    WrapPanel wrapPanel2 = new WrapPanel();
-    ((FrameworkElement) wrapPanel2).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
-    WrapPanel child3 = wrapPanel2;
+    WrapPanel paletteSwatchesPanel = new WrapPanel();
+    ((FrameworkElement) paletteSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
     (string Hex, string Name)[] paletteColors = new (string, string)[10]
     {
       ("#00FF66", "Mongraal Neon Green"),
@@ -555,12 +550,11 @@ public partial class MainWindow : Window
       ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
       ((Control) button).BorderThickness = new Thickness(1.5);
       ((FrameworkElement) button).ToolTip = (object) color.Name;
-      Button swatch = button;
       paletteSwatch.chosenHex = color.Hex;
-      ((ButtonBase) swatch).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
-      ((Panel) child3).Children.Add((UIElement) swatch);
+      ((ButtonBase) button).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
+      ((Panel) paletteSwatchesPanel).Children.Add((UIElement) button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) child3);
+    ((Panel) stackPanel13).Children.Add((UIElement) paletteSwatchesPanel);
     ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
     {
       Text = "3. OUTLINE & VISIBILITY (CONDITIONAL LOCK)",
@@ -615,9 +609,8 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     });
-    WrapPanel wrapPanel3 = new WrapPanel();
-    ((FrameworkElement) wrapPanel3).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    WrapPanel child4 = wrapPanel3;
+    WrapPanel outlineSwatchesPanel = new WrapPanel();
+    ((FrameworkElement) outlineSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
     (string Hex, string Name)[] outlineColors = new (string, string)[6]
     {
       ("#000000", "Pure Black (Standard Esports)"),
@@ -629,8 +622,7 @@ public partial class MainWindow : Window
     };
     // Outline swatch buttons are listed on the context so a new selection can reset the borders of
     // the others.
-    List<Button> buttonList = new List<Button>();
-    studio.outlineSwatchButtons = buttonList;
+    studio.outlineSwatchButtons = new List<Button>();
     foreach ((string Hex, string Name) color in outlineColors)
     {
       OutlineSwatch outlineSwatch = new OutlineSwatch();
@@ -654,9 +646,9 @@ public partial class MainWindow : Window
       outlineSwatch.chosenHex = color.Hex;
       ((ButtonBase) outlineSwatch.swatchButton).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
       outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.swatchButton);
-      ((Panel) child4).Children.Add((UIElement) outlineSwatch.swatchButton);
+      ((Panel) outlineSwatchesPanel).Children.Add((UIElement) outlineSwatch.swatchButton);
     }
-    ((Panel) stackPanel15).Children.Add((UIElement) child4);
+    ((Panel) stackPanel15).Children.Add((UIElement) outlineSwatchesPanel);
     StackPanel stackPanel16 = new StackPanel()
     {
       Orientation = Orientation.Horizontal,
@@ -714,8 +706,7 @@ public partial class MainWindow : Window
     });
     // Filled by AddSliderRow under the keys passed below ("size", "thickness", "gap", "opacity",
     // "rotation"). Code that looks up a slider row must use these same strings.
-    Dictionary<string, (Slider, TextBlock)> dictionary = new Dictionary<string, (Slider, TextBlock)>();
-    studio.sliderControls = dictionary;
+    studio.sliderControls = new Dictionary<string, (Slider, TextBlock)>();
     // Arguments are key, label, minimum, maximum, starting value, setter, unit suffix and a final
     // step-like value. Each row's range is given here: size 2–40, thickness 1–10, gap 0–30.
     studio.AddSliderRow("size", "Reticle Size / Length", 2.0, 40.0, studio.config.Size, new Action<double>(studio.SetSize), "px", 1.0);
@@ -776,9 +767,8 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
     studio.dotSizeSlider = slider1;
-    RoutedPropertyChangedEventHandler<double> changedEventHandler = new RoutedPropertyChangedEventHandler<double>(studio.DotSizeSlider_ValueChanged);
     // Attached after Value was set from config, for the same reason as the other sliders.
-    studio.dotSizeSlider.ValueChanged += changedEventHandler;
+    studio.dotSizeSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(studio.DotSizeSlider_ValueChanged);
     ((Panel) stackPanel18).Children.Add((UIElement) studio.dotSizeSlider);
     ((Panel) stackPanel13).Children.Add((UIElement) stackPanel18);
     border3.Child = ((UIElement) stackPanel13);
@@ -790,11 +780,8 @@ public partial class MainWindow : Window
     studio.RefreshPresets();
     // The save, toggle and destroy buttons are wired last. By this point every context field their
     // handlers might use has been assigned and the page is in ContentPanel.
-    Button saveBtn = button3;
     ((ButtonBase) saveBtn).Click += new RoutedEventHandler(studio.SaveButton_Click);
-    Button toggleBtn = button1;
     ((ButtonBase) toggleBtn).Click += new RoutedEventHandler(studio.ToggleButton_Click);
-    Button destroyBtn = button2;
     ((ButtonBase) destroyBtn).Click += new RoutedEventHandler(studio.DestroyButton_Click);
     return Task.CompletedTask;
   }
