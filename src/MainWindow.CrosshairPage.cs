@@ -60,9 +60,8 @@ public partial class MainWindow : Window
     {
       Width = GridLength.Auto
     });
-    StackPanel stackPanel1 = new StackPanel();
-    ((FrameworkElement) stackPanel1).VerticalAlignment = VerticalAlignment.Center;
-    StackPanel stackPanel2 = stackPanel1;
+    StackPanel stackPanel2 = new StackPanel();
+    ((FrameworkElement) stackPanel2).VerticalAlignment = VerticalAlignment.Center;
     StackPanel stackPanel3 = new StackPanel() { Orientation = Orientation.Horizontal };
     Ellipse ellipse1 = new Ellipse();
     ((FrameworkElement) ellipse1).Width = 9.0;
@@ -98,8 +97,7 @@ public partial class MainWindow : Window
     ((Panel) grid).Children.Add((UIElement) stackPanel2);
     StackPanel stackPanel4 = new StackPanel() { Orientation = Orientation.Horizontal };
     ((FrameworkElement) stackPanel4).VerticalAlignment = VerticalAlignment.Center;
-    StackPanel stackPanel5 = stackPanel4;
-    Grid.SetColumn((UIElement) stackPanel5, 1);
+    Grid.SetColumn((UIElement) stackPanel4, 1);
     Button toggleBtn = new Button()
     {
       Content = (object) (studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)"),
@@ -127,7 +125,7 @@ public partial class MainWindow : Window
     };
     ((Panel) stackPanel4).Children.Add((UIElement) studio.toggleBtn);
     ((Panel) stackPanel4).Children.Add((UIElement) destroyBtn);
-    ((Panel) grid).Children.Add((UIElement) stackPanel5);
+    ((Panel) grid).Children.Add((UIElement) stackPanel4);
     ((Decorator) border).Child = (UIElement) grid;
     ((Panel) this.ContentPanel).Children.Add((UIElement) border);
     // Two-column body: a fixed 350-wide left column holds the preview and presets, and the right
@@ -155,9 +153,8 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 0.0, 16.0)
     };
     StackPanel stackPanel7 = new StackPanel();
-    StackPanel stackPanel8 = new StackPanel() { Orientation = Orientation.Horizontal };
-    ((FrameworkElement) stackPanel8).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    StackPanel stackPanel9 = stackPanel8;
+    StackPanel stackPanel9 = new StackPanel() { Orientation = Orientation.Horizontal };
+    ((FrameworkElement) stackPanel9).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
     ((Panel) stackPanel9).Children.Add((UIElement) new TextBlock()
     {
       Text = "🎯 LIVE RETICLE HUD PREVIEW",
@@ -208,8 +205,8 @@ public partial class MainWindow : Window
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(16.0)
     };
-    StackPanel stackPanel10 = new StackPanel();
-    ((Panel) stackPanel10).Children.Add((UIElement) new TextBlock()
+    StackPanel stackPanel11 = new StackPanel();
+    ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
     {
       Text = "💾 CUSTOM LOADOUT MANAGER",
       FontWeight = FontWeights.Bold,
@@ -217,7 +214,6 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    StackPanel stackPanel11 = stackPanel10;
     ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
     {
       Text = "Give your crosshair a custom name and save it permanently.",
@@ -649,12 +645,11 @@ public partial class MainWindow : Window
       ((Panel) outlineSwatchesPanel).Children.Add((UIElement) outlineSwatch.swatchButton);
     }
     ((Panel) stackPanel15).Children.Add((UIElement) outlineSwatchesPanel);
-    StackPanel stackPanel16 = new StackPanel()
+    StackPanel stackPanel17 = new StackPanel()
     {
       Orientation = Orientation.Horizontal,
       Margin = new Thickness(0.0, 4.0, 0.0, 2.0)
     };
-    StackPanel stackPanel17 = stackPanel16;
     ((Panel) stackPanel17).Children.Add((UIElement) new TextBlock()
     {
       Text = "Outline Thickness",
@@ -671,7 +666,7 @@ public partial class MainWindow : Window
     };
     studio.outlineThickVal = textBlock6;
     ((Panel) stackPanel17).Children.Add((UIElement) studio.outlineThickVal);
-    ((Panel) stackPanel15).Children.Add((UIElement) stackPanel16);
+    ((Panel) stackPanel15).Children.Add((UIElement) stackPanel17);
     // Outline thickness is limited to 1–5. Snapping is off, so fractional values such as 2.3 are
     // possible. The label formats with one decimal, for example "2.3px".
     Slider slider = new Slider()
@@ -737,8 +732,7 @@ public partial class MainWindow : Window
     ((Panel) stackPanel18).Children.Add((UIElement) studio.dotCheck);
     StackPanel stackPanel19 = new StackPanel() { Orientation = Orientation.Horizontal };
     ((FrameworkElement) stackPanel19).Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
-    StackPanel stackPanel20 = stackPanel19;
-    ((Panel) stackPanel20).Children.Add((UIElement) new TextBlock()
+    ((Panel) stackPanel19).Children.Add((UIElement) new TextBlock()
     {
       Text = "Center Dot Size",
       Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
@@ -753,7 +747,7 @@ public partial class MainWindow : Window
       FontSize = 12.0
     };
     studio.dotSizeVal = textBlock7;
-    ((Panel) stackPanel20).Children.Add((UIElement) studio.dotSizeVal);
+    ((Panel) stackPanel19).Children.Add((UIElement) studio.dotSizeVal);
     ((Panel) stackPanel18).Children.Add((UIElement) stackPanel19);
     // Dot size is limited to 1–10. Snapping is not turned on, and the label rounds to whole pixels
     // with "0".
