@@ -60,9 +60,8 @@ public partial class MainWindow : Window
     {
       Width = GridLength.Auto
     });
-    StackPanel stackPanel1 = new StackPanel();
-    ((FrameworkElement) stackPanel1).VerticalAlignment = VerticalAlignment.Center;
-    StackPanel stackPanel2 = stackPanel1;
+    StackPanel stackPanel2 = new StackPanel();
+    ((FrameworkElement) stackPanel2).VerticalAlignment = VerticalAlignment.Center;
     StackPanel stackPanel3 = new StackPanel() { Orientation = Orientation.Horizontal };
     Ellipse ellipse1 = new Ellipse();
     ((FrameworkElement) ellipse1).Width = 9.0;
@@ -94,14 +93,12 @@ public partial class MainWindow : Window
       FontSize = 10.5
     };
     ((FrameworkElement) textBlock2).Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
-    TextBlock child1 = textBlock2;
-    ((Panel) stackPanel2).Children.Add((UIElement) child1);
+    ((Panel) stackPanel2).Children.Add((UIElement) textBlock2);
     ((Panel) grid).Children.Add((UIElement) stackPanel2);
     StackPanel stackPanel4 = new StackPanel() { Orientation = Orientation.Horizontal };
     ((FrameworkElement) stackPanel4).VerticalAlignment = VerticalAlignment.Center;
-    StackPanel stackPanel5 = stackPanel4;
-    Grid.SetColumn((UIElement) stackPanel5, 1);
-    Button button1 = new Button()
+    Grid.SetColumn((UIElement) stackPanel4, 1);
+    Button toggleBtn = new Button()
     {
       Content = (object) (studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)"),
       Background = studio.config.IsVisible ? (Brush) this.FindResource((object) "SidebarBrush") : (Brush) this.FindResource((object) "AccentBrush"),
@@ -114,8 +111,8 @@ public partial class MainWindow : Window
     };
     // The toggle button is stored now, but its Click handler is attached only at the end of the
     // build, once every context field it might touch has been assigned.
-    studio.toggleBtn = button1;
-    Button button2 = new Button()
+    studio.toggleBtn = toggleBtn;
+    Button destroyBtn = new Button()
     {
       Content = (object) "🛑 Destroy Overlay",
       Background = (Brush) new SolidColorBrush(Color.FromArgb((byte) 30, (byte) 239, (byte) 68, (byte) 68)),
@@ -127,8 +124,8 @@ public partial class MainWindow : Window
       Cursor = Cursors.Hand
     };
     ((Panel) stackPanel4).Children.Add((UIElement) studio.toggleBtn);
-    ((Panel) stackPanel4).Children.Add((UIElement) button2);
-    ((Panel) grid).Children.Add((UIElement) stackPanel5);
+    ((Panel) stackPanel4).Children.Add((UIElement) destroyBtn);
+    ((Panel) grid).Children.Add((UIElement) stackPanel4);
     ((Decorator) border).Child = (UIElement) grid;
     ((Panel) this.ContentPanel).Children.Add((UIElement) border);
     // Two-column body: a fixed 350-wide left column holds the preview and presets, and the right
@@ -156,9 +153,8 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 0.0, 16.0)
     };
     StackPanel stackPanel7 = new StackPanel();
-    StackPanel stackPanel8 = new StackPanel() { Orientation = Orientation.Horizontal };
-    ((FrameworkElement) stackPanel8).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    StackPanel stackPanel9 = stackPanel8;
+    StackPanel stackPanel9 = new StackPanel() { Orientation = Orientation.Horizontal };
+    ((FrameworkElement) stackPanel9).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
     ((Panel) stackPanel9).Children.Add((UIElement) new TextBlock()
     {
       Text = "🎯 LIVE RETICLE HUD PREVIEW",
@@ -209,8 +205,8 @@ public partial class MainWindow : Window
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(16.0)
     };
-    StackPanel stackPanel10 = new StackPanel();
-    ((Panel) stackPanel10).Children.Add((UIElement) new TextBlock()
+    StackPanel stackPanel11 = new StackPanel();
+    ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
     {
       Text = "💾 CUSTOM LOADOUT MANAGER",
       FontWeight = FontWeights.Bold,
@@ -218,7 +214,6 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    StackPanel stackPanel11 = stackPanel10;
     ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
     {
       Text = "Give your crosshair a custom name and save it permanently.",
@@ -243,7 +238,7 @@ public partial class MainWindow : Window
     TextBox textBox = new TextBox()
     {
       Text = string.IsNullOrWhiteSpace(studio.config.Name) ? "My Custom Reticle" : studio.config.Name,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) PageSize, (byte) PageSize, (byte) 22)),
+      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
       BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
@@ -256,7 +251,7 @@ public partial class MainWindow : Window
     studio.nameBox = textBox;
     Grid.SetColumn((UIElement) studio.nameBox, 0);
     ((Panel) grid2).Children.Add((UIElement) studio.nameBox);
-    Button button3 = new Button()
+    Button saveBtn = new Button()
     {
       Content = (object) "💾 Save Preset",
       Background = (Brush) this.FindResource((object) "AccentBrush"),
@@ -266,8 +261,8 @@ public partial class MainWindow : Window
       Padding = new Thickness(12.0, 7.0, 12.0, 7.0),
       Cursor = Cursors.Hand
     };
-    Grid.SetColumn((UIElement) button3, 1);
-    ((Panel) grid2).Children.Add((UIElement) button3);
+    Grid.SetColumn((UIElement) saveBtn, 1);
+    ((Panel) grid2).Children.Add((UIElement) saveBtn);
     ((Panel) stackPanel11).Children.Add((UIElement) grid2);
     TextBlock textBlock4 = new TextBlock()
     {
@@ -315,10 +310,9 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 8.0)
     });
-    WrapPanel wrapPanel1 = new WrapPanel();
-    ((FrameworkElement) wrapPanel1).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
-    WrapPanel child2 = wrapPanel1;
-    (string, string)[] valueTupleArray1 = new (string, string)[12]
+    WrapPanel styleButtonsPanel = new WrapPanel();
+    ((FrameworkElement) styleButtonsPanel).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
+    (string Key, string Label)[] styleChoices = new (string, string)[12]
     {
       ("Cross", "+ Cross"),
       ("Dot", "● Micro Dot"),
@@ -335,34 +329,32 @@ public partial class MainWindow : Window
     };
     // Each entry pairs a style key with its button, so a later style change can restyle the
     // selected button and reset the others by key.
-    List<(string, Button)> valueTupleList1 = new List<(string, Button)>();
-    studio.styleButtons = valueTupleList1;
+    studio.styleButtons = new List<(string, Button)>();
     // Each iteration creates its own StyleOption, so every button's Click is bound to an object
     // holding that button's own key. The key is assigned before the handler is attached.
-    foreach ((string, string) valueTuple in valueTupleArray1)
+    foreach ((string Key, string Label) style in styleChoices)
     {
       StyleOption styleOption = new StyleOption();
       styleOption.parent = studio;
       // The match ignores case, so a stored style such as "cross" still highlights the "Cross"
       // button.
-      bool flag = styleOption.parent.config.Style.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase);
+      bool isSelected = styleOption.parent.config.Style.Equals(style.Key, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
-      button.Content = (object) valueTuple.Item2;
+      button.Content = (object) style.Label;
       ((Control) button).Padding = new Thickness(11.0, 6.0, 11.0, 6.0);
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 6.0, 6.0);
-      ((Control) button).Background = flag ? (Brush) this.FindResource((object) "AccentBadgeBrush") : (Brush) this.FindResource((object) "SidebarBrush");
-      ((Control) button).BorderBrush = flag ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "CardBorderBrush");
-      ((Control) button).Foreground = flag ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextPrimaryBrush");
-      ((Control) button).FontWeight = flag ? FontWeights.Bold : FontWeights.Normal;
+      ((Control) button).Background = isSelected ? (Brush) this.FindResource((object) "AccentBadgeBrush") : (Brush) this.FindResource((object) "SidebarBrush");
+      ((Control) button).BorderBrush = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "CardBorderBrush");
+      ((Control) button).Foreground = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextPrimaryBrush");
+      ((Control) button).FontWeight = isSelected ? FontWeights.Bold : FontWeights.Normal;
       ((Control) button).FontSize = 11.5;
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      Button styleButton1 = button;
-      styleOption.styleKey = valueTuple.Item1;
-      ((ButtonBase) styleButton1).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
-      styleOption.parent.styleButtons.Add((valueTuple.Item1, styleButton1));
-      ((Panel) child2).Children.Add((UIElement) styleButton1);
+      styleOption.styleKey = style.Key;
+      ((ButtonBase) button).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
+      styleOption.parent.styleButtons.Add((style.Key, button));
+      ((Panel) styleButtonsPanel).Children.Add((UIElement) button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) child2);
+    ((Panel) stackPanel13).Children.Add((UIElement) styleButtonsPanel);
     ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
     {
       Text = "2. RETICLE COLOR STUDIO (MOUSE SPECTRUM & CUSTOM HEX)",
@@ -479,7 +471,7 @@ public partial class MainWindow : Window
       FontFamily = new FontFamily("Consolas, Courier New"),
       FontSize = 13.0,
       FontWeight = FontWeights.Bold,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) PageSize, (byte) PageSize, (byte) 22)),
+      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
       Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
       BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
@@ -522,10 +514,9 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "MutedBrush"),
       Margin = new Thickness(0.0, 10.0, 0.0, 6.0)
     });
-    WrapPanel wrapPanel2 = new WrapPanel();
-    ((FrameworkElement) wrapPanel2).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
-    WrapPanel child3 = wrapPanel2;
-    (string, string)[] valueTupleArray2 = new (string, string)[10]
+    WrapPanel paletteSwatchesPanel = new WrapPanel();
+    ((FrameworkElement) paletteSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
+    (string Hex, string Name)[] paletteColors = new (string, string)[10]
     {
       ("#00FF66", "Mongraal Neon Green"),
       ("#00FFFF", "TenZ Cyber Cyan"),
@@ -541,7 +532,7 @@ public partial class MainWindow : Window
     // One PaletteSwatch per colour holds that swatch's hex, so each Click applies its own value.
     // These hex strings are fixed literals, which is why the conversion below is not guarded the
     // way the stored colour is.
-    foreach ((string, string) valueTuple in valueTupleArray2)
+    foreach ((string Hex, string Name) color in paletteColors)
     {
       PaletteSwatch paletteSwatch = new PaletteSwatch();
       paletteSwatch.parent = studio;
@@ -551,16 +542,15 @@ public partial class MainWindow : Window
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 6.0);
       ((Control) button).Padding = new Thickness(0.0);
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(valueTuple.Item1)!;
-      ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
+      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
+      ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
       ((Control) button).BorderThickness = new Thickness(1.5);
-      ((FrameworkElement) button).ToolTip = (object) valueTuple.Item2;
-      Button swatch = button;
-      paletteSwatch.chosenHex = valueTuple.Item1;
-      ((ButtonBase) swatch).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
-      ((Panel) child3).Children.Add((UIElement) swatch);
+      ((FrameworkElement) button).ToolTip = (object) color.Name;
+      paletteSwatch.chosenHex = color.Hex;
+      ((ButtonBase) button).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
+      ((Panel) paletteSwatchesPanel).Children.Add((UIElement) button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) child3);
+    ((Panel) stackPanel13).Children.Add((UIElement) paletteSwatchesPanel);
     ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
     {
       Text = "3. OUTLINE & VISIBILITY (CONDITIONAL LOCK)",
@@ -615,10 +605,9 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     });
-    WrapPanel wrapPanel3 = new WrapPanel();
-    ((FrameworkElement) wrapPanel3).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    WrapPanel child4 = wrapPanel3;
-    (string, string)[] valueTupleArray3 = new (string, string)[6]
+    WrapPanel outlineSwatchesPanel = new WrapPanel();
+    ((FrameworkElement) outlineSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
+    (string Hex, string Name)[] outlineColors = new (string, string)[6]
     {
       ("#000000", "Pure Black (Standard Esports)"),
       ("#0A0A0E", "Deep Obsidian"),
@@ -629,40 +618,38 @@ public partial class MainWindow : Window
     };
     // Outline swatch buttons are listed on the context so a new selection can reset the borders of
     // the others.
-    List<Button> buttonList = new List<Button>();
-    studio.outlineSwatchButtons = buttonList;
-    foreach ((string, string) valueTuple in valueTupleArray3)
+    studio.outlineSwatchButtons = new List<Button>();
+    foreach ((string Hex, string Name) color in outlineColors)
     {
       OutlineSwatch outlineSwatch = new OutlineSwatch();
       outlineSwatch.parent = studio;
       // Match against the current outline colour, ignoring case. The live swatch gets an accent
       // border 2 thick, and the rest get a gray border 1 thick.
-      bool isLive = outlineSwatch.parent.config.OutlineColorHex.Equals(valueTuple.Item1, StringComparison.OrdinalIgnoreCase);
+      bool isLive = outlineSwatch.parent.config.OutlineColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
       ((FrameworkElement) button).Width = 26.0;
       ((FrameworkElement) button).Height = 26.0;
       ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 4.0);
       ((Control) button).Padding = new Thickness(0.0);
       ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(valueTuple.Item1)!;
+      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
       ((Control) button).BorderBrush = isLive ? (Brush) this.FindResource((object) "AccentBrush") : Brushes.Gray;
       ((Control) button).BorderThickness = new Thickness(isLive ? 2.0 : 1.0);
-      ((FrameworkElement) button).ToolTip = (object) valueTuple.Item2;
+      ((FrameworkElement) button).ToolTip = (object) color.Name;
       // The swatch keeps a reference to its own button as well as its hex, so its handler can
       // restyle the button that was clicked.
-      outlineSwatch.oBtn = button;
-      outlineSwatch.ocHex = valueTuple.Item1;
-      ((ButtonBase) outlineSwatch.oBtn).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
-      outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.oBtn);
-      ((Panel) child4).Children.Add((UIElement) outlineSwatch.oBtn);
+      outlineSwatch.swatchButton = button;
+      outlineSwatch.chosenHex = color.Hex;
+      ((ButtonBase) outlineSwatch.swatchButton).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
+      outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.swatchButton);
+      ((Panel) outlineSwatchesPanel).Children.Add((UIElement) outlineSwatch.swatchButton);
     }
-    ((Panel) stackPanel15).Children.Add((UIElement) child4);
-    StackPanel stackPanel16 = new StackPanel()
+    ((Panel) stackPanel15).Children.Add((UIElement) outlineSwatchesPanel);
+    StackPanel stackPanel17 = new StackPanel()
     {
       Orientation = Orientation.Horizontal,
       Margin = new Thickness(0.0, 4.0, 0.0, 2.0)
     };
-    StackPanel stackPanel17 = stackPanel16;
     ((Panel) stackPanel17).Children.Add((UIElement) new TextBlock()
     {
       Text = "Outline Thickness",
@@ -679,7 +666,7 @@ public partial class MainWindow : Window
     };
     studio.outlineThickVal = textBlock6;
     ((Panel) stackPanel17).Children.Add((UIElement) studio.outlineThickVal);
-    ((Panel) stackPanel15).Children.Add((UIElement) stackPanel16);
+    ((Panel) stackPanel15).Children.Add((UIElement) stackPanel17);
     // Outline thickness is limited to 1–5. Snapping is off, so fractional values such as 2.3 are
     // possible. The label formats with one decimal, for example "2.3px".
     Slider slider = new Slider()
@@ -714,8 +701,7 @@ public partial class MainWindow : Window
     });
     // Filled by AddSliderRow under the keys passed below ("size", "thickness", "gap", "opacity",
     // "rotation"). Code that looks up a slider row must use these same strings.
-    Dictionary<string, (Slider, TextBlock)> dictionary = new Dictionary<string, (Slider, TextBlock)>();
-    studio.sliderControls = dictionary;
+    studio.sliderControls = new Dictionary<string, (Slider, TextBlock)>();
     // Arguments are key, label, minimum, maximum, starting value, setter, unit suffix and a final
     // step-like value. Each row's range is given here: size 2–40, thickness 1–10, gap 0–30.
     studio.AddSliderRow("size", "Reticle Size / Length", 2.0, 40.0, studio.config.Size, new Action<double>(studio.SetSize), "px", 1.0);
@@ -746,8 +732,7 @@ public partial class MainWindow : Window
     ((Panel) stackPanel18).Children.Add((UIElement) studio.dotCheck);
     StackPanel stackPanel19 = new StackPanel() { Orientation = Orientation.Horizontal };
     ((FrameworkElement) stackPanel19).Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
-    StackPanel stackPanel20 = stackPanel19;
-    ((Panel) stackPanel20).Children.Add((UIElement) new TextBlock()
+    ((Panel) stackPanel19).Children.Add((UIElement) new TextBlock()
     {
       Text = "Center Dot Size",
       Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
@@ -762,7 +747,7 @@ public partial class MainWindow : Window
       FontSize = 12.0
     };
     studio.dotSizeVal = textBlock7;
-    ((Panel) stackPanel20).Children.Add((UIElement) studio.dotSizeVal);
+    ((Panel) stackPanel19).Children.Add((UIElement) studio.dotSizeVal);
     ((Panel) stackPanel18).Children.Add((UIElement) stackPanel19);
     // Dot size is limited to 1–10. Snapping is not turned on, and the label rounds to whole pixels
     // with "0".
@@ -776,9 +761,8 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
     studio.dotSizeSlider = slider1;
-    RoutedPropertyChangedEventHandler<double> changedEventHandler = new RoutedPropertyChangedEventHandler<double>(studio.DotSizeSlider_ValueChanged);
     // Attached after Value was set from config, for the same reason as the other sliders.
-    studio.dotSizeSlider.ValueChanged += changedEventHandler;
+    studio.dotSizeSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(studio.DotSizeSlider_ValueChanged);
     ((Panel) stackPanel18).Children.Add((UIElement) studio.dotSizeSlider);
     ((Panel) stackPanel13).Children.Add((UIElement) stackPanel18);
     border3.Child = ((UIElement) stackPanel13);
@@ -790,11 +774,8 @@ public partial class MainWindow : Window
     studio.RefreshPresets();
     // The save, toggle and destroy buttons are wired last. By this point every context field their
     // handlers might use has been assigned and the page is in ContentPanel.
-    Button saveBtn = button3;
     ((ButtonBase) saveBtn).Click += new RoutedEventHandler(studio.SaveButton_Click);
-    Button toggleBtn = button1;
     ((ButtonBase) toggleBtn).Click += new RoutedEventHandler(studio.ToggleButton_Click);
-    Button destroyBtn = button2;
     ((ButtonBase) destroyBtn).Click += new RoutedEventHandler(studio.DestroyButton_Click);
     return Task.CompletedTask;
   }
@@ -850,7 +831,7 @@ public partial class MainWindow : Window
   private sealed partial class OutlineSwatch
   {
     public CrosshairStudioContext parent = null!;
-    public Button oBtn = null!;
-    public string ocHex = "";
+    public Button swatchButton = null!;
+    public string chosenHex = "";
   }
 }
