@@ -26,7 +26,7 @@ public partial class MainWindow : Window
     // methods, so each field must be set before the handler that reads it can fire.
     CrosshairStudioContext studio = new CrosshairStudioContext();
     studio.owner = this;
-    ((Panel) this.ContentPanel).Children.Clear();
+    this.ContentPanel.Children.Clear();
     this.SectionSummary.Text = "Custom Esports Crosshair Studio Pro · Zero-Delay Hardware Overlay · Interactive Spectrum Canvas · Custom Loadouts";
     // The service is a single shared instance, so the settings shown here are the same ones the
     // overlay draws with.
@@ -44,8 +44,8 @@ public partial class MainWindow : Window
     studio.config = studio.crosshairService.Config;
     Border border = new Border()
     {
-      Background = (Brush) this.FindResource((object) "PanelBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = (Brush) this.FindResource("PanelBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       CornerRadius = new CornerRadius(12.0),
       Padding = new Thickness(16.0, 10.0, 16.0, 10.0),
@@ -61,48 +61,48 @@ public partial class MainWindow : Window
       Width = GridLength.Auto
     });
     StackPanel stackPanel2 = new StackPanel();
-    ((FrameworkElement) stackPanel2).VerticalAlignment = VerticalAlignment.Center;
+    stackPanel2.VerticalAlignment = VerticalAlignment.Center;
     StackPanel stackPanel3 = new StackPanel() { Orientation = Orientation.Horizontal };
     Ellipse ellipse1 = new Ellipse();
-    ((FrameworkElement) ellipse1).Width = 9.0;
-    ((FrameworkElement) ellipse1).Height = 9.0;
-    ((Shape) ellipse1).Fill = studio.config.IsVisible ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "MutedBrush");
-    ((FrameworkElement) ellipse1).Margin = new Thickness(0.0, 0.0, 8.0, 0.0);
-    ((FrameworkElement) ellipse1).VerticalAlignment = VerticalAlignment.Center;
+    ellipse1.Width = 9.0;
+    ellipse1.Height = 9.0;
+    ellipse1.Fill = studio.config.IsVisible ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("MutedBrush");
+    ellipse1.Margin = new Thickness(0.0, 0.0, 8.0, 0.0);
+    ellipse1.VerticalAlignment = VerticalAlignment.Center;
     // Kept on the context so the visibility toggle can recolour the dot later without rebuilding
     // the header.
     studio.statusDot = ellipse1;
-    ((Panel) stackPanel3).Children.Add((UIElement) studio.statusDot);
+    stackPanel3.Children.Add(studio.statusDot);
     TextBlock textBlock1 = new TextBlock()
     {
       Text = studio.config.IsVisible ? "LIVE HARDWARE OVERLAY ACTIVE (Click-Through)" : "OVERLAY STANDBY / HIDDEN",
       FontWeight = FontWeights.Bold,
-      Foreground = studio.config.IsVisible ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = studio.config.IsVisible ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 11.5
     };
-    ((FrameworkElement) textBlock1).VerticalAlignment = VerticalAlignment.Center;
+    textBlock1.VerticalAlignment = VerticalAlignment.Center;
     // Text and colour are chosen from config.IsVisible only at build time. After that, the toggle
     // handler has to keep them in step.
     studio.statusIndicator = textBlock1;
-    ((Panel) stackPanel3).Children.Add((UIElement) studio.statusIndicator);
-    ((Panel) stackPanel2).Children.Add((UIElement) stackPanel3);
+    stackPanel3.Children.Add(studio.statusIndicator);
+    stackPanel2.Children.Add(stackPanel3);
     TextBlock textBlock2 = new TextBlock()
     {
       Text = "Press F10 anywhere in-game for instant zero-delay toggle · Direct GPU overlay with 0% CPU/GPU overhead",
-      Foreground = (Brush) this.FindResource((object) "MutedBrush"),
+      Foreground = (Brush) this.FindResource("MutedBrush"),
       FontSize = 10.5
     };
-    ((FrameworkElement) textBlock2).Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
-    ((Panel) stackPanel2).Children.Add((UIElement) textBlock2);
-    ((Panel) grid).Children.Add((UIElement) stackPanel2);
+    textBlock2.Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
+    stackPanel2.Children.Add(textBlock2);
+    grid.Children.Add(stackPanel2);
     StackPanel stackPanel4 = new StackPanel() { Orientation = Orientation.Horizontal };
-    ((FrameworkElement) stackPanel4).VerticalAlignment = VerticalAlignment.Center;
-    Grid.SetColumn((UIElement) stackPanel4, 1);
+    stackPanel4.VerticalAlignment = VerticalAlignment.Center;
+    Grid.SetColumn(stackPanel4, 1);
     Button toggleBtn = new Button()
     {
-      Content = (object) (studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)"),
-      Background = studio.config.IsVisible ? (Brush) this.FindResource((object) "SidebarBrush") : (Brush) this.FindResource((object) "AccentBrush"),
-      Foreground = studio.config.IsVisible ? (Brush) this.FindResource((object) "TextPrimaryBrush") : Brushes.Black,
+      Content = studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)",
+      Background = studio.config.IsVisible ? (Brush) this.FindResource("SidebarBrush") : (Brush) this.FindResource("AccentBrush"),
+      Foreground = studio.config.IsVisible ? (Brush) this.FindResource("TextPrimaryBrush") : Brushes.Black,
       FontWeight = FontWeights.Bold,
       FontSize = 11.5,
       Padding = new Thickness(14.0, 7.0, 14.0, 7.0),
@@ -114,20 +114,20 @@ public partial class MainWindow : Window
     studio.toggleBtn = toggleBtn;
     Button destroyBtn = new Button()
     {
-      Content = (object) "🛑 Destroy Overlay",
-      Background = (Brush) new SolidColorBrush(Color.FromArgb((byte) 30, (byte) 239, (byte) 68, (byte) 68)),
-      BorderBrush = (Brush) new SolidColorBrush(Color.FromArgb((byte) 120, (byte) 239, (byte) 68, (byte) 68)),
-      Foreground = (Brush) new SolidColorBrush(Color.FromRgb((byte) 252, (byte) 165, (byte) 165)),
+      Content = "🛑 Destroy Overlay",
+      Background = new SolidColorBrush(Color.FromArgb(30, 239, 68, 68)),
+      BorderBrush = new SolidColorBrush(Color.FromArgb(120, 239, 68, 68)),
+      Foreground = new SolidColorBrush(Color.FromRgb(252, 165, 165)),
       FontWeight = FontWeights.SemiBold,
       FontSize = 11.0,
       Padding = new Thickness(12.0, 7.0, 12.0, 7.0),
       Cursor = Cursors.Hand
     };
-    ((Panel) stackPanel4).Children.Add((UIElement) studio.toggleBtn);
-    ((Panel) stackPanel4).Children.Add((UIElement) destroyBtn);
-    ((Panel) grid).Children.Add((UIElement) stackPanel4);
-    ((Decorator) border).Child = (UIElement) grid;
-    ((Panel) this.ContentPanel).Children.Add((UIElement) border);
+    stackPanel4.Children.Add(studio.toggleBtn);
+    stackPanel4.Children.Add(destroyBtn);
+    grid.Children.Add(stackPanel4);
+    border.Child = grid;
+    this.ContentPanel.Children.Add(border);
     // Two-column body: a fixed 350-wide left column holds the preview and presets, and the right
     // column takes the remaining width for the controls.
     Grid grid1 = new Grid();
@@ -145,8 +145,8 @@ public partial class MainWindow : Window
     };
     Border border1 = new Border()
     {
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 13, (byte) 13, (byte) 18)),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = new SolidColorBrush(Color.FromRgb(13, 13, 18)),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.2),
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(16.0),
@@ -154,22 +154,22 @@ public partial class MainWindow : Window
     };
     StackPanel stackPanel7 = new StackPanel();
     StackPanel stackPanel9 = new StackPanel() { Orientation = Orientation.Horizontal };
-    ((FrameworkElement) stackPanel9).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    ((Panel) stackPanel9).Children.Add((UIElement) new TextBlock()
+    stackPanel9.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
+    stackPanel9.Children.Add(new TextBlock()
     {
       Text = "🎯 LIVE RETICLE HUD PREVIEW",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush")
+      Foreground = (Brush) this.FindResource("AccentBrush")
     });
-    ((Panel) stackPanel7).Children.Add((UIElement) stackPanel9);
+    stackPanel7.Children.Add(stackPanel9);
     // The 318×318 preview fits inside the 350 column after the card's 16 padding on each side (350
     // − 32 = 318). ClipToBounds keeps large or rotated reticles from drawing outside the square.
     Canvas canvas = new Canvas()
     {
       Width = 318.0,
       Height = 318.0,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 8, (byte) 8, (byte) 12)),
+      Background = new SolidColorBrush(Color.FromRgb(8, 8, 12)),
       ClipToBounds = true
     };
     // RedrawPreview draws into this canvas, so it must be assigned before the first redraw below.
@@ -179,7 +179,7 @@ public partial class MainWindow : Window
       Text = $"STYLE: {studio.config.Style.ToUpper()}  ·  ANGLE: {studio.config.RotationAngle:0}°  ·  COLOR: {studio.config.ColorHex.ToUpper()}",
       FontSize = 10.5,
       FontWeight = FontWeights.SemiBold,
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       HorizontalAlignment = HorizontalAlignment.Center,
       Margin = new Thickness(0.0, 10.0, 0.0, 0.0)
     };
@@ -188,37 +188,37 @@ public partial class MainWindow : Window
     // The first draw happens before the canvas is added to the visual tree. The drawing depends
     // only on the canvas's fixed Width and Height, not on a layout pass.
     studio.RedrawPreview();
-    ((Panel) stackPanel7).Children.Add((UIElement) new Border()
+    stackPanel7.Children.Add(new Border()
     {
       CornerRadius = new CornerRadius(12.0),
       ClipToBounds = true,
-      Child = ((UIElement) studio.previewCanvas)
+      Child = studio.previewCanvas
     });
-    ((Panel) stackPanel7).Children.Add((UIElement) studio.telemetryBlock);
-    ((Decorator) border1).Child = (UIElement) stackPanel7;
-    ((Panel) stackPanel6).Children.Add((UIElement) border1);
+    stackPanel7.Children.Add(studio.telemetryBlock);
+    border1.Child = stackPanel7;
+    stackPanel6.Children.Add(border1);
     Border border2 = new Border()
     {
-      Background = (Brush) this.FindResource((object) "PanelBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = (Brush) this.FindResource("PanelBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(16.0)
     };
     StackPanel stackPanel11 = new StackPanel();
-    ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
+    stackPanel11.Children.Add(new TextBlock()
     {
       Text = "💾 CUSTOM LOADOUT MANAGER",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    ((Panel) stackPanel11).Children.Add((UIElement) new TextBlock()
+    stackPanel11.Children.Add(new TextBlock()
     {
       Text = "Give your crosshair a custom name and save it permanently.",
       FontSize = 11.0,
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 10.0)
     });
     Grid grid2 = new Grid()
@@ -238,10 +238,10 @@ public partial class MainWindow : Window
     TextBox textBox = new TextBox()
     {
       Text = string.IsNullOrWhiteSpace(studio.config.Name) ? "My Custom Reticle" : studio.config.Name,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = new SolidColorBrush(Color.FromRgb(16, 16, 22)),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
-      Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
+      Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       FontSize = 12.0,
       Padding = new Thickness(10.0, 7.0, 10.0, 7.0),
@@ -249,33 +249,33 @@ public partial class MainWindow : Window
     };
     // The save handler reads the preset name from this box when it runs, not at build time.
     studio.nameBox = textBox;
-    Grid.SetColumn((UIElement) studio.nameBox, 0);
-    ((Panel) grid2).Children.Add((UIElement) studio.nameBox);
+    Grid.SetColumn(studio.nameBox, 0);
+    grid2.Children.Add(studio.nameBox);
     Button saveBtn = new Button()
     {
-      Content = (object) "💾 Save Preset",
-      Background = (Brush) this.FindResource((object) "AccentBrush"),
-      Foreground = (Brush) Brushes.Black,
+      Content = "💾 Save Preset",
+      Background = (Brush) this.FindResource("AccentBrush"),
+      Foreground = Brushes.Black,
       FontWeight = FontWeights.Bold,
       FontSize = 11.5,
       Padding = new Thickness(12.0, 7.0, 12.0, 7.0),
       Cursor = Cursors.Hand
     };
-    Grid.SetColumn((UIElement) saveBtn, 1);
-    ((Panel) grid2).Children.Add((UIElement) saveBtn);
-    ((Panel) stackPanel11).Children.Add((UIElement) grid2);
+    Grid.SetColumn(saveBtn, 1);
+    grid2.Children.Add(saveBtn);
+    stackPanel11.Children.Add(grid2);
     TextBlock textBlock4 = new TextBlock()
     {
       Text = $"SAVED LOADOUTS ({studio.crosshairService.Presets.Count})",
       FontWeight = FontWeights.Bold,
       FontSize = 11.0,
-      Foreground = (Brush) this.FindResource((object) "MutedBrush"),
+      Foreground = (Brush) this.FindResource("MutedBrush"),
       Margin = new Thickness(0.0, 4.0, 0.0, 6.0)
     };
     // The count is written once here. RefreshPresets and the save handler are where it gets
     // updated later.
     studio.presetsListHeader = textBlock4;
-    ((Panel) stackPanel11).Children.Add((UIElement) studio.presetsListHeader);
+    stackPanel11.Children.Add(studio.presetsListHeader);
     ScrollViewer scrollViewer = new ScrollViewer()
     {
       MaxHeight = 220.0,
@@ -286,32 +286,32 @@ public partial class MainWindow : Window
     // Preset rows are added by RefreshPresets, which runs after the whole layout exists. The
     // ScrollViewer caps the list at 220 high and scrolls beyond that.
     studio.presetsContainer = stackPanel12;
-    scrollViewer.Content = (object) studio.presetsContainer;
-    ((Panel) stackPanel11).Children.Add((UIElement) scrollViewer);
-    ((Decorator) border2).Child = (UIElement) stackPanel11;
-    ((Panel) stackPanel6).Children.Add((UIElement) border2);
-    Grid.SetColumn((UIElement) stackPanel6, 0);
-    ((Panel) grid1).Children.Add((UIElement) stackPanel6);
+    scrollViewer.Content = studio.presetsContainer;
+    stackPanel11.Children.Add(scrollViewer);
+    border2.Child = stackPanel11;
+    stackPanel6.Children.Add(border2);
+    Grid.SetColumn(stackPanel6, 0);
+    grid1.Children.Add(stackPanel6);
     Border border3 = new Border()
     {
-      Background = (Brush) this.FindResource((object) "PanelBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = (Brush) this.FindResource("PanelBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(20.0, 18.0, 20.0, 18.0)
     };
     StackPanel stackPanel13 = new StackPanel();
     studio.controlsStack = stackPanel13;
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "1. RETICLE STYLE & GEOMETRY",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 8.0)
     });
     WrapPanel styleButtonsPanel = new WrapPanel();
-    ((FrameworkElement) styleButtonsPanel).Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
+    styleButtonsPanel.Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
     (string Key, string Label)[] styleChoices = new (string, string)[12]
     {
       ("Cross", "+ Cross"),
@@ -340,34 +340,34 @@ public partial class MainWindow : Window
       // button.
       bool isSelected = styleOption.parent.config.Style.Equals(style.Key, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
-      button.Content = (object) style.Label;
-      ((Control) button).Padding = new Thickness(11.0, 6.0, 11.0, 6.0);
-      ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 6.0, 6.0);
-      ((Control) button).Background = isSelected ? (Brush) this.FindResource((object) "AccentBadgeBrush") : (Brush) this.FindResource((object) "SidebarBrush");
-      ((Control) button).BorderBrush = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "CardBorderBrush");
-      ((Control) button).Foreground = isSelected ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "TextPrimaryBrush");
-      ((Control) button).FontWeight = isSelected ? FontWeights.Bold : FontWeights.Normal;
-      ((Control) button).FontSize = 11.5;
-      ((FrameworkElement) button).Cursor = Cursors.Hand;
+      button.Content = style.Label;
+      button.Padding = new Thickness(11.0, 6.0, 11.0, 6.0);
+      button.Margin = new Thickness(0.0, 0.0, 6.0, 6.0);
+      button.Background = isSelected ? (Brush) this.FindResource("AccentBadgeBrush") : (Brush) this.FindResource("SidebarBrush");
+      button.BorderBrush = isSelected ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("CardBorderBrush");
+      button.Foreground = isSelected ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("TextPrimaryBrush");
+      button.FontWeight = isSelected ? FontWeights.Bold : FontWeights.Normal;
+      button.FontSize = 11.5;
+      button.Cursor = Cursors.Hand;
       styleOption.styleKey = style.Key;
-      ((ButtonBase) button).Click += new RoutedEventHandler(styleOption.StyleButton_Click);
+      button.Click += styleOption.StyleButton_Click;
       styleOption.parent.styleButtons.Add((style.Key, button));
-      ((Panel) styleButtonsPanel).Children.Add((UIElement) button);
+      styleButtonsPanel.Children.Add(button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) styleButtonsPanel);
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    stackPanel13.Children.Add(styleButtonsPanel);
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "2. RETICLE COLOR STUDIO (MOUSE SPECTRUM & CUSTOM HEX)",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "Click or drag your mouse across the spectrum bar, input custom HEX codes, or adjust RGB values.",
       FontSize = 11.0,
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 10.0)
     });
     // The spectrum bar is a Border whose background is the hue gradient. It receives the mouse
@@ -376,7 +376,7 @@ public partial class MainWindow : Window
     {
       Height = 36.0,
       CornerRadius = new CornerRadius(8.0),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       ClipToBounds = true,
       Cursor = Cursors.Hand,
@@ -391,38 +391,38 @@ public partial class MainWindow : Window
       StartPoint = new Point(0.0, 0.5),
       EndPoint = new Point(1.0, 0.5)
     };
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, (byte) 0, (byte) 0), 0.0));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, byte.MaxValue, (byte) 0), 0.17));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb((byte) 0, byte.MaxValue, (byte) 0), 0.33));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb((byte) 0, byte.MaxValue, byte.MaxValue), 0.5));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb((byte) 0, (byte) 0, byte.MaxValue), 0.67));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, (byte) 0, byte.MaxValue), 0.83));
-    ((GradientBrush) gradientBrush).GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, (byte) 0, (byte) 0), 1.0));
-    studio.spectrumContainer.Background = (Brush) gradientBrush;
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, 0, 0), 0.0));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, byte.MaxValue, 0), 0.17));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(0, byte.MaxValue, 0), 0.33));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(0, byte.MaxValue, byte.MaxValue), 0.5));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(0, 0, byte.MaxValue), 0.67));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, 0, byte.MaxValue), 0.83));
+    gradientBrush.GradientStops.Add(new GradientStop(Color.FromRgb(byte.MaxValue, 0, 0), 1.0));
+    studio.spectrumContainer.Background = gradientBrush;
     // The Transparent background makes the canvas hit-testable across its full area, so clicks and
     // drags anywhere on the bar reach the container's handlers.
     Canvas canvas1 = new Canvas()
     {
       Height = 36.0,
-      Background = (Brush) Brushes.Transparent
+      Background = Brushes.Transparent
     };
     // The thumb is as tall as the bar (36) and 14 wide. It starts at the left edge, and the
     // spectrum handlers move it by changing Canvas.Left.
     Ellipse ellipse2 = new Ellipse();
-    ((FrameworkElement) ellipse2).Width = 14.0;
-    ((FrameworkElement) ellipse2).Height = 36.0;
-    ((Shape) ellipse2).Stroke = (Brush) Brushes.White;
-    ((Shape) ellipse2).StrokeThickness = 2.5;
-    ((Shape) ellipse2).Fill = (Brush) new SolidColorBrush(Color.FromArgb((byte) 90, (byte) 0, (byte) 0, (byte) 0));
-    ((UIElement) ellipse2).IsHitTestVisible = false;
+    ellipse2.Width = 14.0;
+    ellipse2.Height = 36.0;
+    ellipse2.Stroke = Brushes.White;
+    ellipse2.StrokeThickness = 2.5;
+    ellipse2.Fill = new SolidColorBrush(Color.FromArgb(90, 0, 0, 0));
+    ellipse2.IsHitTestVisible = false;
     // Hit testing is off on the thumb, so pressing on the thumb itself still starts a drag on the
     // container underneath.
     studio.spectrumThumb = ellipse2;
-    Canvas.SetLeft((UIElement) studio.spectrumThumb, 0.0);
-    Canvas.SetTop((UIElement) studio.spectrumThumb, 0.0);
-    ((Panel) canvas1).Children.Add((UIElement) studio.spectrumThumb);
-    ((Decorator) studio.spectrumContainer).Child = ((UIElement) canvas1);
-    ((Panel) stackPanel13).Children.Add((UIElement) studio.spectrumContainer);
+    Canvas.SetLeft(studio.spectrumThumb, 0.0);
+    Canvas.SetTop(studio.spectrumThumb, 0.0);
+    canvas1.Children.Add(studio.spectrumThumb);
+    studio.spectrumContainer.Child = canvas1;
+    stackPanel13.Children.Add(studio.spectrumContainer);
     Grid grid3 = new Grid()
     {
       Margin = new Thickness(0.0, 0.0, 0.0, 12.0)
@@ -448,7 +448,7 @@ public partial class MainWindow : Window
       Width = 42.0,
       Height = 32.0,
       CornerRadius = new CornerRadius(6.0),
-      BorderBrush = (Brush) Brushes.White,
+      BorderBrush = Brushes.White,
       BorderThickness = new Thickness(1.5),
       Margin = new Thickness(0.0, 0.0, 10.0, 0.0)
     };
@@ -457,23 +457,23 @@ public partial class MainWindow : Window
     // tile falls back to Lime instead of aborting the page build.
     try
     {
-      studio.colorTile.Background = (Brush) (SolidColorBrush) new BrushConverter().ConvertFromString(studio.config.ColorHex)!;
+      studio.colorTile.Background = (SolidColorBrush) new BrushConverter().ConvertFromString(studio.config.ColorHex)!;
     }
     catch
     {
-      studio.colorTile.Background = (Brush) Brushes.Lime;
+      studio.colorTile.Background = Brushes.Lime;
     }
-    Grid.SetColumn((UIElement) studio.colorTile, 0);
-    ((Panel) grid3).Children.Add((UIElement) studio.colorTile);
+    Grid.SetColumn(studio.colorTile, 0);
+    grid3.Children.Add(studio.colorTile);
     TextBox textBox1 = new TextBox()
     {
       Text = studio.config.ColorHex,
       FontFamily = new FontFamily("Consolas, Courier New"),
       FontSize = 13.0,
       FontWeight = FontWeights.Bold,
-      Background = (Brush) new SolidColorBrush(Color.FromRgb((byte) 16, (byte) 16, (byte) 22)),
-      Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = new SolidColorBrush(Color.FromRgb(16, 16, 22)),
+      Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       Padding = new Thickness(8.0, 5.0, 8.0, 5.0),
       VerticalContentAlignment = VerticalAlignment.Center,
@@ -482,40 +482,40 @@ public partial class MainWindow : Window
     // The hex box starts with the raw stored ColorHex text, even when that text failed to parse
     // for the tile above.
     studio.hexBox = textBox1;
-    Grid.SetColumn((UIElement) studio.hexBox, 1);
-    ((Panel) grid3).Children.Add((UIElement) studio.hexBox);
+    Grid.SetColumn(studio.hexBox, 1);
+    grid3.Children.Add(studio.hexBox);
     Button button4 = new Button()
     {
-      Content = (object) "✓ Set Code",
-      Background = (Brush) this.FindResource((object) "SidebarBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
-      Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
+      Content = "✓ Set Code",
+      Background = (Brush) this.FindResource("SidebarBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
+      Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       FontSize = 11.0,
       Padding = new Thickness(10.0, 5.0, 10.0, 5.0),
       Cursor = Cursors.Hand
     };
-    Grid.SetColumn((UIElement) button4, 2);
-    ((Panel) grid3).Children.Add((UIElement) button4);
-    ((Panel) stackPanel13).Children.Add((UIElement) grid3);
+    Grid.SetColumn(button4, 2);
+    grid3.Children.Add(button4);
+    stackPanel13.Children.Add(grid3);
     // The drag flag begins false. The spectrum handlers use it to tell a drag from a plain mouse
     // move over the bar.
     studio.isDraggingSpectrum = false;
-    ((UIElement) studio.spectrumContainer).MouseLeftButtonDown += new MouseButtonEventHandler(studio.Spectrum_MouseLeftButtonDown);
-    ((UIElement) studio.spectrumContainer).MouseMove += new MouseEventHandler(studio.Spectrum_MouseMove);
-    ((UIElement) studio.spectrumContainer).MouseLeftButtonUp += new MouseButtonEventHandler(studio.Spectrum_MouseLeftButtonUp);
-    ((TextBoxBase) studio.hexBox).TextChanged += new TextChangedEventHandler(studio.HexBox_TextChanged);
-    ((ButtonBase) button4).Click += new RoutedEventHandler(studio.SetCodeButton_Click);
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    studio.spectrumContainer.MouseLeftButtonDown += studio.Spectrum_MouseLeftButtonDown;
+    studio.spectrumContainer.MouseMove += studio.Spectrum_MouseMove;
+    studio.spectrumContainer.MouseLeftButtonUp += studio.Spectrum_MouseLeftButtonUp;
+    studio.hexBox.TextChanged += studio.HexBox_TextChanged;
+    button4.Click += studio.SetCodeButton_Click;
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "PRO ESPORTS FAVORITE PALETTE",
       FontWeight = FontWeights.Bold,
       FontSize = 11.0,
-      Foreground = (Brush) this.FindResource((object) "MutedBrush"),
+      Foreground = (Brush) this.FindResource("MutedBrush"),
       Margin = new Thickness(0.0, 10.0, 0.0, 6.0)
     });
     WrapPanel paletteSwatchesPanel = new WrapPanel();
-    ((FrameworkElement) paletteSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
+    paletteSwatchesPanel.Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
     (string Hex, string Name)[] paletteColors = new (string, string)[10]
     {
       ("#00FF66", "Mongraal Neon Green"),
@@ -537,26 +537,26 @@ public partial class MainWindow : Window
       PaletteSwatch paletteSwatch = new PaletteSwatch();
       paletteSwatch.parent = studio;
       Button button = new Button();
-      ((FrameworkElement) button).Width = 28.0;
-      ((FrameworkElement) button).Height = 28.0;
-      ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 6.0);
-      ((Control) button).Padding = new Thickness(0.0);
-      ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
-      ((Control) button).BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource((object) "CardBorderBrush");
-      ((Control) button).BorderThickness = new Thickness(1.5);
-      ((FrameworkElement) button).ToolTip = (object) color.Name;
+      button.Width = 28.0;
+      button.Height = 28.0;
+      button.Margin = new Thickness(0.0, 0.0, 8.0, 6.0);
+      button.Padding = new Thickness(0.0);
+      button.Cursor = Cursors.Hand;
+      button.Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
+      button.BorderBrush = paletteSwatch.parent.config.ColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase) ? Brushes.White : (Brush) this.FindResource("CardBorderBrush");
+      button.BorderThickness = new Thickness(1.5);
+      button.ToolTip = color.Name;
       paletteSwatch.chosenHex = color.Hex;
-      ((ButtonBase) button).Click += new RoutedEventHandler(paletteSwatch.Swatch_Click);
-      ((Panel) paletteSwatchesPanel).Children.Add((UIElement) button);
+      button.Click += paletteSwatch.Swatch_Click;
+      paletteSwatchesPanel.Children.Add(button);
     }
-    ((Panel) stackPanel13).Children.Add((UIElement) paletteSwatchesPanel);
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    stackPanel13.Children.Add(paletteSwatchesPanel);
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "3. OUTLINE & VISIBILITY (CONDITIONAL LOCK)",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 4.0, 0.0, 4.0)
     });
     StackPanel stackPanel14 = new StackPanel()
@@ -565,30 +565,30 @@ public partial class MainWindow : Window
     };
     CheckBox checkBox = new CheckBox()
     {
-      Content = (object) "High-Contrast Outline (Always Visible Over All Surfaces)",
+      Content = "High-Contrast Outline (Always Visible Over All Surfaces)",
       IsChecked = new bool?(studio.config.ShowOutline),
-      Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
+      Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       FontSize = 12.0,
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
     studio.outlineCheck = checkBox;
-    ((Panel) stackPanel14).Children.Add((UIElement) studio.outlineCheck);
+    stackPanel14.Children.Add(studio.outlineCheck);
     TextBlock textBlock5 = new TextBlock()
     {
       Text = studio.config.ShowOutline ? "✓ Outline Active — Custom outline color & thickness applied" : "🔒 Outline Disabled — Check \"High-Contrast Outline\" above to customize outline color & thickness",
       FontSize = 11.0,
-      Foreground = studio.config.ShowOutline ? (Brush) this.FindResource((object) "AccentBrush") : (Brush) this.FindResource((object) "MutedBrush"),
+      Foreground = studio.config.ShowOutline ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("MutedBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 8.0)
     };
     studio.outlineStatusHint = textBlock5;
-    ((Panel) stackPanel14).Children.Add((UIElement) studio.outlineStatusHint);
+    stackPanel14.Children.Add(studio.outlineStatusHint);
     // When the outline is off, the outline colour and thickness controls stay visible but are
     // disabled and dimmed to 0.35 opacity. The outline check handlers switch both of these back.
     Border border6 = new Border()
     {
-      Background = (Brush) this.FindResource((object) "SidebarBrush"),
-      BorderBrush = (Brush) this.FindResource((object) "CardBorderBrush"),
+      Background = (Brush) this.FindResource("SidebarBrush"),
+      BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
       BorderThickness = new Thickness(1.0),
       CornerRadius = new CornerRadius(10.0),
       Padding = new Thickness(12.0, 10.0, 12.0, 10.0),
@@ -597,16 +597,16 @@ public partial class MainWindow : Window
     };
     studio.outlineSettingsBox = border6;
     StackPanel stackPanel15 = new StackPanel();
-    ((Panel) stackPanel15).Children.Add((UIElement) new TextBlock()
+    stackPanel15.Children.Add(new TextBlock()
     {
       Text = "OUTLINE COLOR",
       FontWeight = FontWeights.Bold,
       FontSize = 11.0,
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     });
     WrapPanel outlineSwatchesPanel = new WrapPanel();
-    ((FrameworkElement) outlineSwatchesPanel).Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
+    outlineSwatchesPanel.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
     (string Hex, string Name)[] outlineColors = new (string, string)[6]
     {
       ("#000000", "Pure Black (Standard Esports)"),
@@ -627,46 +627,46 @@ public partial class MainWindow : Window
       // border 2 thick, and the rest get a gray border 1 thick.
       bool isLive = outlineSwatch.parent.config.OutlineColorHex.Equals(color.Hex, StringComparison.OrdinalIgnoreCase);
       Button button = new Button();
-      ((FrameworkElement) button).Width = 26.0;
-      ((FrameworkElement) button).Height = 26.0;
-      ((FrameworkElement) button).Margin = new Thickness(0.0, 0.0, 8.0, 4.0);
-      ((Control) button).Padding = new Thickness(0.0);
-      ((FrameworkElement) button).Cursor = Cursors.Hand;
-      ((Control) button).Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
-      ((Control) button).BorderBrush = isLive ? (Brush) this.FindResource((object) "AccentBrush") : Brushes.Gray;
-      ((Control) button).BorderThickness = new Thickness(isLive ? 2.0 : 1.0);
-      ((FrameworkElement) button).ToolTip = (object) color.Name;
+      button.Width = 26.0;
+      button.Height = 26.0;
+      button.Margin = new Thickness(0.0, 0.0, 8.0, 4.0);
+      button.Padding = new Thickness(0.0);
+      button.Cursor = Cursors.Hand;
+      button.Background = (Brush) new BrushConverter().ConvertFromString(color.Hex)!;
+      button.BorderBrush = isLive ? (Brush) this.FindResource("AccentBrush") : Brushes.Gray;
+      button.BorderThickness = new Thickness(isLive ? 2.0 : 1.0);
+      button.ToolTip = color.Name;
       // The swatch keeps a reference to its own button as well as its hex, so its handler can
       // restyle the button that was clicked.
       outlineSwatch.swatchButton = button;
       outlineSwatch.chosenHex = color.Hex;
-      ((ButtonBase) outlineSwatch.swatchButton).Click += new RoutedEventHandler(outlineSwatch.OutlineSwatch_Click);
+      outlineSwatch.swatchButton.Click += outlineSwatch.OutlineSwatch_Click;
       outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.swatchButton);
-      ((Panel) outlineSwatchesPanel).Children.Add((UIElement) outlineSwatch.swatchButton);
+      outlineSwatchesPanel.Children.Add(outlineSwatch.swatchButton);
     }
-    ((Panel) stackPanel15).Children.Add((UIElement) outlineSwatchesPanel);
+    stackPanel15.Children.Add(outlineSwatchesPanel);
     StackPanel stackPanel17 = new StackPanel()
     {
       Orientation = Orientation.Horizontal,
       Margin = new Thickness(0.0, 4.0, 0.0, 2.0)
     };
-    ((Panel) stackPanel17).Children.Add((UIElement) new TextBlock()
+    stackPanel17.Children.Add(new TextBlock()
     {
       Text = "Outline Thickness",
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 12.0,
       Width = 130.0
     });
     TextBlock textBlock6 = new TextBlock()
     {
       Text = $"{studio.config.OutlineThickness:0.0}px",
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       FontWeight = FontWeights.Bold,
       FontSize = 12.0
     };
     studio.outlineThickVal = textBlock6;
-    ((Panel) stackPanel17).Children.Add((UIElement) studio.outlineThickVal);
-    ((Panel) stackPanel15).Children.Add((UIElement) stackPanel17);
+    stackPanel17.Children.Add(studio.outlineThickVal);
+    stackPanel15.Children.Add(stackPanel17);
     // Outline thickness is limited to 1–5. Snapping is off, so fractional values such as 2.3 are
     // possible. The label formats with one decimal, for example "2.3px".
     Slider slider = new Slider()
@@ -682,21 +682,21 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     };
     studio.outlineThickSlider = slider;
-    ((RangeBase) studio.outlineThickSlider).ValueChanged += new RoutedPropertyChangedEventHandler<double>(studio.OutlineThickSlider_ValueChanged);
-    ((Panel) stackPanel15).Children.Add((UIElement) studio.outlineThickSlider);
-    studio.outlineSettingsBox.Child = ((UIElement) stackPanel15);
-    ((Panel) stackPanel14).Children.Add((UIElement) studio.outlineSettingsBox);
-    ((Panel) stackPanel13).Children.Add((UIElement) stackPanel14);
+    studio.outlineThickSlider.ValueChanged += studio.OutlineThickSlider_ValueChanged;
+    stackPanel15.Children.Add(studio.outlineThickSlider);
+    studio.outlineSettingsBox.Child = stackPanel15;
+    stackPanel14.Children.Add(studio.outlineSettingsBox);
+    stackPanel13.Children.Add(stackPanel14);
     // The Checked and Unchecked handlers are attached after IsChecked was set from config, so
     // building the page does not toggle the outline setting.
-    studio.outlineCheck.Checked += new RoutedEventHandler(studio.OutlineCheck_Checked);
-    studio.outlineCheck.Unchecked += new RoutedEventHandler(studio.OutlineCheck_Unchecked);
-    ((Panel) stackPanel13).Children.Add((UIElement) new TextBlock()
+    studio.outlineCheck.Checked += studio.OutlineCheck_Checked;
+    studio.outlineCheck.Unchecked += studio.OutlineCheck_Unchecked;
+    stackPanel13.Children.Add(new TextBlock()
     {
       Text = "4. RETICLE GEOMETRY & ROTATION",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 4.0, 0.0, 8.0)
     });
     // Filled by AddSliderRow under the keys passed below ("size", "thickness", "gap", "opacity",
@@ -704,51 +704,51 @@ public partial class MainWindow : Window
     studio.sliderControls = new Dictionary<string, (Slider, TextBlock)>();
     // Arguments are key, label, minimum, maximum, starting value, setter, unit suffix and a final
     // step-like value. Each row's range is given here: size 2–40, thickness 1–10, gap 0–30.
-    studio.AddSliderRow("size", "Reticle Size / Length", 2.0, 40.0, studio.config.Size, new Action<double>(studio.SetSize), "px", 1.0);
-    studio.AddSliderRow("thickness", "Line Thickness", 1.0, 10.0, studio.config.Thickness, new Action<double>(studio.SetThickness), "px", 1.0);
-    studio.AddSliderRow("gap", "Center Gap", 0.0, 30.0, studio.config.Gap, new Action<double>(studio.SetGap), "px", 1.0);
+    studio.AddSliderRow("size", "Reticle Size / Length", 2.0, 40.0, studio.config.Size, studio.SetSize, "px", 1.0);
+    studio.AddSliderRow("thickness", "Line Thickness", 1.0, 10.0, studio.config.Thickness, studio.SetThickness, "px", 1.0);
+    studio.AddSliderRow("gap", "Center Gap", 0.0, 30.0, studio.config.Gap, studio.SetGap, "px", 1.0);
     // Opacity is stored in config as a fraction but shown in percent. A stored 0.85 starts the
     // slider at 85. The 20–100 range keeps the reticle from being set below 20%.
-    studio.AddSliderRow("opacity", "Reticle Opacity", 20.0, 100.0, (double) studio.config.Opacity * 100.0, new Action<double>(studio.SetOpacity), "%", 1.0);
+    studio.AddSliderRow("opacity", "Reticle Opacity", 20.0, 100.0, studio.config.Opacity * 100.0, studio.SetOpacity, "%", 1.0);
     // The full 0–360 turn. Both ends give the same orientation.
-    studio.AddSliderRow("rotation", "Reticle Rotation Angle", 0.0, 360.0, studio.config.RotationAngle, new Action<double>(studio.SetRotation), "°", 1.0);
+    studio.AddSliderRow("rotation", "Reticle Rotation Angle", 0.0, 360.0, studio.config.RotationAngle, studio.SetRotation, "°", 1.0);
     StackPanel stackPanel18 = new StackPanel()
     {
       Margin = new Thickness(0.0, 4.0, 0.0, 10.0)
     };
     CheckBox checkBox1 = new CheckBox()
     {
-      Content = (object) "Enable Center Aim Reference Dot",
+      Content = "Enable Center Aim Reference Dot",
       IsChecked = new bool?(studio.config.ShowDot),
-      Foreground = (Brush) this.FindResource((object) "TextPrimaryBrush"),
+      Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
     studio.dotCheck = checkBox1;
     // Attached after IsChecked came from config in the initializer, so the initial state does not
     // trigger them.
-    studio.dotCheck.Checked += new RoutedEventHandler(studio.DotCheck_Checked);
-    studio.dotCheck.Unchecked += new RoutedEventHandler(studio.DotCheck_Unchecked);
-    ((Panel) stackPanel18).Children.Add((UIElement) studio.dotCheck);
+    studio.dotCheck.Checked += studio.DotCheck_Checked;
+    studio.dotCheck.Unchecked += studio.DotCheck_Unchecked;
+    stackPanel18.Children.Add(studio.dotCheck);
     StackPanel stackPanel19 = new StackPanel() { Orientation = Orientation.Horizontal };
-    ((FrameworkElement) stackPanel19).Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
-    ((Panel) stackPanel19).Children.Add((UIElement) new TextBlock()
+    stackPanel19.Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
+    stackPanel19.Children.Add(new TextBlock()
     {
       Text = "Center Dot Size",
-      Foreground = (Brush) this.FindResource((object) "TextSecondaryBrush"),
+      Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 12.0,
       Width = 140.0
     });
     TextBlock textBlock7 = new TextBlock()
     {
       Text = $"{studio.config.DotSize:0}px",
-      Foreground = (Brush) this.FindResource((object) "AccentBrush"),
+      Foreground = (Brush) this.FindResource("AccentBrush"),
       FontWeight = FontWeights.Bold,
       FontSize = 12.0
     };
     studio.dotSizeVal = textBlock7;
-    ((Panel) stackPanel19).Children.Add((UIElement) studio.dotSizeVal);
-    ((Panel) stackPanel18).Children.Add((UIElement) stackPanel19);
+    stackPanel19.Children.Add(studio.dotSizeVal);
+    stackPanel18.Children.Add(stackPanel19);
     // Dot size is limited to 1–10. Snapping is not turned on, and the label rounds to whole pixels
     // with "0".
     Slider slider1 = new Slider()
@@ -762,21 +762,21 @@ public partial class MainWindow : Window
     };
     studio.dotSizeSlider = slider1;
     // Attached after Value was set from config, for the same reason as the other sliders.
-    studio.dotSizeSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(studio.DotSizeSlider_ValueChanged);
-    ((Panel) stackPanel18).Children.Add((UIElement) studio.dotSizeSlider);
-    ((Panel) stackPanel13).Children.Add((UIElement) stackPanel18);
-    border3.Child = ((UIElement) stackPanel13);
-    Grid.SetColumn((UIElement) border3, 1);
-    ((Panel) grid1).Children.Add((UIElement) border3);
-    ((Panel) this.ContentPanel).Children.Add((UIElement) grid1);
+    studio.dotSizeSlider.ValueChanged += studio.DotSizeSlider_ValueChanged;
+    stackPanel18.Children.Add(studio.dotSizeSlider);
+    stackPanel13.Children.Add(stackPanel18);
+    border3.Child = stackPanel13;
+    Grid.SetColumn(border3, 1);
+    grid1.Children.Add(border3);
+    this.ContentPanel.Children.Add(grid1);
     // Runs only once presetsContainer and presetsListHeader exist, because it fills the one and
     // may update the other.
     studio.RefreshPresets();
     // The save, toggle and destroy buttons are wired last. By this point every context field their
     // handlers might use has been assigned and the page is in ContentPanel.
-    ((ButtonBase) saveBtn).Click += new RoutedEventHandler(studio.SaveButton_Click);
-    ((ButtonBase) toggleBtn).Click += new RoutedEventHandler(studio.ToggleButton_Click);
-    ((ButtonBase) destroyBtn).Click += new RoutedEventHandler(studio.DestroyButton_Click);
+    saveBtn.Click += studio.SaveButton_Click;
+    toggleBtn.Click += studio.ToggleButton_Click;
+    destroyBtn.Click += studio.DestroyButton_Click;
     return Task.CompletedTask;
   }
 
