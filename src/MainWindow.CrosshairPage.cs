@@ -42,7 +42,7 @@ public partial class MainWindow : Window
     // Holds a reference to the service's live Config. The setters and handlers change this object
     // directly instead of working on a copy.
     studio.config = studio.crosshairService.Config;
-    Border border = new Border()
+    Border headerCard = new Border()
     {
       Background = (Brush) this.FindResource("PanelBrush"),
       BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
@@ -51,53 +51,53 @@ public partial class MainWindow : Window
       Padding = new Thickness(16.0, 10.0, 16.0, 10.0),
       Margin = new Thickness(0.0, 0.0, 0.0, 14.0)
     };
-    Grid grid = new Grid();
-    grid.ColumnDefinitions.Add(new ColumnDefinition()
+    Grid headerGrid = new Grid();
+    headerGrid.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(1.0, GridUnitType.Star)
     });
-    grid.ColumnDefinitions.Add(new ColumnDefinition()
+    headerGrid.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = GridLength.Auto
     });
-    StackPanel stackPanel2 = new StackPanel();
-    stackPanel2.VerticalAlignment = VerticalAlignment.Center;
-    StackPanel stackPanel3 = new StackPanel() { Orientation = Orientation.Horizontal };
-    Ellipse ellipse1 = new Ellipse();
-    ellipse1.Width = 9.0;
-    ellipse1.Height = 9.0;
-    ellipse1.Fill = studio.config.IsVisible ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("MutedBrush");
-    ellipse1.Margin = new Thickness(0.0, 0.0, 8.0, 0.0);
-    ellipse1.VerticalAlignment = VerticalAlignment.Center;
+    StackPanel headerTextStack = new StackPanel();
+    headerTextStack.VerticalAlignment = VerticalAlignment.Center;
+    StackPanel statusRow = new StackPanel() { Orientation = Orientation.Horizontal };
+    Ellipse statusDotEllipse = new Ellipse();
+    statusDotEllipse.Width = 9.0;
+    statusDotEllipse.Height = 9.0;
+    statusDotEllipse.Fill = studio.config.IsVisible ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("MutedBrush");
+    statusDotEllipse.Margin = new Thickness(0.0, 0.0, 8.0, 0.0);
+    statusDotEllipse.VerticalAlignment = VerticalAlignment.Center;
     // Kept on the context so the visibility toggle can recolour the dot later without rebuilding
     // the header.
-    studio.statusDot = ellipse1;
-    stackPanel3.Children.Add(studio.statusDot);
-    TextBlock textBlock1 = new TextBlock()
+    studio.statusDot = statusDotEllipse;
+    statusRow.Children.Add(studio.statusDot);
+    TextBlock statusText = new TextBlock()
     {
       Text = studio.config.IsVisible ? "LIVE HARDWARE OVERLAY ACTIVE (Click-Through)" : "OVERLAY STANDBY / HIDDEN",
       FontWeight = FontWeights.Bold,
       Foreground = studio.config.IsVisible ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 11.5
     };
-    textBlock1.VerticalAlignment = VerticalAlignment.Center;
+    statusText.VerticalAlignment = VerticalAlignment.Center;
     // Text and colour are chosen from config.IsVisible only at build time. After that, the toggle
     // handler has to keep them in step.
-    studio.statusIndicator = textBlock1;
-    stackPanel3.Children.Add(studio.statusIndicator);
-    stackPanel2.Children.Add(stackPanel3);
-    TextBlock textBlock2 = new TextBlock()
+    studio.statusIndicator = statusText;
+    statusRow.Children.Add(studio.statusIndicator);
+    headerTextStack.Children.Add(statusRow);
+    TextBlock hotkeyHint = new TextBlock()
     {
       Text = "Press F10 anywhere in-game for instant zero-delay toggle · Direct GPU overlay with 0% CPU/GPU overhead",
       Foreground = (Brush) this.FindResource("MutedBrush"),
       FontSize = 10.5
     };
-    textBlock2.Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
-    stackPanel2.Children.Add(textBlock2);
-    grid.Children.Add(stackPanel2);
-    StackPanel stackPanel4 = new StackPanel() { Orientation = Orientation.Horizontal };
-    stackPanel4.VerticalAlignment = VerticalAlignment.Center;
-    Grid.SetColumn(stackPanel4, 1);
+    hotkeyHint.Margin = new Thickness(17.0, 2.0, 0.0, 0.0);
+    headerTextStack.Children.Add(hotkeyHint);
+    headerGrid.Children.Add(headerTextStack);
+    StackPanel headerButtons = new StackPanel() { Orientation = Orientation.Horizontal };
+    headerButtons.VerticalAlignment = VerticalAlignment.Center;
+    Grid.SetColumn(headerButtons, 1);
     Button toggleBtn = new Button()
     {
       Content = studio.config.IsVisible ? "Hide Overlay (F10)" : "⚡ Show Overlay (F10)",
@@ -123,27 +123,27 @@ public partial class MainWindow : Window
       Padding = new Thickness(12.0, 7.0, 12.0, 7.0),
       Cursor = Cursors.Hand
     };
-    stackPanel4.Children.Add(studio.toggleBtn);
-    stackPanel4.Children.Add(destroyBtn);
-    grid.Children.Add(stackPanel4);
-    border.Child = grid;
-    this.ContentPanel.Children.Add(border);
+    headerButtons.Children.Add(studio.toggleBtn);
+    headerButtons.Children.Add(destroyBtn);
+    headerGrid.Children.Add(headerButtons);
+    headerCard.Child = headerGrid;
+    this.ContentPanel.Children.Add(headerCard);
     // Two-column body: a fixed 350-wide left column holds the preview and presets, and the right
     // column takes the remaining width for the controls.
-    Grid grid1 = new Grid();
-    grid1.ColumnDefinitions.Add(new ColumnDefinition()
+    Grid bodyGrid = new Grid();
+    bodyGrid.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(350.0)
     });
-    grid1.ColumnDefinitions.Add(new ColumnDefinition()
+    bodyGrid.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(1.0, GridUnitType.Star)
     });
-    StackPanel stackPanel6 = new StackPanel()
+    StackPanel leftColumn = new StackPanel()
     {
       Margin = new Thickness(0.0, 0.0, 16.0, 0.0)
     };
-    Border border1 = new Border()
+    Border previewCard = new Border()
     {
       Background = new SolidColorBrush(Color.FromRgb(13, 13, 18)),
       BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
@@ -152,20 +152,20 @@ public partial class MainWindow : Window
       Padding = new Thickness(16.0),
       Margin = new Thickness(0.0, 0.0, 0.0, 16.0)
     };
-    StackPanel stackPanel7 = new StackPanel();
-    StackPanel stackPanel9 = new StackPanel() { Orientation = Orientation.Horizontal };
-    stackPanel9.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    stackPanel9.Children.Add(new TextBlock()
+    StackPanel previewStack = new StackPanel();
+    StackPanel previewTitleRow = new StackPanel() { Orientation = Orientation.Horizontal };
+    previewTitleRow.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
+    previewTitleRow.Children.Add(new TextBlock()
     {
       Text = "🎯 LIVE RETICLE HUD PREVIEW",
       FontWeight = FontWeights.Bold,
       FontSize = 12.0,
       Foreground = (Brush) this.FindResource("AccentBrush")
     });
-    stackPanel7.Children.Add(stackPanel9);
+    previewStack.Children.Add(previewTitleRow);
     // The 318×318 preview fits inside the 350 column after the card's 16 padding on each side (350
     // − 32 = 318). ClipToBounds keeps large or rotated reticles from drawing outside the square.
-    Canvas canvas = new Canvas()
+    Canvas previewCanvas = new Canvas()
     {
       Width = 318.0,
       Height = 318.0,
@@ -173,8 +173,8 @@ public partial class MainWindow : Window
       ClipToBounds = true
     };
     // RedrawPreview draws into this canvas, so it must be assigned before the first redraw below.
-    studio.previewCanvas = canvas;
-    TextBlock textBlock3 = new TextBlock()
+    studio.previewCanvas = previewCanvas;
+    TextBlock telemetryText = new TextBlock()
     {
       Text = $"STYLE: {studio.config.Style.ToUpper()}  ·  ANGLE: {studio.config.RotationAngle:0}°  ·  COLOR: {studio.config.ColorHex.ToUpper()}",
       FontSize = 10.5,
@@ -184,20 +184,20 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 10.0, 0.0, 0.0)
     };
     // Set before RedrawPreview runs, because the redraw may also update the telemetry line.
-    studio.telemetryBlock = textBlock3;
+    studio.telemetryBlock = telemetryText;
     // The first draw happens before the canvas is added to the visual tree. The drawing depends
     // only on the canvas's fixed Width and Height, not on a layout pass.
     studio.RedrawPreview();
-    stackPanel7.Children.Add(new Border()
+    previewStack.Children.Add(new Border()
     {
       CornerRadius = new CornerRadius(12.0),
       ClipToBounds = true,
       Child = studio.previewCanvas
     });
-    stackPanel7.Children.Add(studio.telemetryBlock);
-    border1.Child = stackPanel7;
-    stackPanel6.Children.Add(border1);
-    Border border2 = new Border()
+    previewStack.Children.Add(studio.telemetryBlock);
+    previewCard.Child = previewStack;
+    leftColumn.Children.Add(previewCard);
+    Border loadoutCard = new Border()
     {
       Background = (Brush) this.FindResource("PanelBrush"),
       BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
@@ -205,8 +205,8 @@ public partial class MainWindow : Window
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(16.0)
     };
-    StackPanel stackPanel11 = new StackPanel();
-    stackPanel11.Children.Add(new TextBlock()
+    StackPanel loadoutStack = new StackPanel();
+    loadoutStack.Children.Add(new TextBlock()
     {
       Text = "💾 CUSTOM LOADOUT MANAGER",
       FontWeight = FontWeights.Bold,
@@ -214,28 +214,28 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    stackPanel11.Children.Add(new TextBlock()
+    loadoutStack.Children.Add(new TextBlock()
     {
       Text = "Give your crosshair a custom name and save it permanently.",
       FontSize = 11.0,
       Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 10.0)
     });
-    Grid grid2 = new Grid()
+    Grid nameRow = new Grid()
     {
       Margin = new Thickness(0.0, 0.0, 0.0, 12.0)
     };
-    grid2.ColumnDefinitions.Add(new ColumnDefinition()
+    nameRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(1.0, GridUnitType.Star)
     });
-    grid2.ColumnDefinitions.Add(new ColumnDefinition()
+    nameRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = GridLength.Auto
     });
     // An empty or whitespace-only config.Name is shown as a default label, so the box never starts
     // blank.
-    TextBox textBox = new TextBox()
+    TextBox nameTextBox = new TextBox()
     {
       Text = string.IsNullOrWhiteSpace(studio.config.Name) ? "My Custom Reticle" : studio.config.Name,
       Background = new SolidColorBrush(Color.FromRgb(16, 16, 22)),
@@ -248,9 +248,9 @@ public partial class MainWindow : Window
       Margin = new Thickness(0.0, 0.0, 8.0, 0.0)
     };
     // The save handler reads the preset name from this box when it runs, not at build time.
-    studio.nameBox = textBox;
+    studio.nameBox = nameTextBox;
     Grid.SetColumn(studio.nameBox, 0);
-    grid2.Children.Add(studio.nameBox);
+    nameRow.Children.Add(studio.nameBox);
     Button saveBtn = new Button()
     {
       Content = "💾 Save Preset",
@@ -262,9 +262,9 @@ public partial class MainWindow : Window
       Cursor = Cursors.Hand
     };
     Grid.SetColumn(saveBtn, 1);
-    grid2.Children.Add(saveBtn);
-    stackPanel11.Children.Add(grid2);
-    TextBlock textBlock4 = new TextBlock()
+    nameRow.Children.Add(saveBtn);
+    loadoutStack.Children.Add(nameRow);
+    TextBlock presetsHeader = new TextBlock()
     {
       Text = $"SAVED LOADOUTS ({studio.crosshairService.Presets.Count})",
       FontWeight = FontWeights.Bold,
@@ -274,25 +274,25 @@ public partial class MainWindow : Window
     };
     // The count is written once here. RefreshPresets and the save handler are where it gets
     // updated later.
-    studio.presetsListHeader = textBlock4;
-    stackPanel11.Children.Add(studio.presetsListHeader);
+    studio.presetsListHeader = presetsHeader;
+    loadoutStack.Children.Add(studio.presetsListHeader);
     ScrollViewer scrollViewer = new ScrollViewer()
     {
       MaxHeight = 220.0,
       VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     };
-    StackPanel stackPanel12 = new StackPanel();
+    StackPanel presetsStack = new StackPanel();
     // Preset rows are added by RefreshPresets, which runs after the whole layout exists. The
     // ScrollViewer caps the list at 220 high and scrolls beyond that.
-    studio.presetsContainer = stackPanel12;
+    studio.presetsContainer = presetsStack;
     scrollViewer.Content = studio.presetsContainer;
-    stackPanel11.Children.Add(scrollViewer);
-    border2.Child = stackPanel11;
-    stackPanel6.Children.Add(border2);
-    Grid.SetColumn(stackPanel6, 0);
-    grid1.Children.Add(stackPanel6);
-    Border border3 = new Border()
+    loadoutStack.Children.Add(scrollViewer);
+    loadoutCard.Child = loadoutStack;
+    leftColumn.Children.Add(loadoutCard);
+    Grid.SetColumn(leftColumn, 0);
+    bodyGrid.Children.Add(leftColumn);
+    Border controlsCard = new Border()
     {
       Background = (Brush) this.FindResource("PanelBrush"),
       BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
@@ -300,9 +300,9 @@ public partial class MainWindow : Window
       CornerRadius = new CornerRadius(16.0),
       Padding = new Thickness(20.0, 18.0, 20.0, 18.0)
     };
-    StackPanel stackPanel13 = new StackPanel();
-    studio.controlsStack = stackPanel13;
-    stackPanel13.Children.Add(new TextBlock()
+    StackPanel controlsStack = new StackPanel();
+    studio.controlsStack = controlsStack;
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "1. RETICLE STYLE & GEOMETRY",
       FontWeight = FontWeights.Bold,
@@ -354,8 +354,8 @@ public partial class MainWindow : Window
       styleOption.parent.styleButtons.Add((style.Key, button));
       styleButtonsPanel.Children.Add(button);
     }
-    stackPanel13.Children.Add(styleButtonsPanel);
-    stackPanel13.Children.Add(new TextBlock()
+    controlsStack.Children.Add(styleButtonsPanel);
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "2. RETICLE COLOR STUDIO (MOUSE SPECTRUM & CUSTOM HEX)",
       FontWeight = FontWeights.Bold,
@@ -363,7 +363,7 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     });
-    stackPanel13.Children.Add(new TextBlock()
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "Click or drag your mouse across the spectrum bar, input custom HEX codes, or adjust RGB values.",
       FontSize = 11.0,
@@ -372,7 +372,7 @@ public partial class MainWindow : Window
     });
     // The spectrum bar is a Border whose background is the hue gradient. It receives the mouse
     // events wired further down.
-    Border border4 = new Border()
+    Border spectrumBar = new Border()
     {
       Height = 36.0,
       CornerRadius = new CornerRadius(8.0),
@@ -382,7 +382,7 @@ public partial class MainWindow : Window
       Cursor = Cursors.Hand,
       Margin = new Thickness(0.0, 0.0, 0.0, 12.0)
     };
-    studio.spectrumContainer = border4;
+    studio.spectrumContainer = spectrumBar;
     // Horizontal hue sweep in steps of about one sixth: red 0, yellow 0.17, green 0.33, cyan 0.5,
     // blue 0.67, magenta 0.83, and red again at 1.0. The two ends match, so the far left and far
     // right give the same colour.
@@ -401,49 +401,49 @@ public partial class MainWindow : Window
     studio.spectrumContainer.Background = gradientBrush;
     // The Transparent background makes the canvas hit-testable across its full area, so clicks and
     // drags anywhere on the bar reach the container's handlers.
-    Canvas canvas1 = new Canvas()
+    Canvas spectrumCanvas = new Canvas()
     {
       Height = 36.0,
       Background = Brushes.Transparent
     };
     // The thumb is as tall as the bar (36) and 14 wide. It starts at the left edge, and the
     // spectrum handlers move it by changing Canvas.Left.
-    Ellipse ellipse2 = new Ellipse();
-    ellipse2.Width = 14.0;
-    ellipse2.Height = 36.0;
-    ellipse2.Stroke = Brushes.White;
-    ellipse2.StrokeThickness = 2.5;
-    ellipse2.Fill = new SolidColorBrush(Color.FromArgb(90, 0, 0, 0));
-    ellipse2.IsHitTestVisible = false;
+    Ellipse spectrumThumb = new Ellipse();
+    spectrumThumb.Width = 14.0;
+    spectrumThumb.Height = 36.0;
+    spectrumThumb.Stroke = Brushes.White;
+    spectrumThumb.StrokeThickness = 2.5;
+    spectrumThumb.Fill = new SolidColorBrush(Color.FromArgb(90, 0, 0, 0));
+    spectrumThumb.IsHitTestVisible = false;
     // Hit testing is off on the thumb, so pressing on the thumb itself still starts a drag on the
     // container underneath.
-    studio.spectrumThumb = ellipse2;
+    studio.spectrumThumb = spectrumThumb;
     Canvas.SetLeft(studio.spectrumThumb, 0.0);
     Canvas.SetTop(studio.spectrumThumb, 0.0);
-    canvas1.Children.Add(studio.spectrumThumb);
-    studio.spectrumContainer.Child = canvas1;
-    stackPanel13.Children.Add(studio.spectrumContainer);
-    Grid grid3 = new Grid()
+    spectrumCanvas.Children.Add(studio.spectrumThumb);
+    studio.spectrumContainer.Child = spectrumCanvas;
+    controlsStack.Children.Add(studio.spectrumContainer);
+    Grid colorCodeRow = new Grid()
     {
       Margin = new Thickness(0.0, 0.0, 0.0, 12.0)
     };
-    grid3.ColumnDefinitions.Add(new ColumnDefinition()
+    colorCodeRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = GridLength.Auto
     });
-    grid3.ColumnDefinitions.Add(new ColumnDefinition()
+    colorCodeRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(140.0)
     });
-    grid3.ColumnDefinitions.Add(new ColumnDefinition()
+    colorCodeRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = GridLength.Auto
     });
-    grid3.ColumnDefinitions.Add(new ColumnDefinition()
+    colorCodeRow.ColumnDefinitions.Add(new ColumnDefinition()
     {
       Width = new GridLength(1.0, GridUnitType.Star)
     });
-    Border border5 = new Border()
+    Border colorTile = new Border()
     {
       Width = 42.0,
       Height = 32.0,
@@ -452,7 +452,7 @@ public partial class MainWindow : Window
       BorderThickness = new Thickness(1.5),
       Margin = new Thickness(0.0, 0.0, 10.0, 0.0)
     };
-    studio.colorTile = border5;
+    studio.colorTile = colorTile;
     // ConvertFromString throws on a string it cannot parse as a colour. In that case the preview
     // tile falls back to Lime instead of aborting the page build.
     try
@@ -464,8 +464,8 @@ public partial class MainWindow : Window
       studio.colorTile.Background = Brushes.Lime;
     }
     Grid.SetColumn(studio.colorTile, 0);
-    grid3.Children.Add(studio.colorTile);
-    TextBox textBox1 = new TextBox()
+    colorCodeRow.Children.Add(studio.colorTile);
+    TextBox hexBox = new TextBox()
     {
       Text = studio.config.ColorHex,
       FontFamily = new FontFamily("Consolas, Courier New"),
@@ -481,10 +481,10 @@ public partial class MainWindow : Window
     };
     // The hex box starts with the raw stored ColorHex text, even when that text failed to parse
     // for the tile above.
-    studio.hexBox = textBox1;
+    studio.hexBox = hexBox;
     Grid.SetColumn(studio.hexBox, 1);
-    grid3.Children.Add(studio.hexBox);
-    Button button4 = new Button()
+    colorCodeRow.Children.Add(studio.hexBox);
+    Button setCodeBtn = new Button()
     {
       Content = "✓ Set Code",
       Background = (Brush) this.FindResource("SidebarBrush"),
@@ -495,9 +495,9 @@ public partial class MainWindow : Window
       Padding = new Thickness(10.0, 5.0, 10.0, 5.0),
       Cursor = Cursors.Hand
     };
-    Grid.SetColumn(button4, 2);
-    grid3.Children.Add(button4);
-    stackPanel13.Children.Add(grid3);
+    Grid.SetColumn(setCodeBtn, 2);
+    colorCodeRow.Children.Add(setCodeBtn);
+    controlsStack.Children.Add(colorCodeRow);
     // The drag flag begins false. The spectrum handlers use it to tell a drag from a plain mouse
     // move over the bar.
     studio.isDraggingSpectrum = false;
@@ -505,8 +505,8 @@ public partial class MainWindow : Window
     studio.spectrumContainer.MouseMove += studio.Spectrum_MouseMove;
     studio.spectrumContainer.MouseLeftButtonUp += studio.Spectrum_MouseLeftButtonUp;
     studio.hexBox.TextChanged += studio.HexBox_TextChanged;
-    button4.Click += studio.SetCodeButton_Click;
-    stackPanel13.Children.Add(new TextBlock()
+    setCodeBtn.Click += studio.SetCodeButton_Click;
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "PRO ESPORTS FAVORITE PALETTE",
       FontWeight = FontWeights.Bold,
@@ -550,8 +550,8 @@ public partial class MainWindow : Window
       button.Click += paletteSwatch.Swatch_Click;
       paletteSwatchesPanel.Children.Add(button);
     }
-    stackPanel13.Children.Add(paletteSwatchesPanel);
-    stackPanel13.Children.Add(new TextBlock()
+    controlsStack.Children.Add(paletteSwatchesPanel);
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "3. OUTLINE & VISIBILITY (CONDITIONAL LOCK)",
       FontWeight = FontWeights.Bold,
@@ -559,33 +559,33 @@ public partial class MainWindow : Window
       Foreground = (Brush) this.FindResource("AccentBrush"),
       Margin = new Thickness(0.0, 4.0, 0.0, 4.0)
     });
-    StackPanel stackPanel14 = new StackPanel()
+    StackPanel outlineSection = new StackPanel()
     {
       Margin = new Thickness(0.0, 0.0, 0.0, 16.0)
     };
-    CheckBox checkBox = new CheckBox()
+    CheckBox outlineCheck = new CheckBox()
     {
       Content = "High-Contrast Outline (Always Visible Over All Surfaces)",
-      IsChecked = new bool?(studio.config.ShowOutline),
+      IsChecked = studio.config.ShowOutline,
       Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       FontSize = 12.0,
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
-    studio.outlineCheck = checkBox;
-    stackPanel14.Children.Add(studio.outlineCheck);
-    TextBlock textBlock5 = new TextBlock()
+    studio.outlineCheck = outlineCheck;
+    outlineSection.Children.Add(studio.outlineCheck);
+    TextBlock outlineHint = new TextBlock()
     {
       Text = studio.config.ShowOutline ? "✓ Outline Active — Custom outline color & thickness applied" : "🔒 Outline Disabled — Check \"High-Contrast Outline\" above to customize outline color & thickness",
       FontSize = 11.0,
       Foreground = studio.config.ShowOutline ? (Brush) this.FindResource("AccentBrush") : (Brush) this.FindResource("MutedBrush"),
       Margin = new Thickness(0.0, 0.0, 0.0, 8.0)
     };
-    studio.outlineStatusHint = textBlock5;
-    stackPanel14.Children.Add(studio.outlineStatusHint);
+    studio.outlineStatusHint = outlineHint;
+    outlineSection.Children.Add(studio.outlineStatusHint);
     // When the outline is off, the outline colour and thickness controls stay visible but are
     // disabled and dimmed to 0.35 opacity. The outline check handlers switch both of these back.
-    Border border6 = new Border()
+    Border outlineSettingsBox = new Border()
     {
       Background = (Brush) this.FindResource("SidebarBrush"),
       BorderBrush = (Brush) this.FindResource("CardBorderBrush"),
@@ -595,9 +595,9 @@ public partial class MainWindow : Window
       IsEnabled = studio.config.ShowOutline,
       Opacity = studio.config.ShowOutline ? 1.0 : 0.35
     };
-    studio.outlineSettingsBox = border6;
-    StackPanel stackPanel15 = new StackPanel();
-    stackPanel15.Children.Add(new TextBlock()
+    studio.outlineSettingsBox = outlineSettingsBox;
+    StackPanel outlineSettingsStack = new StackPanel();
+    outlineSettingsStack.Children.Add(new TextBlock()
     {
       Text = "OUTLINE COLOR",
       FontWeight = FontWeights.Bold,
@@ -644,32 +644,32 @@ public partial class MainWindow : Window
       outlineSwatch.parent.outlineSwatchButtons.Add(outlineSwatch.swatchButton);
       outlineSwatchesPanel.Children.Add(outlineSwatch.swatchButton);
     }
-    stackPanel15.Children.Add(outlineSwatchesPanel);
-    StackPanel stackPanel17 = new StackPanel()
+    outlineSettingsStack.Children.Add(outlineSwatchesPanel);
+    StackPanel outlineThicknessRow = new StackPanel()
     {
       Orientation = Orientation.Horizontal,
       Margin = new Thickness(0.0, 4.0, 0.0, 2.0)
     };
-    stackPanel17.Children.Add(new TextBlock()
+    outlineThicknessRow.Children.Add(new TextBlock()
     {
       Text = "Outline Thickness",
       Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 12.0,
       Width = 130.0
     });
-    TextBlock textBlock6 = new TextBlock()
+    TextBlock outlineThicknessValue = new TextBlock()
     {
       Text = $"{studio.config.OutlineThickness:0.0}px",
       Foreground = (Brush) this.FindResource("AccentBrush"),
       FontWeight = FontWeights.Bold,
       FontSize = 12.0
     };
-    studio.outlineThickVal = textBlock6;
-    stackPanel17.Children.Add(studio.outlineThickVal);
-    stackPanel15.Children.Add(stackPanel17);
+    studio.outlineThickVal = outlineThicknessValue;
+    outlineThicknessRow.Children.Add(studio.outlineThickVal);
+    outlineSettingsStack.Children.Add(outlineThicknessRow);
     // Outline thickness is limited to 1–5. Snapping is off, so fractional values such as 2.3 are
     // possible. The label formats with one decimal, for example "2.3px".
-    Slider slider = new Slider()
+    Slider outlineThicknessSlider = new Slider()
     {
       Minimum = 1.0,
       Maximum = 5.0,
@@ -681,17 +681,17 @@ public partial class MainWindow : Window
       LargeChange = 1.0,
       Margin = new Thickness(0.0, 0.0, 0.0, 4.0)
     };
-    studio.outlineThickSlider = slider;
+    studio.outlineThickSlider = outlineThicknessSlider;
     studio.outlineThickSlider.ValueChanged += studio.OutlineThickSlider_ValueChanged;
-    stackPanel15.Children.Add(studio.outlineThickSlider);
-    studio.outlineSettingsBox.Child = stackPanel15;
-    stackPanel14.Children.Add(studio.outlineSettingsBox);
-    stackPanel13.Children.Add(stackPanel14);
+    outlineSettingsStack.Children.Add(studio.outlineThickSlider);
+    studio.outlineSettingsBox.Child = outlineSettingsStack;
+    outlineSection.Children.Add(studio.outlineSettingsBox);
+    controlsStack.Children.Add(outlineSection);
     // The Checked and Unchecked handlers are attached after IsChecked was set from config, so
     // building the page does not toggle the outline setting.
     studio.outlineCheck.Checked += studio.OutlineCheck_Checked;
     studio.outlineCheck.Unchecked += studio.OutlineCheck_Unchecked;
-    stackPanel13.Children.Add(new TextBlock()
+    controlsStack.Children.Add(new TextBlock()
     {
       Text = "4. RETICLE GEOMETRY & ROTATION",
       FontWeight = FontWeights.Bold,
@@ -712,46 +712,46 @@ public partial class MainWindow : Window
     studio.AddSliderRow("opacity", "Reticle Opacity", 20.0, 100.0, studio.config.Opacity * 100.0, studio.SetOpacity, "%", 1.0);
     // The full 0–360 turn. Both ends give the same orientation.
     studio.AddSliderRow("rotation", "Reticle Rotation Angle", 0.0, 360.0, studio.config.RotationAngle, studio.SetRotation, "°", 1.0);
-    StackPanel stackPanel18 = new StackPanel()
+    StackPanel dotSection = new StackPanel()
     {
       Margin = new Thickness(0.0, 4.0, 0.0, 10.0)
     };
-    CheckBox checkBox1 = new CheckBox()
+    CheckBox dotCheck = new CheckBox()
     {
       Content = "Enable Center Aim Reference Dot",
-      IsChecked = new bool?(studio.config.ShowDot),
+      IsChecked = studio.config.ShowDot,
       Foreground = (Brush) this.FindResource("TextPrimaryBrush"),
       FontWeight = FontWeights.SemiBold,
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
-    studio.dotCheck = checkBox1;
+    studio.dotCheck = dotCheck;
     // Attached after IsChecked came from config in the initializer, so the initial state does not
     // trigger them.
     studio.dotCheck.Checked += studio.DotCheck_Checked;
     studio.dotCheck.Unchecked += studio.DotCheck_Unchecked;
-    stackPanel18.Children.Add(studio.dotCheck);
-    StackPanel stackPanel19 = new StackPanel() { Orientation = Orientation.Horizontal };
-    stackPanel19.Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
-    stackPanel19.Children.Add(new TextBlock()
+    dotSection.Children.Add(studio.dotCheck);
+    StackPanel dotSizeRow = new StackPanel() { Orientation = Orientation.Horizontal };
+    dotSizeRow.Margin = new Thickness(0.0, 4.0, 0.0, 2.0);
+    dotSizeRow.Children.Add(new TextBlock()
     {
       Text = "Center Dot Size",
       Foreground = (Brush) this.FindResource("TextSecondaryBrush"),
       FontSize = 12.0,
       Width = 140.0
     });
-    TextBlock textBlock7 = new TextBlock()
+    TextBlock dotSizeValue = new TextBlock()
     {
       Text = $"{studio.config.DotSize:0}px",
       Foreground = (Brush) this.FindResource("AccentBrush"),
       FontWeight = FontWeights.Bold,
       FontSize = 12.0
     };
-    studio.dotSizeVal = textBlock7;
-    stackPanel19.Children.Add(studio.dotSizeVal);
-    stackPanel18.Children.Add(stackPanel19);
+    studio.dotSizeVal = dotSizeValue;
+    dotSizeRow.Children.Add(studio.dotSizeVal);
+    dotSection.Children.Add(dotSizeRow);
     // Dot size is limited to 1–10. Snapping is not turned on, and the label rounds to whole pixels
     // with "0".
-    Slider slider1 = new Slider()
+    Slider dotSizeSlider = new Slider()
     {
       Minimum = 1.0,
       Maximum = 10.0,
@@ -760,15 +760,15 @@ public partial class MainWindow : Window
       Cursor = Cursors.Hand,
       Margin = new Thickness(0.0, 0.0, 0.0, 6.0)
     };
-    studio.dotSizeSlider = slider1;
+    studio.dotSizeSlider = dotSizeSlider;
     // Attached after Value was set from config, for the same reason as the other sliders.
     studio.dotSizeSlider.ValueChanged += studio.DotSizeSlider_ValueChanged;
-    stackPanel18.Children.Add(studio.dotSizeSlider);
-    stackPanel13.Children.Add(stackPanel18);
-    border3.Child = stackPanel13;
-    Grid.SetColumn(border3, 1);
-    grid1.Children.Add(border3);
-    this.ContentPanel.Children.Add(grid1);
+    dotSection.Children.Add(studio.dotSizeSlider);
+    controlsStack.Children.Add(dotSection);
+    controlsCard.Child = controlsStack;
+    Grid.SetColumn(controlsCard, 1);
+    bodyGrid.Children.Add(controlsCard);
+    this.ContentPanel.Children.Add(bodyGrid);
     // Runs only once presetsContainer and presetsListHeader exist, because it fills the one and
     // may update the other.
     studio.RefreshPresets();
