@@ -312,7 +312,7 @@ public partial class MainWindow : Window
     });
     WrapPanel styleButtonsPanel = new WrapPanel();
     styleButtonsPanel.Margin = new Thickness(0.0, 0.0, 0.0, 18.0);
-    (string Key, string Label)[] styleChoices = new (string, string)[12]
+    (string Key, string Label)[] styleChoices = new (string, string)[]
     {
       ("Cross", "+ Cross"),
       ("Dot", "● Micro Dot"),
@@ -516,7 +516,7 @@ public partial class MainWindow : Window
     });
     WrapPanel paletteSwatchesPanel = new WrapPanel();
     paletteSwatchesPanel.Margin = new Thickness(0.0, 0.0, 0.0, 16.0);
-    (string Hex, string Name)[] paletteColors = new (string, string)[10]
+    (string Hex, string Name)[] paletteColors = new (string, string)[]
     {
       ("#00FF66", "Mongraal Neon Green"),
       ("#00FFFF", "TenZ Cyber Cyan"),
@@ -607,7 +607,7 @@ public partial class MainWindow : Window
     });
     WrapPanel outlineSwatchesPanel = new WrapPanel();
     outlineSwatchesPanel.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
-    (string Hex, string Name)[] outlineColors = new (string, string)[6]
+    (string Hex, string Name)[] outlineColors = new (string, string)[]
     {
       ("#000000", "Pure Black (Standard Esports)"),
       ("#0A0A0E", "Deep Obsidian"),
