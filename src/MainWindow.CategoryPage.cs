@@ -163,7 +163,7 @@ public partial class MainWindow : Window
                 // and to the category listing.
                 IEnumerable<object> searchTweakMatches = tweakManager.Tweaks
                     .Where(tweak => !appSettings.DeletedTweaks.Any(d => d.Equals(tweak.Title, StringComparison.OrdinalIgnoreCase) || d.Equals(tweak.Id, StringComparison.OrdinalIgnoreCase)))
-                    .Where(tweak => MatchesQuery(query, tweak.Title, tweak.Description, tweak.Category, new string[1] { tweak.Category }))
+                    .Where(tweak => MatchesQuery(query, tweak.Title, tweak.Description, tweak.Category, new[] { tweak.Category }))
                     .Select(tweak => (object)tweak);
                 IEnumerable<object> searchDefinitionMatches = tweakManager.Definitions
                     .Where(x => !appSettings.DeletedTweaks.Any(d => d.Equals(x.Name, StringComparison.OrdinalIgnoreCase) || d.Equals(x.Id, StringComparison.OrdinalIgnoreCase)))
